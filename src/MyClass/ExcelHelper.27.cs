@@ -1,0 +1,6 @@
+namespace seltalor.MyClass
+{
+    class ExcelHelper
+    {
+    }
+}

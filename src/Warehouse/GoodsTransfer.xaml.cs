@@ -22,7 +22,7 @@ namespace seltalor.Warehouse
         /// <summary>
         /// Static, so it is shared by every open instance of this screen.
         /// </summary>
-        public static int mintOPType = Var.OP_ADD;
+        public static int mintOPType = Mode.OPType.ADD;
 
         /// <summary>
         /// Index of the barcode column in the XAML column order; it is hidden when barcode use is
@@ -160,7 +160,7 @@ namespace seltalor.Warehouse
             if ((Var.gUser.GoodsTransferAdd == 1
                         || Var.gUser.GoodsTransferEdit == 1
                         || Var.gUser.IsAdmin == 1)
-                        && intOPType != Var.OPTYPE_CHECK
+                        && intOPType != Mode.OPType.ADD_FROM
                         )
             {
                 return true;
@@ -390,7 +390,7 @@ namespace seltalor.Warehouse
 
                     // In view (check) mode rows cannot be edited, and the remove and unit switch
                     // icons are hidden.
-                    gc.IsEnabled = (mintOPType != Var.OPTYPE_CHECK);
+                    gc.IsEnabled = (mintOPType != Mode.OPType.ADD_FROM);
 
                     // Loaded rows are not new, so SaveDetail updates them instead of inserting
                     // them.
@@ -1073,7 +1073,7 @@ namespace seltalor.Warehouse
                         // Only on edit, and only for lines that already have a saved row, are the
                         // stock_io rows queued for deletion; a new line is just dropped from the
                         // list.
-                        if (mintOPType == Var.OP_EDIT)
+                        if (mintOPType == Mode.OPType.MODIFY)
                         {
                             string strRowID = mcolGoodsChose[i].DetailID;
                             if (strRowID != null && strRowID.Length > 0)
@@ -1141,11 +1141,11 @@ namespace seltalor.Warehouse
             {
                 switch (intOPType)
                 {
-                    case Var.OP_ADD:
+                    case Mode.OPType.ADD:
                         spSaleVoucherNo.Visibility = Visibility.Collapsed;
                         break;
-                    case Var.OP_EDIT:
-                    case Var.OPTYPE_CHECK:
+                    case Mode.OPType.MODIFY:
+                    case Mode.OPType.ADD_FROM:
                         spSaleVoucherNo.Visibility = Visibility.Visible;
                         break;
                     default:
@@ -1176,17 +1176,17 @@ namespace seltalor.Warehouse
 
                 switch (mintOPType)
                 {
-                    case Var.OP_ADD:
+                    case Mode.OPType.ADD:
                         break;
-                    case Var.OP_EDIT:
-                    case Var.OPTYPE_CHECK:
+                    case Mode.OPType.MODIFY:
+                    case Mode.OPType.ADD_FROM:
                         MysqlClass.CloseCnn();
                         mstrID = strID;
                         // Passes false so the loaders do not close the connection first; the
                         // finally block closes it.
                         LoadBaseInfo(mstrID, false);
                         LoadDetail(mstrID, false);
-                        if (mintOPType == Var.OP_EDIT)
+                        if (mintOPType == Mode.OPType.MODIFY)
                         {
                             // The baseline for NeedSave is taken after both loads, so the loaded
                             // values do not count as changes.
@@ -1238,7 +1238,7 @@ namespace seltalor.Warehouse
                 myCommand.Connection = MysqlClass.Connection;
 
                 //插入
-                if (mintOPType == Var.OP_ADD)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     strSQL = "insert goods_transfer("
                     + "owner_id,"
@@ -1389,7 +1389,7 @@ namespace seltalor.Warehouse
                 intVoucherType = Var.VOUCHER_TYPE_TRANSFER;
 
                 //删除
-                if (mintOPType == Var.OP_EDIT)
+                if (mintOPType == Mode.OPType.MODIFY)
                 {
                     // Removed lines were queued by imgRemove_MouseLeftButtonDown together with
                     // their paired inbound rows, so both halves of each transfer line are deleted.
@@ -1411,11 +1411,11 @@ namespace seltalor.Warehouse
                 //插入和编辑
                 for (i = 0; i < mcolGoodsChose.Count; i++)
                 {
-                    if (mintOPType == Var.OP_ADD)
+                    if (mintOPType == Mode.OPType.ADD)
                     {
                         blnNeedInsert = true;
                     }
-                    else if (mintOPType == Var.OP_EDIT)
+                    else if (mintOPType == Mode.OPType.MODIFY)
                     {
                         if (mcolGoodsChose[i].IsNewAdded)
                         {
@@ -1788,7 +1788,7 @@ namespace seltalor.Warehouse
 
                 switch(mintOPType)
                 {
-                    case Var.OP_ADD:
+                    case Mode.OPType.ADD:
                         // A new transfer must be saved before it can be printed; it is saved
                         // without a success message and with the wait cursor kept, then its id is
                         // read back.
@@ -1810,7 +1810,7 @@ namespace seltalor.Warehouse
                             return;
                         }
                         break;
-                    case Var.OP_EDIT:
+                    case Mode.OPType.MODIFY:
                         if (Var.gUser.GoodsTransferEdit == 1 || Var.gUser.IsAdmin == 1)
                         {
                             // On edit, unsaved changes are saved only if the user agrees;
@@ -2073,7 +2073,7 @@ namespace seltalor.Warehouse
                         strGoodsID = mcolGoodsChose[i].GoodsID;
                         decQTY = decimal.Parse(mcolGoodsChose[i].QTY);
 
-                        if (mintOPType == Var.OP_EDIT)
+                        if (mintOPType == Mode.OPType.MODIFY)
                         {
                             // On edit, the quantity already saved in this voucher is taken from
                             // the inbound row (qty_small_unit>0), so the stock check counts only
@@ -2236,7 +2236,7 @@ namespace seltalor.Warehouse
                 blnTransactionBegined = true;
 
                 string strVoucherNo="";
-                if (mintOPType == Var.OP_ADD)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     // A voucher number is only generated for a new transfer; on edit the update
                     // leaves voucher_no unchanged.
@@ -2256,7 +2256,7 @@ namespace seltalor.Warehouse
                 }
 
                 //保存调拨单中的产品列表
-                if (mintOPType == Var.OP_ADD)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     // The new header row id is read back by voucher number and creator inside the
                     // same transaction, newest first, and becomes the voucher_id of every stock_io
@@ -2310,13 +2310,13 @@ namespace seltalor.Warehouse
 
                         Var.NeedRefreshGoodsTransferQuery = true;
 
-                        if (mintOPType == Var.OP_ADD)
+                        if (mintOPType == Mode.OPType.ADD)
                         {
                             // After adding, the screen is cleared for the next transfer;
                             // mintOPType stays at add.
                             ClearData();
                         }
-                        else if (mintOPType == Var.OP_EDIT)
+                        else if (mintOPType == Mode.OPType.MODIFY)
                         {
                             mcolGoodsRemove.Clear();
                             // Reloading on edit refreshes the row ids, so lines inserted in this

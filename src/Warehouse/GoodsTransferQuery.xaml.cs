@@ -299,8 +299,8 @@ namespace seltalor.Warehouse
 
                 strID = ((Image)sender).Tag.ToString();
 
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)(BizType.Warehouse) + 50,
-                    (int)(ModuleCls.OperationType.OpenGoodsTransferView), strID);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_GOODSTRANS,
+                    Mode.OPType.ADD_FROM, strID);
 
             }
 
@@ -321,8 +321,8 @@ namespace seltalor.Warehouse
 
                 strID = ((Image)sender).Tag.ToString();
 
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)(BizType.Warehouse) + 50,
-                    (int)(ModuleCls.OperationType.OpenGoodsTransferEdit), strID);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_GOODSTRANS,
+                    Mode.OPType.MODIFY, strID);
             }
             catch (Exception ex)
             {
@@ -472,8 +472,8 @@ namespace seltalor.Warehouse
         {
             try
             {
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)(BizType.Warehouse) + 50, 
-                    (int)(ModuleCls.OperationType.GoodsTransfer));
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_GOODSTRANS, 
+                    Mode.OPType.ADD);
             }
             catch (Exception ex)
             {
@@ -546,13 +546,13 @@ namespace seltalor.Warehouse
                 // falling back to view is the expected result.
                 if (HasRightModifyVoucher(mstrRowID,false) )
                 {
-                    mWindow.OpenTab(sender, e, (int)(BizType.Warehouse) + 50,
-                        (int)(ModuleCls.OperationType.OpenGoodsTransferEdit), mstrRowID);
+                    mWindow.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_GOODSTRANS,
+                        Mode.OPType.MODIFY, mstrRowID);
                 }
                 else
                 {
-                    mWindow.OpenTab(sender, e, (int)(BizType.Warehouse) + 50,
-                        (int)(ModuleCls.OperationType.OpenGoodsTransferView), mstrRowID);
+                    mWindow.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_GOODSTRANS,
+                        Mode.OPType.ADD_FROM, mstrRowID);
                 }
                
             }

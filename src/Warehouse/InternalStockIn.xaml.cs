@@ -342,7 +342,7 @@ namespace seltalor.Warehouse
 
                     // In view mode every row is read-only. The remove icon, warehouse combo, qty
                     // box and unit switch all bind to IsEnabled.
-                    if (gintOPType == Var.OPTYPE_VIEW)
+                    if (gintOPType == Mode.OPType.ADD_FROM)
                     {
                         model.IsEnabled = false;
                     }
@@ -996,7 +996,7 @@ namespace seltalor.Warehouse
                     {
                         // Only in update mode are removed rows remembered. SaveStockDetail deletes
                         // them by DetailID from stock_io.
-                        if (gintOPType == Var.OPTYPE_UPDATE)
+                        if (gintOPType == Mode.OPType.MODIFY)
                         {
                             mcolGoodsRemove.Add(mcolGoodsChose[i]);
                         }
@@ -1043,11 +1043,11 @@ namespace seltalor.Warehouse
             {
                 switch (intOPType)
                 {
-                    case Var.OPTYPE_ADD:
+                    case Mode.OPType.ADD:
                         this.spVoucherNo.Visibility = Visibility.Collapsed;
                         break;
-                    case Var.OPTYPE_UPDATE:
-                    case Var.OPTYPE_VIEW:
+                    case Mode.OPType.MODIFY:
+                    case Mode.OPType.ADD_FROM:
                         this.spVoucherNo.Visibility = Visibility.Visible;
                         break;
                 }
@@ -1076,7 +1076,7 @@ namespace seltalor.Warehouse
                 SysFunction.SetSaveButtonContent(this.btnSave, intOPType);
 
 
-                if (gintOPType == Var.OPTYPE_UPDATE || gintOPType == Var.OPTYPE_VIEW)
+                if (gintOPType == Mode.OPType.MODIFY || gintOPType == Mode.OPType.ADD_FROM)
                 {
                     MysqlClass.CloseCnn();
                     gstrID = strID;
@@ -1088,7 +1088,7 @@ namespace seltalor.Warehouse
 
                     LoadDetail(gstrID, false);
 
-                    if (gintOPType == Var.OPTYPE_UPDATE)
+                    if (gintOPType == Mode.OPType.MODIFY)
                     {
                         // Baseline for NeedSave. Only update mode needs it, because add mode
                         // always saves before printing.
@@ -1129,7 +1129,7 @@ namespace seltalor.Warehouse
 
                 // In add mode a new header row is inserted. In any other mode the existing row
                 // gstrID is updated, and the voucher number is never changed.
-                if (gintOPType == Var.OPTYPE_ADD)
+                if (gintOPType == Mode.OPType.ADD)
                 {
                     strSQL = "insert internal_stockin(owner_id,voucher_no,voucher_date,description,total_qty,handled_by,created_by)value(" +
                             "@owner_id,@voucher_no,@voucher_date,@description,@total_qty,@handled_by,@created_by)";
@@ -1234,7 +1234,7 @@ namespace seltalor.Warehouse
                 // on the same value.
                 intVoucherTypeID = 14;
 
-                if (gintOPType == Var.OPTYPE_ADD)
+                if (gintOPType == Mode.OPType.ADD)
                 {
                     strSQL = "select row_id from internal_stockin where owner_id= " + Var.gstrOwnerID + " and voucher_no=" + PblFunction.SngQuote(strVoucherNo);
                     strVoucherID = MysqlClass.GetOneFieldValue(strSQL);
@@ -1246,7 +1246,7 @@ namespace seltalor.Warehouse
                         return intReturned;
                     }
                 }
-                else if (gintOPType == Var.OPTYPE_UPDATE)
+                else if (gintOPType == Mode.OPType.MODIFY)
                 {
                     strVoucherID = gstrID;
                     // Deleted lines are removed before inserts and updates. Any failure returns
@@ -1268,11 +1268,11 @@ namespace seltalor.Warehouse
 
                     // In add mode every line is inserted. In update mode only lines added since
                     // loading are inserted, and the rest are updated in place by DetailID.
-                    if (gintOPType == Var.OPTYPE_ADD)
+                    if (gintOPType == Mode.OPType.ADD)
                     {
                         mblnNeedIncInventory = true;
                     }
-                    else if (gintOPType == Var.OPTYPE_UPDATE)
+                    else if (gintOPType == Mode.OPType.MODIFY)
                     {
                         if (mcolGoodsChose[i].IsNewAdded)
                         {
@@ -1646,7 +1646,7 @@ namespace seltalor.Warehouse
 
                 switch (gintOPType)
                 {
-                    case Var.OPTYPE_ADD:
+                    case Mode.OPType.ADD:
                         // Printing a new voucher saves it first, without the success message, and
                         // keeps the wait cursor. The ID of the voucher just saved is then needed
                         // to print it.
@@ -1671,7 +1671,7 @@ namespace seltalor.Warehouse
                         }
 
                         break;
-                    case Var.OPTYPE_UPDATE:
+                    case Mode.OPType.MODIFY:
                         if (Var.gUser.InternalStockInEdit == 1 || Var.gUser.IsAdmin == 1)
                         {
                             // In update mode the user is asked to save only when the hash differs.
@@ -1864,7 +1864,7 @@ namespace seltalor.Warehouse
                 blnBeganTrans = true;
 
 
-                if (gintOPType == Var.OPTYPE_ADD)
+                if (gintOPType == Mode.OPType.ADD)
                 {
                     strVoucherNo = SysFunction.GetNewVoucherNo(14, true, false);
                 }
@@ -1875,7 +1875,7 @@ namespace seltalor.Warehouse
                     return false;
                 }
 
-                if (gintOPType == Var.OPTYPE_ADD)
+                if (gintOPType == Mode.OPType.ADD)
                 {
                    
                     MysqlClass.GetOneFieldValue("select row_id from internal_stockin where voucher_no=" + PblFunction.SngQuote(strVoucherNo) + " order by row_id desc");
@@ -1915,11 +1915,11 @@ namespace seltalor.Warehouse
                         // After an add the screen is cleared for the next voucher. After an update
                         // the lines are reloaded, so new rows get their DetailID and IsNewAdded is
                         // false. Without the reload, a second save would insert them again.
-                        if (gintOPType == Var.OPTYPE_ADD)
+                        if (gintOPType == Mode.OPType.ADD)
                         {
                             ClearData();
                         }
-                        else if (gintOPType == Var.OPTYPE_UPDATE)
+                        else if (gintOPType == Mode.OPType.MODIFY)
                         {
                             mcolGoodsRemove.Clear();
                             LoadDetail(gstrID);

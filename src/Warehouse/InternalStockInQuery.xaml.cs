@@ -250,7 +250,7 @@ namespace seltalor.Warehouse
             {
                 string strID = ((Image)(sender)).Tag.ToString();
                 MainWindow mwd = (MainWindow)Window.GetWindow(this);
-                mwd.OpenTab(sender, e, (int)TabList.InternalStockIn, (int)FormCallType.ViewExisting, strID);
+                mwd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, (int)Mode.OPType.ADD_FROM, strID);
             }
             catch (Exception Err)
             {
@@ -264,7 +264,7 @@ namespace seltalor.Warehouse
             {
                 string strID = ((Image)(sender)).Tag.ToString();
                 MainWindow mwd = (MainWindow)Window.GetWindow(this);
-                mwd.OpenTab(sender, e, (int)TabList.InternalStockIn, (int)FormCallType.EditExisting, strID);
+                mwd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, (int)Mode.OPType.MODIFY, strID);
             }
             catch (Exception Err)
             {
@@ -393,7 +393,7 @@ namespace seltalor.Warehouse
             try
             {
                 MainWindow mwd = (MainWindow)Window.GetWindow(this);
-                mwd.OpenTab(sender, e, (int)TabList.InternalStockIn, (int)FormCallType.AppendNew);
+                mwd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, (int)Mode.OPType.ADD);
             }
             catch (Exception Err)
             {
@@ -455,11 +455,11 @@ namespace seltalor.Warehouse
                 // double-click; the voucher simply opens read-only instead.
                 if (HasRightModifyVoucher(mstrRowID,false))
                 {
-                    mwd.OpenTab(sender, e, (int)TabList.InternalStockIn, (int)FormCallType.EditExisting, mstrRowID);
+                    mwd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, (int)Mode.OPType.MODIFY, mstrRowID);
                 }
                 else
                 {
-                    mwd.OpenTab(sender, e, (int)TabList.InternalStockIn, (int)FormCallType.ViewExisting, mstrRowID);
+                    mwd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, (int)Mode.OPType.ADD_FROM, mstrRowID);
                 }
 
             }

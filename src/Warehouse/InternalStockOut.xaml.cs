@@ -117,7 +117,7 @@ namespace seltalor.Warehouse
 
         private bool CanAddEdit(int intOPType)
         {
-            if ((Var.gUser.InternalStockOutAdd == 1 || Var.gUser.InternalStockOutEdit == 1 || Var.gUser.IsAdmin == 1) && intOPType != (int)FormOPType.Show)
+            if ((Var.gUser.InternalStockOutAdd == 1 || Var.gUser.InternalStockOutEdit == 1 || Var.gUser.IsAdmin == 1) && intOPType != (int)Mode.OPType.ADD_FROM)
             {
                 return true;
             }
@@ -327,7 +327,7 @@ namespace seltalor.Warehouse
                     goodsChoseClass.IsEnabled = true;
                     // In Show mode every loaded row is disabled, which also hides the switch-unit
                     // icon below.
-                    if (gintOPType == (int)FormOPType.Show)
+                    if (gintOPType == (int)Mode.OPType.ADD_FROM)
                     {
                         goodsChoseClass.IsEnabled = false;
                     }
@@ -784,7 +784,7 @@ namespace seltalor.Warehouse
             {
                 SelectGoodsWindow w = new SelectGoodsWindow();
                 w.Owner = Window.GetWindow(this) as MainWindow;
-                w.ReceiveData(this, (int)FormCallType.InternalStockOut, strKeywords);
+                w.ReceiveData(this, 9, strKeywords);
                 w.ShowDialog();
 
                 if (mblnNeedToRefreshTotalQTY)
@@ -979,7 +979,7 @@ namespace seltalor.Warehouse
                     {
                         // Only in Edit mode do removed rows need a database delete. In Add mode
                         // they were never saved.
-                        if (gintOPType == (int)FormOPType.Edit)
+                        if (gintOPType == (int)Mode.OPType.MODIFY)
                         {
                             mcolGoodsRemove.Add(mcolGoodsChose[i]);
                         }
@@ -1027,11 +1027,11 @@ namespace seltalor.Warehouse
             {
                 switch (intOPType)
                 {
-                    case (int)FormOPType.Add:
+                    case (int)Mode.OPType.ADD:
                         spVoucherNo.Visibility = System.Windows.Visibility.Collapsed;
                         break;
-                    case (int)FormOPType.Edit:
-                    case (int)FormOPType.Show:
+                    case (int)Mode.OPType.MODIFY:
+                    case (int)Mode.OPType.ADD_FROM:
                         spVoucherNo.Visibility = System.Windows.Visibility.Visible;
                         break;
                 }
@@ -1057,10 +1057,10 @@ namespace seltalor.Warehouse
 
                 switch (intOPType)
                 {
-                    case (int)FormOPType.Add:
+                    case (int)Mode.OPType.ADD:
                         break;
-                    case (int)FormOPType.Edit:
-                    case (int)FormOPType.Show:
+                    case (int)Mode.OPType.MODIFY:
+                    case (int)Mode.OPType.ADD_FROM:
                         MysqlClass.CloseCnn();
                         gstrID = strID;
 
@@ -1068,7 +1068,7 @@ namespace seltalor.Warehouse
                         // still closes it when it finishes.
                         LoadBaseInfo(gstrID, blnNeedCloseCnn: false);
                         LoadDetail(gstrID, false);
-                        if (intOPType == (int)FormOPType.Edit)
+                        if (intOPType == (int)Mode.OPType.MODIFY)
                         {
                             // The Edit baseline is taken after loading, so NeedSave reports a
                             // change only when the user has edited something.
@@ -1108,7 +1108,7 @@ namespace seltalor.Warehouse
                 command = new MySql.Data.MySqlClient.MySqlCommand();
                 command.Connection = MysqlClass.Connection;
 
-                if (gintOPType == (int)FormOPType.Add)
+                if (gintOPType == (int)Mode.OPType.ADD)
                 {
                     strCmdText = "insert internal_stockout(owner_id,voucher_no,voucher_date,description,total_qty,handled_by,created_by)" +
                         "value(@owner_id,@voucher_no,@voucher_date,@description,@total_qty,@handled_by,@created_by)";
@@ -1207,7 +1207,7 @@ namespace seltalor.Warehouse
             {
                 intVoucherType = (int)VoucherType.INTENALSTOCKOUT;
 
-                if (gintOPType == (int)FormOPType.Add)
+                if (gintOPType == (int)Mode.OPType.ADD)
                 {
                     strCmdText = "select row_id from internal_stockout where " +
                         " owner_id= " + Var.gstrOwnerID + " and voucher_no=" +
@@ -1222,7 +1222,7 @@ namespace seltalor.Warehouse
                         return intResult;
                     }
                 }
-                else if (gintOPType == (int)FormOPType.Edit)
+                else if (gintOPType == (int)Mode.OPType.MODIFY)
                 {
                     strVoucherID = gstrID;
 
@@ -1250,11 +1250,11 @@ namespace seltalor.Warehouse
                     blnIsNewAdd = false;
                     // In Add mode every row is inserted; in Edit mode only rows added since
                     // loading are inserted, and loaded rows are updated by their DetailID.
-                    if (gintOPType == (int)FormOPType.Add)
+                    if (gintOPType == (int)Mode.OPType.ADD)
                     {
                         blnIsNewAdd = true;
                     }
-                    else if (gintOPType == (int)FormOPType.Edit)
+                    else if (gintOPType == (int)Mode.OPType.MODIFY)
                     {
                         if (mcolGoodsChose[i].IsNewAdded)
                         {
@@ -1569,7 +1569,7 @@ namespace seltalor.Warehouse
                 btnPreview.IsEnabled = true;
                 switch (gintOPType)
                 {
-                    case (int)FormOPType.Add:
+                    case (int)Mode.OPType.ADD:
                         if (Var.gUser.InternalStockOutAdd == 1 || Var.gUser.IsAdmin == 1)
                         {
                             // The cursor is left as Wait so it stays through printing; the finally
@@ -1592,7 +1592,7 @@ namespace seltalor.Warehouse
                             return;
                         }
                         break;
-                    case (int)FormOPType.Edit:
+                    case (int)Mode.OPType.MODIFY:
                         if (Var.gUser.InternalStockOutEdit == 1 || Var.gUser.IsAdmin == 1)
                         {
                             if (NeedSave())
@@ -1787,7 +1787,7 @@ namespace seltalor.Warehouse
                 transaction = MysqlClass.Connection.BeginTransaction();
                 blnTransactionBegun = true;
 
-                if (gintOPType == (int)FormOPType.Add)
+                if (gintOPType == (int)Mode.OPType.ADD)
                 {
                     strVoucherNo = SysFunction.GetNewVoucherNo((int)VoucherType.INTENALSTOCKOUT, true, false);
                 }
@@ -1797,7 +1797,7 @@ namespace seltalor.Warehouse
                     return false;
                 }
 
-                if (gintOPType == (int)FormOPType.Add)
+                if (gintOPType == (int)Mode.OPType.ADD)
                 {
                     strVoucherID = MysqlClass.GetOneFieldValue("select row_id from internal_stockout where voucher_no=" +
                         PblFunction.SngQuote(strVoucherNo) + " order by row_id desc");
@@ -1842,11 +1842,11 @@ namespace seltalor.Warehouse
                         // After an Add the screen is emptied for the next voucher; after an Edit
                         // the removed-row list is cleared and rows are reloaded so newly inserted
                         // lines get their DetailID and IsNewAdded becomes false.
-                        if (gintOPType == (int)FormOPType.Add)
+                        if (gintOPType == (int)Mode.OPType.ADD)
                         {
                             ClearData();
                         }
-                        else if (gintOPType == (int)FormOPType.Edit)
+                        else if (gintOPType == (int)Mode.OPType.MODIFY)
                         {
                             mcolGoodsRemove.Clear();
                             LoadDetail(gstrID, true);

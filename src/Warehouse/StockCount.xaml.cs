@@ -720,7 +720,7 @@ namespace seltalor.Warehouse
         {
             try
             {
-                if (mintOPType == (int)OPType.View)
+                if (mintOPType == (int)Mode.OPType.ADD_FROM)
                 {
                     return;
                 }
@@ -810,7 +810,7 @@ namespace seltalor.Warehouse
             string strDetailID = null;
             try
             {
-                if (mintOPType == (int)OPType.View)
+                if (mintOPType == (int)Mode.OPType.ADD_FROM)
                 {
                     return;
                 }
@@ -876,7 +876,7 @@ namespace seltalor.Warehouse
             string strDatetime = null;
             try
             {
-                if (mintOPType == (int)OPType.View)
+                if (mintOPType == (int)Mode.OPType.ADD_FROM)
                 {
                     return;
                 }
@@ -1007,7 +1007,7 @@ namespace seltalor.Warehouse
                 {
                     if (mcolGoodsChose[i].SN.Equals(strSN))
                     {
-                        if (mintOPType == (int)OPType.Edit)
+                        if (mintOPType == (int)Mode.OPType.MODIFY)
                         {
                             if (mcolGoodsChose[i].DetailID != null && mcolGoodsChose[i].DetailID.Length > 0)
                             {
@@ -1060,11 +1060,11 @@ namespace seltalor.Warehouse
             {
                 switch (intOPType)
                 {
-                    case (int)OPType.Add:       //新增
+                    case (int)Mode.OPType.ADD:       //新增
                         spSaleVoucherNo.Visibility = Visibility.Collapsed;      //单据编号,新增时不可见
                         break;
-                    case (int)OPType.Edit:      //Edit
-                    case (int)OPType.View:      //View
+                    case (int)Mode.OPType.MODIFY:      //Edit
+                    case (int)Mode.OPType.ADD_FROM:      //View
                         spSaleVoucherNo.Visibility = Visibility.Visible;      //单据编号,编辑或查看时可见
                         break;
                 }
@@ -1090,10 +1090,10 @@ namespace seltalor.Warehouse
                 SysFunction.SetSaveButtonContent(btnSave, intOPType);       //根据操作类型设置保存按钮的内容
                 switch (intOPType)
                 {
-                    case (int)OPType.Add:       //新增
+                    case (int)Mode.OPType.ADD:       //新增
                         break;
-                    case (int)OPType.Edit:      //Edit
-                    case (int)OPType.View:      //View
+                    case (int)Mode.OPType.MODIFY:      //Edit
+                    case (int)Mode.OPType.ADD_FROM:      //View
                         MysqlClass.CloseCnn();//此处加上这句话，已解决，关闭数据库时大概率出现的错误
                         mstrID = strID;
                         LoadBaseInfo(mstrID, false);
@@ -1141,7 +1141,7 @@ namespace seltalor.Warehouse
             {
                 myCom = new MySqlCommand();
                 myCom.Connection = MysqlClass.Connection;
-                if (mintOPType == (int)OPType.Add)      //Add
+                if (mintOPType == (int)Mode.OPType.ADD)      //Add
                 {
                     strSQL = "insert stock_count(owner_id" +
                                                         ",warehouse_id" +
@@ -1260,7 +1260,7 @@ namespace seltalor.Warehouse
             try
             {
                 intVoucherTypeID = 31;     //盘点单
-                if (mintOPType == (int)OPType.Edit)
+                if (mintOPType == (int)Mode.OPType.MODIFY)
                 { 
                     for (i = 0; i < mcolGoodsRemove.Count; i++)
                     {
@@ -1275,11 +1275,11 @@ namespace seltalor.Warehouse
                 }
                 for (i = 0; i < mcolGoodsChose.Count; i++)
                 {
-                    if (mintOPType == (int)OPType.Add)
+                    if (mintOPType == (int)Mode.OPType.ADD)
                     {
                         blnAdd = true;
                     }
-                    else if (mintOPType == (int)OPType.Edit)
+                    else if (mintOPType == (int)Mode.OPType.MODIFY)
                     {
                         if (mcolGoodsChose[i].IsNewAdded)
                         {
@@ -1560,7 +1560,7 @@ namespace seltalor.Warehouse
                 btnExport.IsEnabled = false;
                 switch (mintOPType)
                 {
-                    case (int)OPType.Add:       //新增，新增打印预览前需要保存
+                    case (int)Mode.OPType.ADD:       //新增，新增打印预览前需要保存
 
                         if (Var.gUser.StockCountAdd != 1       //添加权限
                             && Var.gUser.IsAdmin != 1)                      //系统管理员账号)
@@ -1575,7 +1575,7 @@ namespace seltalor.Warehouse
                             return;
                         }
                         break;
-                    case (int)OPType.Edit:      //Edit，编辑打印预览前需要判断单据是否需要保存，如果单据没做变动，则没必要保存
+                    case (int)Mode.OPType.MODIFY:      //Edit，编辑打印预览前需要判断单据是否需要保存，如果单据没做变动，则没必要保存
                         if (Var.gUser.StockCountEdit == 1       //修改权限
                             || Var.gUser.IsAdmin == 1)                      //系统管理员账号
                         {
@@ -1758,7 +1758,7 @@ namespace seltalor.Warehouse
                 {
                     return;
                 }
-                if (mintOPType == (int)OPType.Edit)
+                if (mintOPType == (int)Mode.OPType.MODIFY)
                 {
                     for (int i = 0; i < mcolGoodsChose.Count; i++)
                     {
@@ -1835,7 +1835,7 @@ namespace seltalor.Warehouse
                 transaction = MysqlClass.Connection.BeginTransaction();
                 blnTransactionCreated = true;
 
-                if (mintOPType == (int)OPType.Add)      //编辑界面不能更改单据编号
+                if (mintOPType == (int)Mode.OPType.ADD)      //编辑界面不能更改单据编号
                 {
                     strVoucherNo = SysFunction.GetNewVoucherNo(31, true, false);
                 }
@@ -1843,7 +1843,7 @@ namespace seltalor.Warehouse
                 {
                     return false;
                 }
-                if (mintOPType == (int)OPType.Add)
+                if (mintOPType == (int)Mode.OPType.ADD)
                 {
                     strIDAfterAdded = MysqlClass.GetOneFieldValue("select row_id from stock_count where voucher_no=" + PblFunction.SngQuote(strVoucherNo) + " and created_by=" + Var.gUser.UserID.ToString() + " order by row_id desc");
                 }
@@ -1879,10 +1879,10 @@ namespace seltalor.Warehouse
                         Var.NeedRefreshGoods_Goods = true;
                         switch (mintOPType)
                         {
-                            case (int)OPType.Add:       //Add
+                            case (int)Mode.OPType.ADD:       //Add
                                 ClearData();
                                 break;
-                            case (int)OPType.Edit:      //Edit
+                            case (int)Mode.OPType.MODIFY:      //Edit
                                 mcolGoodsRemove.Clear();
                                 LoadDetail(mstrID, false);
                                 mstrOldFlagForNeedSave = mstrNewFlagForNeedSave;

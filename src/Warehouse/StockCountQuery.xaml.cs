@@ -260,7 +260,7 @@ namespace seltalor.Warehouse
                 string strVoucherID = ((Image)sender).Tag.ToString();
                 MainWindow childWindow = (MainWindow)Window.GetWindow(this);
                 childWindow.OpenTab(sender, e,
-                    TabTable.StockCount, Var.PageFormMode.STATUS_READONLY, strVoucherID);
+                    Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKCOUNT, Mode.OPType.ADD_FROM, strVoucherID);
             }
             catch (System.Exception exp)
             {
@@ -275,7 +275,7 @@ namespace seltalor.Warehouse
                 string strVoucherID = ((Image)sender).Tag.ToString();
                 MainWindow childWindow = (MainWindow)Window.GetWindow(this);
                 childWindow.OpenTab(sender, e,
-                    TabTable.StockCount, Var.PageFormMode.STATUS_EDIT, strVoucherID);
+                    Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKCOUNT, Mode.OPType.MODIFY, strVoucherID);
             }
             catch (System.Exception exp)
             {
@@ -415,7 +415,7 @@ namespace seltalor.Warehouse
             {
                 MainWindow childWindow = (MainWindow)Window.GetWindow(this);
                 childWindow.OpenTab(sender, e,
-                    TabTable.StockCount, Var.PageFormMode.STATUS_NEW);
+                    Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKCOUNT, Mode.OPType.ADD);
             }
             catch (System.Exception exp)
             {
@@ -482,11 +482,11 @@ namespace seltalor.Warehouse
                 // double-click never shows the refusal message.
                 if (HasRightModifyVoucher(mstrRowID, false))
                 {
-                    childWindow.OpenTab(sender, e, TabTable.StockCount, Var.PageFormMode.STATUS_EDIT, mstrRowID);
+                    childWindow.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKCOUNT, Mode.OPType.MODIFY, mstrRowID);
                 }
                 else
                 {
-                    childWindow.OpenTab(sender, e, TabTable.StockCount, Var.PageFormMode.STATUS_READONLY, mstrRowID);
+                    childWindow.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKCOUNT, Mode.OPType.ADD_FROM, mstrRowID);
                 }
             }
             catch (System.Exception exp)

@@ -56,8 +56,6 @@ namespace seltalor.MyClass
         public static bool NeedRefreshOtherExpenseQuery = false;
         public static bool NeedRefreshSA = false;
 
-        public const int VOUCHER_TYPE_TRANSFER = 30;
-
         public static int gintCurLanguageID = 0;
         public static string CategoryID = null;
         public static string CategoryName = null;

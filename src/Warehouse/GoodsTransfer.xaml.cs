@@ -302,7 +302,7 @@ namespace seltalor.Warehouse
                     + " left join brand on brand.brand_id=goods.brand_id"
                     + " inner join stock_io on stock_io.goods_id=goods.goods_id"
                     + " where stock_io.voucher_id=" + strID
-                    + " and stock_io.voucher_type_id=" + Var.VOUCHER_TYPE_TRANSFER.ToString()
+                    + " and stock_io.voucher_type_id=" + 30.ToString()
                     + " and stock_io.qty<0"
                     + " and goods.owner_id = " + Var.gstrOwnerID
                     + " order by stock_io.row_id asc "
@@ -462,7 +462,7 @@ namespace seltalor.Warehouse
                     + " from "
                     + " stock_io"
                     + " where voucher_id=" + strID
-                    + " and voucher_type_id=" + Var.VOUCHER_TYPE_TRANSFER.ToString()
+                    + " and voucher_type_id=" + 30.ToString()
                     + " and owner_id = " + Var.gstrOwnerID
                     + " order by row_id asc"
                     , MysqlClass.Connection).ExecuteReader();
@@ -1386,7 +1386,7 @@ namespace seltalor.Warehouse
 
             try
             {
-                intVoucherType = Var.VOUCHER_TYPE_TRANSFER;
+                intVoucherType = 30;
 
                 //删除
                 if (mintOPType == Mode.OPType.MODIFY)
@@ -2036,7 +2036,7 @@ namespace seltalor.Warehouse
         {
             seltalor.Settings.PrinterSetupWindow w = new seltalor.Settings.PrinterSetupWindow();
             w.Owner = (MainWindow)Window.GetWindow(this);
-            w.ReceiverData(Var.VOUCHER_TYPE_TRANSFER);
+            w.ReceiverData(30);
             w.ShowDialog();
         }
 
@@ -2081,7 +2081,7 @@ namespace seltalor.Warehouse
                             // stock 5: 2 is checked against 5 and passes.
                             string strQTYBontEdit = MysqlClass.GetOneFieldValue("select qty_small_unit from stock_io "
                                 + " where voucher_id=" + mstrID
-                                + " and voucher_type_id=" + Var.VOUCHER_TYPE_TRANSFER.ToString()
+                                + " and voucher_type_id=" + 30.ToString()
                                 + " and goods_id=" + strGoodsID
                                 + " and qty_small_unit>0");
                             decimal decQTYBontEdit = 0;
@@ -2240,7 +2240,7 @@ namespace seltalor.Warehouse
                 {
                     // A voucher number is only generated for a new transfer; on edit the update
                     // leaves voucher_no unchanged.
-                    strVoucherNo = SysFunction.GetNewVoucherNo(Var.VOUCHER_TYPE_TRANSFER, true);//获取新单号
+                    strVoucherNo = SysFunction.GetNewVoucherNo(30, true);//获取新单号
                 }
                 //保存调拨基本信息
                 if (SaveGoodsTransfer(transaction,

@@ -236,7 +236,7 @@ namespace seltalor.Warehouse
                           " left join brand on brand.brand_id=goods.brand_id " +
                           " inner join stock_io on stock_io.goods_id=goods.goods_id " +
                           " where stock_io.voucher_id=@voucher_id" +
-                          " and  voucher_type_id=" + ((int)VoucherType.INTENALSTOCKOUT).ToString() +
+                          " and  voucher_type_id=" + (15).ToString() +
                           " and goods.owner_id = @owner_id order by stock_io.row_id",
                            MysqlClass.Connection);
                 command.Parameters.AddWithValue("@voucher_id", strID);
@@ -1205,7 +1205,7 @@ namespace seltalor.Warehouse
             bool blnIsNewAdd = false;
             try
             {
-                intVoucherType = (int)VoucherType.INTENALSTOCKOUT;
+                intVoucherType = 15;
 
                 if (gintOPType == (int)Mode.OPType.ADD)
                 {
@@ -1723,7 +1723,7 @@ namespace seltalor.Warehouse
         {
             PrinterSetupWindow w = new PrinterSetupWindow();
             w.Owner = Window.GetWindow(this) as MainWindow;
-            w.ReceiverData((int)VoucherType.INTENALSTOCKOUT);
+            w.ReceiverData(15);
             w.ShowDialog();
         }
 
@@ -1789,7 +1789,7 @@ namespace seltalor.Warehouse
 
                 if (gintOPType == (int)Mode.OPType.ADD)
                 {
-                    strVoucherNo = SysFunction.GetNewVoucherNo((int)VoucherType.INTENALSTOCKOUT, true, false);
+                    strVoucherNo = SysFunction.GetNewVoucherNo(15, true, false);
                 }
 
                 if (SaveVoucher(transaction, strHandledBy, strVoucherDate, strDesc, strVoucherNo) < 0)

@@ -161,7 +161,7 @@ namespace seltalor.Warehouse
                         " left join warehouse as warehouse_from on warehouse_from.warehouse_id=goods_transfer.warehouse_id_from " +
                         " left join warehouse as warehouse_to on warehouse_to.warehouse_id=goods_transfer.warehouse_id_to " +
                         
-                         "  where goods_transfer.owner_id=" + Var.gstrOwnerID + " and stock_io.voucher_type_id=" + ((int)(VoucherTypeId.GoodsTransfer)).ToString();
+                         "  where goods_transfer.owner_id=" + Var.gstrOwnerID + " and stock_io.voucher_type_id=" + 30.ToString();
                  
 
                 //搜寻关键词

@@ -145,7 +145,7 @@ namespace seltalor.Warehouse
                         " left join stock_io on stock_io.voucher_id=internal_stockin.row_id " +
                         " left join goods on goods.goods_id=stock_io.goods_id " +
                         " left join brand on brand.brand_id=goods.brand_id " +
-                        " where internal_stockin.owner_id=" + Var.gstrOwnerID + " and stock_io.voucher_type_id=" + ((int)VoucherType.Internal_StockIn).ToString();
+                        " where internal_stockin.owner_id=" + Var.gstrOwnerID + " and stock_io.voucher_type_id=" + 14.ToString();
 
                 string strKeywords = txtKeywords.Text.Trim();
                 if (strKeywords.Length > 0)

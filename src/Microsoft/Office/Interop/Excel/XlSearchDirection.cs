@@ -1,0 +1,17 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace Microsoft.Office.Interop.Excel
+{
+    /// <summary>
+    /// Direction in which Range.Find and FindNext move through the cells.
+    /// </summary>
+    [TypeIdentifier("00020813-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Excel.XlSearchDirection")]
+    public enum XlSearchDirection
+    {
+        xlNext = 1,
+        xlPrevious = 2
+    }
+
+}

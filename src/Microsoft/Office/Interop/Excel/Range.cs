@@ -32,7 +32,7 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         [IndexerName("_Default")]
         [DispId(0)]
-        object this[[Optional, In, MarshalAs(UnmanagedType.Struct)] object RowIndex, [Optional, In, MarshalAs(UnmanagedType.Struct)] object ColumnIndex] { [return: MarshalAs(UnmanagedType.Struct)]
+        dynamic this[[Optional, In, MarshalAs(UnmanagedType.Struct)] object RowIndex, [Optional, In, MarshalAs(UnmanagedType.Struct)] object ColumnIndex] { [return: MarshalAs(UnmanagedType.Struct)]
             [DispId(0)]
             get;
             [param: MarshalAs(UnmanagedType.Struct)]
@@ -44,6 +44,14 @@ namespace Microsoft.Office.Interop.Excel
         [return: MarshalAs(UnmanagedType.Struct)]
         [DispId(551)]
         object Copy([Optional, In, MarshalAs(UnmanagedType.Struct)] object Destination);
+
+        /// <summary>
+        /// Shift takes an XlDeleteShiftDirection value; if omitted, the application picks the
+        /// direction from the range's shape.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.Struct)]
+        [DispId(117)]
+        object Delete([Optional, In, MarshalAs(UnmanagedType.Struct)] object Shift);
 
         [DispId(246)]
         Range EntireColumn { [return: MarshalAs(UnmanagedType.Interface)]
@@ -67,7 +75,7 @@ namespace Microsoft.Office.Interop.Excel
         Range FindNext([Optional, In, MarshalAs(UnmanagedType.Struct)] object After);
 
         [DispId(268)]
-        object Hidden { [return: MarshalAs(UnmanagedType.Struct)]
+        dynamic Hidden { [return: MarshalAs(UnmanagedType.Struct)]
             [DispId(268)]
             get;
             [param: MarshalAs(UnmanagedType.Struct)]
@@ -117,7 +125,7 @@ namespace Microsoft.Office.Interop.Excel
         int Row { [DispId(257)]
             get; }
         [DispId(272)]
-        object RowHeight { [return: MarshalAs(UnmanagedType.Struct)]
+        dynamic RowHeight { [return: MarshalAs(UnmanagedType.Struct)]
             [DispId(272)]
             get;
             [param: MarshalAs(UnmanagedType.Struct)]

@@ -16,6 +16,17 @@ namespace Microsoft.Office.Interop.Excel
     [TypeIdentifier()]
     public interface Worksheet
     {
+        /// <summary>
+        /// The sheet's Range property, which takes arguments: Cell1 is an address such as "A1",
+        /// "A:A" or "A1:C3" (or a range), Cell2 the opposite corner if given. Callers write
+        /// sheet.Range[...] or sheet.get_Range(...), both of which ExcelMembers maps here.
+        /// </summary>
+        [IndexerName("_Range")]
+        [DispId(197)]
+        Range this[[In, MarshalAs(UnmanagedType.Struct)] object Cell1, [Optional, In, MarshalAs(UnmanagedType.Struct)] object Cell2] { [return: MarshalAs(UnmanagedType.Interface)]
+            [DispId(197)]
+            get; }
+
         [DispId(238)]
         Range Cells { [return: MarshalAs(UnmanagedType.Interface)]
             [DispId(238)]

@@ -4,7 +4,7 @@ using System.Windows;
 using Microsoft.Office.Interop.Excel;
 using MySql.Data.MySqlClient;
 using MessageBox = System.Windows.MessageBox;
-using Var = seltalor.MyClass.PblFunction.Var;
+using Var = seltalor.MyClass.Var;
 using System.Reflection;
 using System.Collections.ObjectModel;
 

@@ -1,4 +1,3 @@
-using LinqToExcel;
 using Microsoft.Office.Interop.Excel;
 using MySql.Data.MySqlClient;
 using System;
@@ -7,8 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
-using WpfObjectGroupingLib;
-using XLParser;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 

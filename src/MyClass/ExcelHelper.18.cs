@@ -1,5 +1,4 @@
 using seltalor.MyClass;
-using seltalor.MyClass.MysqlReport;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -1,7 +1,3 @@
-using seltalor.Models;
-using seltalor.View;
-using seltalor.View.Pages;
-using seltalor.ViewModels;
 using Microsoft.Win32;
 using MySql.Data.MySqlClient;
 using System;

@@ -1,4 +1,3 @@
-using seltalor.Windows;
 using MySql.Data.MySqlClient;
 using System;
 using System.Linq;

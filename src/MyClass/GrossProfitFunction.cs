@@ -1,4 +1,3 @@
-using seltalor.MyDialog.Account;
 using MySql.Data.MySqlClient;
 using System;
 using System.Collections.ObjectModel;

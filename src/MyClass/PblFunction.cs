@@ -17,7 +17,6 @@ using System.Drawing;
 using System.Drawing.Printing;
 using Drawing = System.Drawing;
 using System.Drawing.Imaging;
-using jalleTiaInventoryESC;
 
 namespace seltalor.MyClass
 {

@@ -215,7 +215,7 @@ namespace seltalor.MyClass
                 {
                     return false;
                 }
-                ObservableCollection<UpdateShipQtyClass> myData = new ObservableCollection<UpdateShipQtyClass>();
+                ObservableCollection<ShippedQtyClass> myData = new ObservableCollection<ShippedQtyClass>();
                 myData.Clear();
                  //更新销售订单中的每种商品以及数量的发货数量
                 myReader = new MySqlCommand(
@@ -236,7 +236,7 @@ namespace seltalor.MyClass
                     strGoodsID = myReader["goods_id"].ToString();
                     strReceivedQty = myReader["total_shipped"].ToString();
                     strUnitID = myReader["unit_id"].ToString();
-                    UpdateShipQtyClass objUpdateShip = new UpdateShipQtyClass();
+                    ShippedQtyClass objUpdateShip = new ShippedQtyClass();
                     objUpdateShip.GoodsID = strGoodsID;
                     objUpdateShip.UnitID = strUnitID;
                     objUpdateShip.ShippedQty = strReceivedQty;

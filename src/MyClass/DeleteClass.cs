@@ -226,8 +226,8 @@ namespace seltalor.MyClass
                + " inner join sb on sb.sbid = stock_io.voucher_id "
                 + " inner join goods on goods.goods_id = stock_io.goods_id "
                + " where sb.soid = " + strOrderID
-               + " and (stock_io.voucher_type_id = " + Var.enumVoucherType.ST_SHIPPED.GetHashCode().ToString()
-               + " or stock_io.voucher_type_id = " + Var.enumVoucherType.UNPR.GetHashCode().ToString() + ")"
+               + " and (stock_io.voucher_type_id = " + 3.ToString()
+               + " or stock_io.voucher_type_id = " + 4.ToString() + ")"
                + " group by stock_io.goods_id,stock_io.unit_id "
                + " order by stock_io.goods_id ", MysqlClass.Connection).ExecuteReader();
 
@@ -269,8 +269,8 @@ namespace seltalor.MyClass
                         + " FROM stock_io "
                         + " inner join sb on sb.sbid = stock_io.voucher_id "
                         + " where sb.soid = " + strOrderID
-                        + " and (stock_io.voucher_type_id = " + Var.enumVoucherType.ST_SHIPPED.GetHashCode().ToString()
-               + " or  stock_io.voucher_type_id = " + Var.enumVoucherType.UNPR.GetHashCode().ToString() + ")");
+                        + " and (stock_io.voucher_type_id = " + 3.ToString()
+               + " or  stock_io.voucher_type_id = " + 4.ToString() + ")");
                 if (strBillQty == null || strBillQty.Length <= 0)
                 {
                     strBillQty = "0";
@@ -287,7 +287,7 @@ namespace seltalor.MyClass
                 //判断是否根据数量自动改变了发货状态
                 if (Decimal.Parse(strBillQty) <= 0)
                 {
-                    strStatusID = "" + Var.enumStatus.WAIT_FOR_SHIP.GetHashCode().ToString() + "";
+                    strStatusID = "" + 0.ToString() + "";
                 }
                 else
                 {
@@ -316,11 +316,11 @@ namespace seltalor.MyClass
                    
                     if (intTotalRecRow >= intTotalRow)
                     {
-                        strStatusID = "" + Var.enumStatus.OUT_STOCK.GetHashCode().ToString() + ""; //已发货
+                        strStatusID = "" + 3.ToString() + ""; //已发货
                     }
                     else
                     {
-                        strStatusID = "" + Var.enumStatus.INCOMPLETE.GetHashCode().ToString() + ""; //不完全
+                        strStatusID = "" + 1.ToString() + ""; //不完全
 
                     }
 
@@ -376,13 +376,13 @@ namespace seltalor.MyClass
                 }
 
                 //删除出入库
-                if (MysqlClass.ExecuteSQL("delete from stock_io where voucher_id=" + strBillID + " and (voucher_type_id=" + Var.enumVoucherType.ST_SHIPPED.GetHashCode().ToString() + " or voucher_type_id=" + Var.enumVoucherType.UNPR.GetHashCode().ToString() + ") and owner_id=" + Var.gstrOwnerID) < 0)
+                if (MysqlClass.ExecuteSQL("delete from stock_io where voucher_id=" + strBillID + " and (voucher_type_id=" + 3.ToString() + " or voucher_type_id=" + 4.ToString() + ") and owner_id=" + Var.gstrOwnerID) < 0)
                 {
                     return false;
                 }
 
                 //删除财务流水
-                if (MysqlClass.ExecuteSQL("delete from money_io  where voucher_id=" + strBillID + " and (voucher_type_id=" + Var.enumVoucherType.ST_SHIPPED.GetHashCode().ToString() + " or voucher_type_id=" + Var.enumVoucherType.UNPR.GetHashCode().ToString() + ") and owner_id=" + Var.gstrOwnerID) < 0)
+                if (MysqlClass.ExecuteSQL("delete from money_io  where voucher_id=" + strBillID + " and (voucher_type_id=" + 3.ToString() + " or voucher_type_id=" + 4.ToString() + ") and owner_id=" + Var.gstrOwnerID) < 0)
                 {
                     return false;
                 }
@@ -432,7 +432,7 @@ namespace seltalor.MyClass
 
                 //删除多余的费用
                
-                if (MysqlClass.ExecuteSQL("delete from money_io where voucher_id=" + strOrderID + " and voucher_type_id=" + Var.enumVoucherType.SO.GetHashCode().ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
+                if (MysqlClass.ExecuteSQL("delete from money_io where voucher_id=" + strOrderID + " and voucher_type_id=" + 23.ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
                 {
                     return false;
                 }
@@ -611,13 +611,13 @@ namespace seltalor.MyClass
                 }
 
                 //删除出入库
-                if (MysqlClass.ExecuteSQL("delete from stock_io where voucher_id=" + strPIID + " and (voucher_type_id=" + Var.enumVoucherType.RT_RECEIVED.GetHashCode().ToString() + " or  voucher_type_id=" + Var.enumVoucherType.INPR.GetHashCode().ToString() + ") and owner_id=" + Var.gstrOwnerID) < 0)
+                if (MysqlClass.ExecuteSQL("delete from stock_io where voucher_id=" + strPIID + " and (voucher_type_id=" + 12.ToString() + " or  voucher_type_id=" + 13.ToString() + ") and owner_id=" + Var.gstrOwnerID) < 0)
                 {
                     return false;
                 }
 
                  //删除财务流水
-                if (MysqlClass.ExecuteSQL("delete from money_io where voucher_id=" + strPIID + " and (voucher_type_id=" + Var.enumVoucherType.RT_RECEIVED.GetHashCode().ToString() + " or  voucher_type_id=" + Var.enumVoucherType.INPR.GetHashCode().ToString() + ") and owner_id=" + Var.gstrOwnerID) < 0)
+                if (MysqlClass.ExecuteSQL("delete from money_io where voucher_id=" + strPIID + " and (voucher_type_id=" + 12.ToString() + " or  voucher_type_id=" + 13.ToString() + ") and owner_id=" + Var.gstrOwnerID) < 0)
                 {
                     return false;
                 }
@@ -669,7 +669,7 @@ namespace seltalor.MyClass
                 }
                 //删除出入库调库
 
-                if (MysqlClass.ExecuteSQL("delete from stock_io where voucher_id=" + strID + " and voucher_type_id=" + Var.enumVoucherType.GOODS_TRANSFER.GetHashCode().ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
+                if (MysqlClass.ExecuteSQL("delete from stock_io where voucher_id=" + strID + " and voucher_type_id=" + 30.ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
                 {
                     return false;
                 }
@@ -716,7 +716,7 @@ namespace seltalor.MyClass
                     return false;
                 }
 
-                if (MysqlClass.ExecuteSQL("delete from stock_io where voucher_id=" + strID + " and voucher_type_id=" + Var.enumVoucherType.STOCK_COUNT.GetHashCode().ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
+                if (MysqlClass.ExecuteSQL("delete from stock_io where voucher_id=" + strID + " and voucher_type_id=" + 31.ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
                 {
                     return false;
                 }
@@ -762,7 +762,7 @@ namespace seltalor.MyClass
                 }
                 
 
-                if (MysqlClass.ExecuteSQL("delete from stock_io where voucher_id=" + strID + " and voucher_type_id=" + Var.enumVoucherType.INTERNAL_STOCKIN.GetHashCode().ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
+                if (MysqlClass.ExecuteSQL("delete from stock_io where voucher_id=" + strID + " and voucher_type_id=" + 14.ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
                 {
                     return false;
                 }
@@ -808,7 +808,7 @@ namespace seltalor.MyClass
                 }
 
 
-                if (MysqlClass.ExecuteSQL("delete from stock_io where voucher_id=" + strID + " and voucher_type_id=" + Var.enumVoucherType.INTERNAL_STOCKOUT.GetHashCode().ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
+                if (MysqlClass.ExecuteSQL("delete from stock_io where voucher_id=" + strID + " and voucher_type_id=" + 15.ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
                 {
                     return false;
                 }
@@ -865,7 +865,7 @@ namespace seltalor.MyClass
 
                 //删除多余的费用
 
-                if (MysqlClass.ExecuteSQL("delete from money_io where voucher_id=" + strOrderID + " and voucher_type_id=" + Var.enumVoucherType.PO.GetHashCode().ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
+                if (MysqlClass.ExecuteSQL("delete from money_io where voucher_id=" + strOrderID + " and voucher_type_id=" + 22.ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
                 {
                     return false;
                 }
@@ -909,7 +909,7 @@ namespace seltalor.MyClass
 
                 //删除多余的费用
 
-                if (MysqlClass.ExecuteSQL("delete from money_io where voucher_id=" + strID + " and voucher_type_id=" + Var.enumVoucherType.MONEY_RECEIPT.GetHashCode().ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
+                if (MysqlClass.ExecuteSQL("delete from money_io where voucher_id=" + strID + " and voucher_type_id=" + 20.ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
                 {
                     return false;
                 }
@@ -953,7 +953,7 @@ namespace seltalor.MyClass
 
                 //删除多余的费用
 
-                if (MysqlClass.ExecuteSQL("delete from money_io where voucher_id=" + strID + " and voucher_type_id=" + Var.enumVoucherType.MONEY_PAYMENT.GetHashCode().ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
+                if (MysqlClass.ExecuteSQL("delete from money_io where voucher_id=" + strID + " and voucher_type_id=" + 21.ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
                 {
                     return false;
                 }
@@ -998,7 +998,7 @@ namespace seltalor.MyClass
 
                 //删除多余的费用
 
-                if (MysqlClass.ExecuteSQL("delete from money_io where voucher_id=" + strID + " and voucher_type_id=" + Var.enumVoucherType.EXPENSE_MONEY.GetHashCode().ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
+                if (MysqlClass.ExecuteSQL("delete from money_io where voucher_id=" + strID + " and voucher_type_id=" + 24.ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
                 {
                     return false;
                 }
@@ -1042,7 +1042,7 @@ namespace seltalor.MyClass
 
                 //删除多余的费用
 
-                if (MysqlClass.ExecuteSQL("delete from money_io where voucher_id=" + strID + " and voucher_type_id=" + Var.enumVoucherType.INCOME_MONEY.GetHashCode().ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
+                if (MysqlClass.ExecuteSQL("delete from money_io where voucher_id=" + strID + " and voucher_type_id=" + 25.ToString() + " and owner_id=" + Var.gstrOwnerID) < 0)
                 {
                     return false;
                 }

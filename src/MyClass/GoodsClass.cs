@@ -841,7 +841,7 @@ namespace seltalor.MyClass
                 }
 
                 //得到进/取产品单据
-                strSQL = "select stock_io.*,abs(stock_io.qty) as qty_abs  from stock_io  where goods_id=@goods_id and owner_id=" + Var.gstrOwnerID + " and (voucher_type_id=" + ((int)Var.ClassVoucherType.VoucherTypePurchase).ToString() + " or voucher_type_id=" + ((int)Var.ClassVoucherType.VoucherTypePurchaseReturn).ToString() + " or voucher_type_id=" + ((int)Var.ClassVoucherType.VoucherTypeAdj).ToString() + " or voucher_type_id=" + ((int)Var.ClassVoucherType.VoucherTypeDamage).ToString() + ") and DATE_FORMAT(voucher_date,'%Y-%m-%d')<=@voucher_date order by voucher_date asc,voucher_type_id desc";
+                strSQL = "select stock_io.*,abs(stock_io.qty) as qty_abs  from stock_io  where goods_id=@goods_id and owner_id=" + Var.gstrOwnerID + " and (voucher_type_id=" + 12.ToString() + " or voucher_type_id=" + 13.ToString() + " or voucher_type_id=" + 31.ToString() + " or voucher_type_id=" + 15.ToString() + ") and DATE_FORMAT(voucher_date,'%Y-%m-%d')<=@voucher_date order by voucher_date asc,voucher_type_id desc";
                 cmd = new MySqlCommand(strSQL, MysqlClass.Connection);
                 cmd.Parameters.AddWithValue("@goods_id", strGoodsID);
                 cmd.Parameters.AddWithValue("@voucher_date", strVoucherDate);
@@ -856,7 +856,7 @@ namespace seltalor.MyClass
                     clsTmp.UnitCost =null;
                     clsTmp.Amount = null;
                     intRowCount = int.Parse(clsTmp.VoucherTypeID);
-                    if (intRowCount == (int)Var.ClassVoucherType.VoucherTypePurchase || intRowCount == (int)Var.ClassVoucherType.VoucherTypePurchaseReturn)
+                    if (intRowCount == 12 || intRowCount == 13)
                     {
                         clsTmp.UnitCost = Math.Round(decimal.Parse(rdm["price_after_discount"].ToString()), Var.gSysParas.UnitCostDecimalPlaces).ToString();
                         clsTmp.Amount = Math.Round(decimal.Parse(rdm["amount"].ToString()), Var.gSysParas.AmountDecimalPlaces).ToString();
@@ -869,7 +869,7 @@ namespace seltalor.MyClass
                     //如果是计算单据的历史库存，那么找到了此单据就停下来
                     if (strVoucherID != null)
                     {
-                        if ((intRowCount==(int)Var.ClassVoucherType.VoucherTypeDamage || intRowCount==(int)Var.ClassVoucherType.VoucherTypeAdj)
+                        if ((intRowCount==15 || intRowCount==31)
                             && rdm["voucher_id"].ToString().Equals(strVoucherID))
                         {
                             break;
@@ -893,7 +893,7 @@ namespace seltalor.MyClass
                 {
                     intRowCount = int.Parse(clsList[i].VoucherTypeID);
                     decQty = decimal.Parse(clsList[i].Qty);
-                    if (intRowCount == (int)Var.ClassVoucherType.VoucherTypeDamage || intRowCount == (int)Var.ClassVoucherType.VoucherTypeAdj)
+                    if (intRowCount == 15 || intRowCount == 31)
                     {
                         //计算存货成本的分母不能为0
                         if (decTotalQty != decimal.Zero && decTotalAmount != decimal.Zero)
@@ -912,7 +912,7 @@ namespace seltalor.MyClass
                         decTotalAmount += decAmount;
 
                     }
-                    else if (intRowCount == (int)Var.ClassVoucherType.VoucherTypePurchase || intRowCount == (int)Var.ClassVoucherType.VoucherTypePurchaseReturn)
+                    else if (intRowCount == 12 || intRowCount == 13)
                     {
                         decTotalQty += decQty;
                         decRowAmount = decimal.Parse(clsList[i].Amount);

@@ -123,8 +123,8 @@ abs(stock_io.qty) qty_abs,stock_io.price_after_discount, stock_io.amount,stock_i
  left join goods_category on goods_category.category_id=goods.category_id 
  where stock_io.voucher_id=" + strVoucherID +
     " and stock_io.owner_id=" + Var.gstrOwnerID +
-    " and (stock_io.voucher_type_id=" + ((int)EnumVoucherType.SalesBill).ToString() +
-    " or stock_io.voucher_type_id=" + ((int)EnumVoucherType.SalesBillReturn).ToString() +
+    " and (stock_io.voucher_type_id=" + 3.ToString() +
+    " or stock_io.voucher_type_id=" + 4.ToString() +
     @") and stock_io.is_valid=1 " +
     " order by stock_io.row_id asc";
                 myreader = new MySqlCommand(strSQL, MysqlClass.Connection).ExecuteReader();
@@ -143,7 +143,7 @@ abs(stock_io.qty) qty_abs,stock_io.price_after_discount, stock_io.amount,stock_i
                     tempCollection.Spec = myreader["spec"].ToString();
                     tempCollection.UnitName = myreader["unit_name"].ToString();
                     tempCollection.Qty = Math.Round(decimal.Parse(myreader["qty_abs"].ToString()), Var.gSysParas.QtyDecimalPlaces).ToString();
-                    if (int.Parse(myreader["voucher_type_id"].ToString()) == (int)EnumVoucherType.SalesBillReturn)
+                    if (int.Parse(myreader["voucher_type_id"].ToString()) == 4)
                     {
                         tempCollection.Qty = "-" + tempCollection.Qty;
                     }

@@ -63,7 +63,7 @@ namespace seltalor.MyClass
             {
                 string sqlstr;
                 sqlstr = "select row_id as supplier_id,cs_name as supplier_name  from customer_supplier where owner_id=" + Var.gstrOwnerID
-                        + " and (type=" + ((int)EnumCsType.supplier).ToString() + " or type=" + ((int)EnumCsType.customer_supplier).ToString() + ") and status_id=1 ";
+                        + " and (type=" + 2.ToString() + " or type=" + 3.ToString() + ") and status_id=1 ";
                 sqlstr += " order by cs_name";
 
                 SysFunction.cboLoadFromDB(cbo, sqlstr, blnAddEmptyItem);
@@ -131,7 +131,7 @@ namespace seltalor.MyClass
             try
             {
                 result = MysqlClass.GetOneFieldValue("select row_id from customer_supplier where cs_name=" + PblFunction.SngQuote(strSupplierName)
-                                            + " and owner_id=" + Var.gstrOwnerID + " and (type=" + ((int)EnumCsType.supplier).ToString() + " or type=" + ((int)EnumCsType.customer_supplier).ToString() + ")"); ;
+                                            + " and owner_id=" + Var.gstrOwnerID + " and (type=" + 2.ToString() + " or type=" + 3.ToString() + ")"); ;
             }
             catch (Exception err)
             {
@@ -173,8 +173,8 @@ namespace seltalor.MyClass
             string result = null;
             try
             {
-                result = "(" + ((int)EnumVoucherType.Purchase).ToString() + "," + ((int)EnumVoucherType.Purchased_Item).ToString()
-                        + "," + ((int)EnumVoucherType.Paid_Debt + "," + ((int)EnumVoucherType.Expenses_Money)).ToString() + ")";
+                result = "(" + 12.ToString() + "," + 13.ToString()
+                        + "," + (21 + "," + 22).ToString() + ")";
             }
             catch (Exception err)
             {
@@ -216,7 +216,7 @@ namespace seltalor.MyClass
                                                 " inner join pi on pi.piid = stock_io.voucher_id " +
                                                 " inner join goods on goods.goods_id = stock_io.goods_id " +
                                                 " where pi.poid = " + strPOID
-                                                + " and stock_io.voucher_type_id = " + ((int)EnumVoucherType.Purchase).ToString()
+                                                + " and stock_io.voucher_type_id = " + 12.ToString()
                                                 + " group by stock_io.goods_id,stock_io.unit_id "
                                                 + " order by stock_io.goods_id ",
                                                 MysqlClass.Connection);
@@ -259,7 +259,7 @@ namespace seltalor.MyClass
                                                 " FROM stock_io " +
                                                 " inner join pi on pi.piid = stock_io.voucher_id " +
                                                 " where pi.poid = " + strPOID
-                                                + " and stock_io.voucher_type_id = " + ((int)EnumVoucherType.Purchase).ToString()
+                                                + " and stock_io.voucher_type_id = " + 12.ToString()
                                                 );
                 if (strQty == null || strQty.Length <= 0)
                 {
@@ -273,7 +273,7 @@ namespace seltalor.MyClass
                 
                 if (decimal.Parse(strQty) <= decimal.Zero)
                 {
-                    iStatus = (int)EnumPOStatus.Saved;
+                    iStatus = 0;
                 }
                 else // total rec > 0
                 {
@@ -299,11 +299,11 @@ namespace seltalor.MyClass
                     }
                     if (iCount2 >= iCount)
                     {
-                        iStatus = (int)EnumPOStatus.Shipped;
+                        iStatus = 3;
                     }
                     else
                     {
-                        iStatus = (int)EnumPOStatus.Partial_Shipped;
+                        iStatus = 1;
                     }
                 }
 
@@ -342,7 +342,7 @@ namespace seltalor.MyClass
                 cmd = new MySqlCommand();
                 cmd.Connection = MysqlClass.Connection;
 
-                if (intOPType == (int)EnumSaveObjectType.insert) //Insert
+                if (intOPType == Mode.OPType.ADD) //Insert
                 {
                     strSql = "insert customer_supplier(owner_id,cs_name,status_id,type,supplier_category_id,description,initial_due,created_by)"
                         + "value(@owner_id,@cs_name,@status_id,@type,@supplier_category_id,@description,@initial_due,@created_by)";
@@ -358,8 +358,8 @@ namespace seltalor.MyClass
 
                     cmd.Parameters[0].Value = Var.gstrOwnerID;
                     cmd.Parameters[1].Value = strSupplierName;
-                    cmd.Parameters[2].Value = (int)EnumCsStatus.Enable;
-                    cmd.Parameters[3].Value = (int)EnumCsType.supplier;
+                    cmd.Parameters[2].Value = 1;
+                    cmd.Parameters[3].Value = 2;
                     cmd.Parameters[4].Value = strCategoryID;
                     cmd.Parameters[5].Value = strDesc;
                     cmd.Parameters[6].Value = strInitialDue;

@@ -106,7 +106,7 @@ namespace seltalor.MyClass
                         colLetterSt = NumberToExcelColLetter(colNo);
                         // Hidden template columns are skipped, so a placeholder in a hidden column
                         // is never filled.
-                        if ((Boolean)((Microsoft.Office.Interop.Excel.Range)xlsWorkSheet.Range[(colLetterSt + ":" + colLetterSt)].EntireColumn.Hidden) == false)
+                        if ((Boolean)(xlsWorkSheet.Range[(colLetterSt + ":" + colLetterSt)].EntireColumn.Hidden) == false)
                         {
                             if (xlsWorkSheet.Cells[startRowNo, colNo].Value2 != null)
                             {

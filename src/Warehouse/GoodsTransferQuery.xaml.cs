@@ -187,7 +187,7 @@ namespace seltalor.Warehouse
 
                 if (cboGoodsCategory.SelectedValue != null)
                 {
-                    string strCateIDList = GoodsClass.GetAllCategoryID(cboGoodsCategory.SelectedValue.ToString());
+                    string strCateIDList = GoodsClass.GetAllCategoryID(cboGoodsCategory.SelectedValue.ToString(), 1);
                     // The category filter is added only when the list of category IDs is
                     // non-empty. The list is used directly as the text after "in", so it has to
                     // come back already wrapped in brackets.

@@ -904,7 +904,7 @@ namespace seltalor.Warehouse
                     if (mcolGoodsChose[i].GoodsID.Equals(strGoodsID))
                     {
 
-                        mcolGoodsChose[i].QTYInStock = GoodsClass.GetInventory(strGoodsID, mcolGoodsChose[i].UnsingSmallUnit, false, blnMergeSmallUnit: true,
+                        mcolGoodsChose[i].QTYInStock = GoodsClass.GetInventory(strGoodsID, mcolGoodsChose[i].UnsingSmallUnit, false, blnSpecifyWarehouse: true,
                             strWarehouseID: strWarehouseID);
 
                         break;
@@ -965,7 +965,7 @@ namespace seltalor.Warehouse
                         // warehouse.
                         mcolGoodsChose[i].QTYInStock = GoodsClass.GetInventory(
                                     strGoodsID, mcolGoodsChose[i].UnsingSmallUnit, false,
-                                    blnMergeSmallUnit: false,
+                                    blnSpecifyWarehouse: true,
                                     strWarehouseID: mcolGoodsChose[i].WarehouseID);
                                     
                         break;
@@ -1712,7 +1712,7 @@ namespace seltalor.Warehouse
                 }
 
 
-                ExcelHelper.PrintInternalStockInOut(gstrID, blnIsPreview, blnIsInOrOut: true);
+                ExcelHelper.PrintInternalStockInOut(gstrID, blnIsPreview, blnIsStockIn: true);
             }
             catch (Exception ex)
             {
@@ -1829,9 +1829,8 @@ namespace seltalor.Warehouse
 
             try
             {
-                // Stops saving once the voucher limit for internal_stockin is reached, checked for
-                // this owner and creator.
-                if (SysFunction.IsOverRestrictedQtyOfVoucher(gstrVoucherTableName: "internal_stockin", blnCheckOwnerAndCreateUser: true))
+                // Stops saving once the voucher limit for internal_stockin is reached.
+                if (SysFunction.IsOverRestrictedQtyOfVoucher(strTableName: "internal_stockin", blnShowMsg: true))
                 {
                     return false;
                 }

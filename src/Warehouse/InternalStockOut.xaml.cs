@@ -880,11 +880,10 @@ namespace seltalor.Warehouse
                 {
                     if (mcolGoodsChose[i].GoodsID.Equals(strGoodsID))
                     {
-                        // Stock on hand is shown in the row's current unit; this call allows a
-                        // negative small-unit figure, while the unit switch below does not.
-                        mcolGoodsChose[i].QTYInStock = GoodsClass.GetInventory(strGoodsID, mcolGoodsChose[i].UnsingSmallUnit, showAllChildren: false, smallCanBeNagative: true,
-                            warehouseID: strWarehouseID,
-                            containsCredits: false, creditType: null, salerID: null);
+                        // Stock on hand is shown in the row's current unit, for this warehouse.
+                        mcolGoodsChose[i].QTYInStock = GoodsClass.GetInventory(strGoodsID, mcolGoodsChose[i].UnsingSmallUnit, blnReturnWithUnit: false, blnSpecifyWarehouse: true,
+                            strWarehouseID: strWarehouseID,
+                            blnSpecifyEndDate: false, strEndDate: null, strExcludeRowID: null);
                         break;
                     }
                 }
@@ -948,9 +947,9 @@ namespace seltalor.Warehouse
                         // unit changes, then the stock on hand is requeried in the new unit.
                         UpdateTotalQty();
 
-                        mcolGoodsChose[i].QTYInStock = GoodsClass.GetInventory(strGoodsID, mcolGoodsChose[i].UnsingSmallUnit, showAllChildren: false, smallCanBeNagative: false,
-                            warehouseID: mcolGoodsChose[i].WarehouseID,
-                            containsCredits: false, creditType: null, salerID: null);
+                        mcolGoodsChose[i].QTYInStock = GoodsClass.GetInventory(strGoodsID, mcolGoodsChose[i].UnsingSmallUnit, blnReturnWithUnit: false, blnSpecifyWarehouse: true,
+                            strWarehouseID: mcolGoodsChose[i].WarehouseID,
+                            blnSpecifyEndDate: false, strEndDate: null, strExcludeRowID: null);
 
                         break;
                     }

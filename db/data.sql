@@ -6,7 +6,7 @@ INSERT INTO db_version (owner_id, version_no, modified_datetime) VALUES (-1, 1, 
 
 INSERT INTO rows_each_page (owner_id, `rows`) VALUES (-1, 20), (-1, 50), (-1, 100), (-1, 200);
 
-INSERT INTO status_def (status_id, status_name) VALUES (0, '无效'), (1, '有效');
+INSERT INTO status_def (status_id, status_name) VALUES (0, '停用'), (1, '启用');
 
 INSERT INTO field (field_id, field_name, sort_id) VALUES
 (1, '五金建材', 1),

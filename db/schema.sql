@@ -516,7 +516,6 @@ CREATE TABLE so (
   modified_by int(11) DEFAULT NULL,
   modified_datetime datetime DEFAULT NULL,
   approved_by int(11) DEFAULT NULL,
-  approved_datetime datetime DEFAULT NULL,
   PRIMARY KEY (soid)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8;
 
@@ -561,7 +560,6 @@ CREATE TABLE sb (
   modified_by int(11) DEFAULT NULL,
   modified_datetime datetime DEFAULT NULL,
   approved_by int(11) DEFAULT NULL,
-  approved_datetime datetime DEFAULT NULL,
   PRIMARY KEY (sbid)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8;
 
@@ -588,7 +586,6 @@ CREATE TABLE po (
   modified_by int(11) DEFAULT NULL,
   modified_datetime datetime DEFAULT NULL,
   approved_by int(11) DEFAULT NULL,
-  approved_datetime datetime DEFAULT NULL,
   PRIMARY KEY (poid)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8;
 

@@ -712,14 +712,14 @@ CREATE TABLE payment_bill (
 CREATE TABLE expense_category (
   category_id int(11) NOT NULL AUTO_INCREMENT,
   owner_id int(11) NOT NULL,
-  category_name varchar(50) NOT NULL,
+  category_name varchar(100) NOT NULL,
   PRIMARY KEY (category_id)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8;
 
 CREATE TABLE income_category (
   category_id int(11) NOT NULL AUTO_INCREMENT,
   owner_id int(11) NOT NULL,
-  category_name varchar(50) NOT NULL,
+  category_name varchar(100) NOT NULL,
   PRIMARY KEY (category_id)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8;
 

@@ -20,7 +20,7 @@ namespace seltalor.Warehouse
     {
 
 
-        private const int GRID_INDEX_BARCODE = 3;
+        private const int GRID_INDEX_BARCODE = 5;
         private DataSet mDataSetCategory = new DataSet();
         private ObservableCollection<WarehouseClass> mcolWarehouses = new ObservableCollection<WarehouseClass>();
         private IDictionary<string, object> mdicWarehouses = new Dictionary<string, object>();
@@ -150,19 +150,18 @@ namespace seltalor.Warehouse
             {
                 if (Var.gSysParas.EnabledDoubleUnits)
                 {
-                    // Indexes 16, 17 and 18 are the unit-conversion rate and the two total
-                    // inventory columns in XAML order, which differ from the trailing comments;
-                    // the per-warehouse columns appended at runtime come after them and are not
-                    // touched here.
-                    grd.Columns[16].Visibility = Visibility.Visible; //total_inventory_s
-                    grd.Columns[17].Visibility = Visibility.Visible; //total_inventory_b
-                    grd.Columns[18].Visibility = Visibility.Visible; //unit_conversion_rate                              
+                    // Indexes 17, 18 and 19 are the unit-conversion rate and the two total
+                    // inventory columns in XAML order; the per-warehouse columns appended at
+                    // runtime come after them and are not touched here.
+                    grd.Columns[18].Visibility = Visibility.Visible; //total_inventory_s
+                    grd.Columns[19].Visibility = Visibility.Visible; //total_inventory_b
+                    grd.Columns[17].Visibility = Visibility.Visible; //unit_conversion_rate                              
                 }
                 else
                 {
-                    grd.Columns[16].Visibility = Visibility.Collapsed; //total_inventory_s
-                    grd.Columns[17].Visibility = Visibility.Collapsed; //total_inventory_b
-                    grd.Columns[18].Visibility = Visibility.Collapsed; //unit_conversion_rate
+                    grd.Columns[18].Visibility = Visibility.Visible; //total_inventory_s
+                    grd.Columns[19].Visibility = Visibility.Collapsed; //total_inventory_b
+                    grd.Columns[17].Visibility = Visibility.Collapsed; //unit_conversion_rate
 
                 }
 

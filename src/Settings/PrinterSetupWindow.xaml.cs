@@ -68,28 +68,28 @@ namespace seltalor.Settings
                 mintVoucherType = intVoucherType;
                 switch (mintVoucherType)
                 {
-                    case (int)Var.ecPrintplateType.eSalesQuotation:
+                    case 5:
                         strSection = "sq";
                         break;
-                    case (int)Var.ecPrintplateType.eSalesOrder:
+                    case 2:
                         strSection = "so";
                         break;
-                    case (int)Var.ecPrintplateType.eSalesBill:
+                    case 3:
                         strSection = "sb";
                         break;
-                    case (int)Var.ecPrintplateType.ePO:
+                    case 10:
                         strSection = "po";
                         break;
-                    case (int)Var.ecPrintplateType.ePI:
+                    case 12:
                         strSection = "pi";
                         break;
-                    case (int)Var.ecPrintplateType.eGoodsTransfer:
+                    case 30:
                         strSection = "goods_tranfer";
                         break;
-                    case (int)Var.ecPrintplateType.eInternalStockIn:
+                    case 14:
                         strSection = "internal_stockin";
                         break;
-                    case (int)Var.ecPrintplateType.eInternalStockOut:
+                    case 15:
                         strSection = "internal_stockout";
                         break;
                     default:
@@ -188,28 +188,28 @@ namespace seltalor.Settings
                 // be saved where they are never read back.
                 switch (mintVoucherType)
                 {
-                    case (int)Var.ecPrintplateType.eSalesQuotation:
+                    case 5:
                         strParentKey = "sq";
                         break;
-                    case (int)Var.ecPrintplateType.eSalesOrder:
+                    case 2:
                         strParentKey = "so";
                         break;
-                    case (int)Var.ecPrintplateType.eSalesBill:
+                    case 3:
                         strParentKey = "sb";
                         break;
-                    case (int)Var.ecPrintplateType.ePI:
+                    case 12:
                         strParentKey = "pi";
                         break;
-                    case (int)Var.ecPrintplateType.ePO:
+                    case 10:
                         strParentKey = "po";
                         break;
-                    case (int)Var.ecPrintplateType.eGoodsTransfer:
+                    case 30:
                         strParentKey = "goods_tranfer";
                         break;
-                    case (int)Var.ecPrintplateType.eInternalStockIn:
+                    case 14:
                         strParentKey = "internal_stockin";
                         break;
-                    case (int)Var.ecPrintplateType.eInternalStockOut:
+                    case 15:
                         strParentKey = "internal_stockout";
                         break;
                     default:

@@ -641,12 +641,16 @@ namespace seltalor.Purchase
 
         private void chkSelect_Checked(object sender, RoutedEventArgs e)
         {
-            UpdateTotalSelected();
+            // The box raises this before its binding writes IsChecked back to the row, so the count
+            // runs once the click is done.
+            Dispatcher.BeginInvoke(new Action(UpdateTotalSelected));
         }
 
         private void chkSelect_Unchecked(object sender, RoutedEventArgs e)
         {
-            UpdateTotalSelected();
+            // The box raises this before its binding writes IsChecked back to the row, so the count
+            // runs once the click is done.
+            Dispatcher.BeginInvoke(new Action(UpdateTotalSelected));
         }
 
         private void chkSelectAll_Checked(object sender, RoutedEventArgs e)

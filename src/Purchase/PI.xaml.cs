@@ -387,7 +387,7 @@ namespace seltalor.Purchase
                     " left join brand on brand.brand_id=goods.brand_id " +
                     " inner join stock_io on stock_io.goods_id=goods.goods_id " +
                     " where stock_io.voucher_id=" + strPIID +
-                    " and  (voucher_type_id=" + MyClass.Var.ArchiveType.PI + " or  voucher_type_id=" + MyClass.Var.ArchiveType.PI_RETURN.ToString() + ")" +
+                    " and  (voucher_type_id=" + 12 + " or  voucher_type_id=" + 13.ToString() + ")" +
                     " and goods.owner_id = " + MyClass.Var.gstrOwnerID + 
                     " order by stock_io.row_id", MyClass.MysqlClass.Connection).ExecuteReader();
                 mintSN = 0;
@@ -484,7 +484,7 @@ namespace seltalor.Purchase
 
                     mcClass.Remark = Reader["remark"].ToString();
 
-                    if (mintOPType == MyClass.Var.OP_VIEW)
+                    if (mintOPType == Mode.OPType.ADD_FROM)
                     {
                         mcClass.IsEnabled = false;
                     }
@@ -646,7 +646,7 @@ namespace seltalor.Purchase
 
                     mcClass.Remark = Reader["remark"].ToString();
 
-                    if (mintOPType == MyClass.Var.OP_VIEW)
+                    if (mintOPType == Mode.OPType.ADD_FROM)
                     {
                         mcClass.IsEnabled = false;
                     }
@@ -658,7 +658,7 @@ namespace seltalor.Purchase
 
                     // Unit switching is hidden for order receipts, so received quantities stay in
                     // the unit the order used.
-                    if (mcClass.EnabledDoubleUnits == true && mcClass.IsEnabled == true && mintOPType != MyClass.Var.OP_PURCHASE)
+                    if (mcClass.EnabledDoubleUnits == true && mcClass.IsEnabled == true && mintOPType != Mode.OPType.FROM_ORDER)
                     {
                         mcClass.IsVisibleForSwitchUnitIcon = true;
                     }
@@ -1836,7 +1836,7 @@ namespace seltalor.Purchase
                 {
                     if (mcolGoodsChose[i].SN.Equals(strSN))
                     {
-                        if (mintOPType == MyClass.Var.OP_EDIT)
+                        if (mintOPType == Mode.OPType.MODIFY)
                         {
                             mcolGoodsRemove.Add(mcolGoodsChose[i]);
                         }
@@ -1888,19 +1888,19 @@ namespace seltalor.Purchase
             {
                 switch (intOPType)
                 {
-                    case MyClass.Var.OP_ADD:
+                    case Mode.OPType.ADD:
                         spSaleVoucherNo.Visibility = Visibility.Collapsed;
                         spOrderVoucherNo.Visibility = Visibility.Collapsed;
 
                         break;
 
-                    case MyClass.Var.OP_EDIT:
-                    case MyClass.Var.OP_VIEW:
+                    case Mode.OPType.MODIFY:
+                    case Mode.OPType.ADD_FROM:
                         spSaleVoucherNo.Visibility = Visibility.Visible;
                         spOrderVoucherNo.Visibility = Visibility.Collapsed;
                         break;
 
-                    case MyClass.Var.OP_PURCHASE:
+                    case Mode.OPType.FROM_ORDER:
                         spSaleVoucherNo.Visibility = Visibility.Collapsed;
                         spOrderVoucherNo.Visibility = Visibility.Visible;
                         break;
@@ -1909,7 +1909,7 @@ namespace seltalor.Purchase
                         break;
                 }
 
-                if (mintOPType == MyClass.Var.OP_PURCHASE)
+                if (mintOPType == Mode.OPType.FROM_ORDER)
                 {
                     grd.Columns[11].Visibility = Visibility.Visible;
                     grd.Columns[12].Visibility = Visibility.Visible;
@@ -1962,12 +1962,12 @@ namespace seltalor.Purchase
 
                 MyClass.SysFunction.SetSaveButtonContent(btnSave, intOPType);
 
-                if (mintOPType == MyClass.Var.OP_ADD)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     txtSA.Visibility = Visibility.Hidden;
                     cboSettlementAccount.Visibility = Visibility.Hidden;
                 }
-                else if (mintOPType == MyClass.Var.OP_EDIT || mintOPType == MyClass.Var.OP_VIEW)
+                else if (mintOPType == Mode.OPType.MODIFY || mintOPType == Mode.OPType.ADD_FROM)
                 {
                     MyClass.MysqlClass.CloseCnn();
 
@@ -1981,14 +1981,14 @@ namespace seltalor.Purchase
                     LoadDetail(mstrPIID, false);
                     LoadAmount(mstrPIID, false);
 
-                    if (mintOPType == MyClass.Var.OP_EDIT)
+                    if (mintOPType == Mode.OPType.MODIFY)
                     {                        
                         // The unsaved-change baseline is taken only after all three loads, so the
                         // loaded data counts as unchanged.
                         mstrOldFlagForNeedSave = GetFlagForNeedSave();
                     }
                 }
-                else if (mintOPType == MyClass.Var.OP_PURCHASE)
+                else if (mintOPType == Mode.OPType.FROM_ORDER)
                 {
                     txtSA.Visibility = Visibility.Hidden;
                     cboSettlementAccount.Visibility = Visibility.Hidden;
@@ -2051,7 +2051,7 @@ namespace seltalor.Purchase
                 command = new MySqlCommand();
                 command.Connection = MyClass.MysqlClass.Connection;
                 //新建进货单
-                if (mintOPType == MyClass.Var.OP_ADD || mintOPType == MyClass.Var.OP_PURCHASE)
+                if (mintOPType == Mode.OPType.ADD || mintOPType == Mode.OPType.FROM_ORDER)
                 {
                     // Totals and the whole-order discount rate come straight from the summary text
                     // boxes. They must be current (UpdateTotalQtyAmount) before Save runs.
@@ -2181,12 +2181,12 @@ namespace seltalor.Purchase
             {
                 if (mblnIsReturn == true)
                 {
-                    intVoucherType = MyClass.Var.ArchiveType.PI_RETURN;
+                    intVoucherType = 13;
                     strBrief = "采购退货退款";
                 }
                 else
                 {
-                    intVoucherType = MyClass.Var.ArchiveType.PI;
+                    intVoucherType = 12;
                     strBrief = "采购支出";
                 }
 
@@ -2215,7 +2215,7 @@ namespace seltalor.Purchase
                 command.Connection = MyClass.MysqlClass.Connection;
 
                 //新建进货单
-                if (mintOPType == MyClass.Var.OP_ADD || mintOPType == MyClass.Var.OP_PURCHASE)
+                if (mintOPType == Mode.OPType.ADD || mintOPType == Mode.OPType.FROM_ORDER)
                 {
 
                     strSQL = "insert money_io(owner_id,customer_supplier_id,voucher_type_id,voucher_id,voucher_date,amount,paid,settlement_account_id,due_added,created_by,brief)" +
@@ -2321,14 +2321,14 @@ namespace seltalor.Purchase
                 //获取进货类型
                 if (mblnIsReturn == true)
                 {
-                    intVoucherType = MyClass.Var.ArchiveType.PI_RETURN;
+                    intVoucherType = 13;
                 }
                 else
                 {
-                    intVoucherType = MyClass.Var.ArchiveType.PI;
+                    intVoucherType = 12;
                 }
 
-                if (mintOPType == MyClass.Var.OP_ADD || mintOPType == MyClass.Var.OP_PURCHASE)
+                if (mintOPType == Mode.OPType.ADD || mintOPType == Mode.OPType.FROM_ORDER)
                 {
                     // The header inserted moments earlier is found again by owner, supplier and
                     // voucher number. An empty result means the header is missing, and the details
@@ -2341,7 +2341,7 @@ namespace seltalor.Purchase
                         return intRes;
                     }
                 }
-                else if (mintOPType == MyClass.Var.OP_EDIT)
+                else if (mintOPType == Mode.OPType.MODIFY)
                 {
                     strPIID = mstrPIID;
 
@@ -2364,11 +2364,11 @@ namespace seltalor.Purchase
                 {
                     MySqlCommand command = new MySqlCommand();
 
-                    if (mintOPType == MyClass.Var.OP_ADD || mintOPType == MyClass.Var.OP_PURCHASE)
+                    if (mintOPType == Mode.OPType.ADD || mintOPType == Mode.OPType.FROM_ORDER)
                     {
                         blnSave = true;
                     }
-                    else if (mintOPType == MyClass.Var.OP_EDIT)
+                    else if (mintOPType == Mode.OPType.MODIFY)
                     {
                         if (mcolGoodsChose[i].IsNewAdded == true)
                         { 
@@ -2662,7 +2662,7 @@ namespace seltalor.Purchase
         {
             try
             {
-                if (mintOPType == MyClass.Var.OP_PURCHASE)
+                if (mintOPType == Mode.OPType.FROM_ORDER)
                 {
                     decimal decOrderThisPayment = decimal.Parse(txtTotalAmountAfterDiscount.Text);
                     txtThisPayment.Text = Math.Round(decOrderThisPayment, MyClass.Var.gSysParas.AmountDecimalPlaces).ToString();
@@ -2811,8 +2811,8 @@ namespace seltalor.Purchase
 
                 switch (mintOPType)
                 {
-                    case MyClass.Var.OP_ADD:
-                    case MyClass.Var.OP_PURCHASE:
+                    case Mode.OPType.ADD:
+                    case Mode.OPType.FROM_ORDER:
                         if (MyClass.Var.gUser.PiAdd == 1 || MyClass.Var.gUser.IsAdmin == 1)
                         {
                             if (Save(sender, e, false, false) == false)
@@ -2833,7 +2833,7 @@ namespace seltalor.Purchase
                         // Nothing is printed.
                         return;
 
-                    case MyClass.Var.OP_EDIT:
+                    case Mode.OPType.MODIFY:
                         if (MyClass.Var.gUser.PiEdit == 1 || MyClass.Var.gUser.IsAdmin == 1)
                         {
                             if (NeedSave() == true)
@@ -3264,14 +3264,14 @@ namespace seltalor.Purchase
         private void btnQuery_Click(object sender, RoutedEventArgs e)
         {
             MainWindow mw = Window.GetWindow(this) as MainWindow;
-            mw.OpenTab(sender, e, MyClass.Var.WinType.PI_QUERY);
+            mw.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_PI_QUERY);
         }
 
         private void btnPrinterSettings_Click(object sender, RoutedEventArgs e)
         {
             seltalor.Settings.PrinterSetupWindow psWindow = new seltalor.Settings.PrinterSetupWindow();
             psWindow.Owner = Window.GetWindow(this) as MainWindow;
-            psWindow.ReceiverData(MyClass.Var.ArchiveType.PI);
+            psWindow.ReceiverData(12);
             psWindow.ShowDialog();
         }
 
@@ -3385,11 +3385,11 @@ namespace seltalor.Purchase
                 transaction = MyClass.MysqlClass.Connection.BeginTransaction();
                 transactionBegan = true;
 
-                if (mintOPType == MyClass.Var.OP_ADD || mintOPType == MyClass.Var.OP_PURCHASE)
+                if (mintOPType == Mode.OPType.ADD || mintOPType == Mode.OPType.FROM_ORDER)
                 {
                     // A voucher number is generated only for new records. On edit, strVoucherNo
                     // stays "" and SavePI's update does not touch voucher_no.
-                    strVoucherNo = MyClass.SysFunction.GetNewVoucherNo(MyClass.Var.ArchiveType.PI, true, mblnIsReturn);
+                    strVoucherNo = MyClass.SysFunction.GetNewVoucherNo(12, true, mblnIsReturn);
                 }
 
 
@@ -3400,7 +3400,7 @@ namespace seltalor.Purchase
                 }
 
                 strAmountAfterDiscount = txtTotalAmountAfterDiscount.Text.Trim();
-                if (mintOPType == MyClass.Var.OP_ADD || mintOPType == MyClass.Var.OP_PURCHASE)
+                if (mintOPType == Mode.OPType.ADD || mintOPType == Mode.OPType.FROM_ORDER)
                 {
                     // The new piid is found by voucher number and supplier, newest first. That
                     // lookup and the one in SavePIDetail both depend on SavePI having inserted the
@@ -3468,11 +3468,11 @@ namespace seltalor.Purchase
 
                         // A new voucher clears the screen for the next entry. A purchase-order
                         // receipt (OP_PURCHASE) keeps its rows, because its tab is closed below.
-                        if (mintOPType == MyClass.Var.OP_ADD)
+                        if (mintOPType == Mode.OPType.ADD)
                         {
                             ClearData();
                         }
-                        else if (mintOPType == MyClass.Var.OP_EDIT)
+                        else if (mintOPType == Mode.OPType.MODIFY)
                         {
                             // After an edit commits, the removed rows are already deleted from
                             // stock_io, so the remove list must be emptied. Reloading the detail
@@ -3497,7 +3497,7 @@ namespace seltalor.Purchase
                             MyClass.Var.NeedRefreshPOQuery = true;
                         }
 
-                        if (mintOPType == MyClass.Var.OP_PURCHASE)
+                        if (mintOPType == Mode.OPType.FROM_ORDER)
                         {
                             //进货关闭订单tab
                             MainWindow mw = Window.GetWindow(this) as MainWindow;

@@ -1299,7 +1299,7 @@ namespace seltalor.Purchase
                 {
                     if (mcolGoodsChose[intIndex].SN.Equals(strSN))
                     {
-                        if (mintOPType == Var.BillOPType.opEdit)
+                        if (mintOPType == Mode.OPType.MODIFY)
                         {
                             mcolGoodsRemove.Add(mcolGoodsChose[intIndex]);
                         }
@@ -1337,14 +1337,14 @@ namespace seltalor.Purchase
             {
                 switch (intOPType)
                 {
-                    case Var.BillOPType.opAdd:
-                    case Var.BillOPType.opSOToPO:
+                    case Mode.OPType.ADD:
+                    case 6:
                         {
                             spVoucherNo.Visibility = System.Windows.Visibility.Hidden;
                             break;
                         }
-                    case Var.BillOPType.opEdit:
-                    case Var.BillOPType.opView:
+                    case Mode.OPType.MODIFY:
+                    case Mode.OPType.ADD_FROM:
                         {
                             spVoucherNo.Visibility = System.Windows.Visibility.Visible;
                             break;
@@ -1367,12 +1367,12 @@ namespace seltalor.Purchase
                 SysFunction.SetSaveButtonContent(btnSave, intOPType);
                 SetCtrlsVisible(intOPType);
 
-                if (mintOPType == Var.BillOPType.opAdd)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     txtSA.Visibility = Visibility.Hidden;
                     cboSettlementAccount.Visibility = Visibility.Hidden;
                 }
-                else if (intOPType == Var.BillOPType.opSOToPO)
+                else if (intOPType == 6)
                 {
                     mblnIsFromSO = true;
 
@@ -1383,7 +1383,7 @@ namespace seltalor.Purchase
                     UpdateTotalQtyAmount();
                     mstrOldFlagForNeedSave = GetFlagForNeedSave();
                 }
-                else if (mintOPType == Var.BillOPType.opEdit || mintOPType == Var.BillOPType.opView)
+                else if (mintOPType == Mode.OPType.MODIFY || mintOPType == Mode.OPType.ADD_FROM)
                 {
                     MysqlClass.CloseCnn();
                     mstrPOID = strPOID;
@@ -1391,7 +1391,7 @@ namespace seltalor.Purchase
                     LoadDetail(strPOID, false);
                     LoadAmount(strPOID, false);
 
-                    if (mintOPType == Var.BillOPType.opEdit)
+                    if (mintOPType == Mode.OPType.MODIFY)
                     {
                         mstrOldFlagForNeedSave = GetFlagForNeedSave();
                     }
@@ -1440,7 +1440,7 @@ namespace seltalor.Purchase
             try
             {
                 strIsReturn = "0";
-                if (mintOPType == Var.BillOPType.opSOToPO)
+                if (mintOPType == 6)
                 {
                     strIsFromSO = "1";
                 }
@@ -1451,7 +1451,7 @@ namespace seltalor.Purchase
 
                 objCmd = new MySqlCommand();
                 objCmd.Connection = MysqlClass.Connection;
-                if (mintOPType == Var.BillOPType.opAdd || mintOPType == Var.BillOPType.opSOToPO)
+                if (mintOPType == Mode.OPType.ADD || mintOPType == 6)
                 {
                     strSQL = "insert po(owner_id,supplier_id,voucher_no,voucher_date,ship_date,description,total_qty,total_rec_qty,total_amount,status_id,created_by,is_return,buyer_id,total_amount_after_discount,discount_rate_for_whole,deposit,settlement_account_id,is_from_so)value(@owner_id,@supplier_id,@voucher_no,@voucher_date,@ship_date,@description,@total_qty,@total_rec_qty,@total_amount,@status_id,@created_by,@is_return,@buyer_id,@total_amount_after_discount,@discount_rate_for_whole,@deposit,@settlement_account_id,@is_from_so)";
                     objCmd.Parameters.Add("@owner_id", MySqlDbType.Int32);
@@ -1712,7 +1712,7 @@ namespace seltalor.Purchase
 
             try
             {
-                if (mintOPType == Var.BillOPType.opAdd || mintOPType == Var.BillOPType.opSOToPO)
+                if (mintOPType == Mode.OPType.ADD || mintOPType == 6)
                 {
                     strSQL = "select poid from po where owner_id= " + Var.gstrOwnerID + " and supplier_id=" + strSupplierID + " and voucher_no=" + PblFunction.SngQuote(strVoucherNo);
                     strPOID = MysqlClass.GetOneFieldValue(strSQL);
@@ -1722,7 +1722,7 @@ namespace seltalor.Purchase
                         return intFlag;
                     }
                 }
-                else if (mintOPType == Var.BillOPType.opEdit)
+                else if (mintOPType == Mode.OPType.MODIFY)
                 {
                     strPOID = mstrPOID;
                     //删除po_detail的记录 
@@ -1754,11 +1754,11 @@ namespace seltalor.Purchase
                 {
                     MySqlCommand objCmd = new MySqlCommand();
 
-                    if (mintOPType == Var.BillOPType.opAdd || mintOPType == Var.BillOPType.opSOToPO)
+                    if (mintOPType == Mode.OPType.ADD || mintOPType == 6)
                     {
                         blnNeedToInsertDetail = true;
                     }
-                    else if (mintOPType == Var.BillOPType.opEdit)
+                    else if (mintOPType == Mode.OPType.MODIFY)
                     {
                         if (mcolGoodsChose[intIndex].IsNewAdded)
                         {
@@ -2113,7 +2113,7 @@ namespace seltalor.Purchase
                 btnPreview.IsEnabled = false;
                 btnExport.IsEnabled = false;
 
-                if (mintOPType == Var.BillOPType.opAdd || mintOPType == Var.BillOPType.opSOToPO)
+                if (mintOPType == Mode.OPType.ADD || mintOPType == 6)
                 {
                     if (Var.gUser.PoAdd != 1 && Var.gUser.IsAdmin != 1)
                     {                        
@@ -2132,7 +2132,7 @@ namespace seltalor.Purchase
                     }
                     strVoucherNo = GetVoucherNo(mstrPOID);
                 }
-                else if (mintOPType == Var.BillOPType.opEdit)
+                else if (mintOPType == Mode.OPType.MODIFY)
                 {
                     if (Var.gUser.PoEdit == 1 || Var.gUser.IsAdmin == 1)
                     {
@@ -2873,14 +2873,14 @@ namespace seltalor.Purchase
 
                 Var.giniLocalConfig.WriteInt("default_warehouse_id_for_po", Var.gUser.UserID.ToString(), int.Parse(mcolGoodsChose[0].WarehouseID));
 
-                if (mintOPType == Var.BillOPType.opAdd || mintOPType == Var.BillOPType.opSOToPO)
+                if (mintOPType == Mode.OPType.ADD || mintOPType == 6)
                 {
                     strVoucherNo = SysFunction.GetNewVoucherNo(10, true);
                 }
 
                 if (SavePO(transaction, strSupplierID, strVoucherDate, strShipDate, strDesc, strVoucherNo, strBuyerID, strDeposit, strSET) >= 0)
                 {
-                    if (mintOPType == Var.BillOPType.opAdd || mintOPType == Var.BillOPType.opSOToPO)
+                    if (mintOPType == Mode.OPType.ADD || mintOPType == 6)
                     {
                         strPOID = MysqlClass.GetOneFieldValue("select poid from po where voucher_no=" + PblFunction.SngQuote(strVoucherNo) + " and supplier_id=" + strSupplierID + " order by poid desc limit 0,1 ");
                     }
@@ -2907,7 +2907,7 @@ namespace seltalor.Purchase
                         blnHaveData = true;
                     }
 
-                    if (mintOPType == Var.BillOPType.opEdit)
+                    if (mintOPType == Mode.OPType.MODIFY)
                     {
                         //修改后的状态：可能会跟编辑之前的 完全不同收/未收任意组合
                         string strTemp = MysqlClass.GetOneFieldValue("select status_id from po where poid=" + strPOID);
@@ -2969,15 +2969,15 @@ namespace seltalor.Purchase
                             Var.NeedRefreshPurchaseAdvise = true;
                         }
 
-                        if (mintOPType == Var.BillOPType.opAdd)
+                        if (mintOPType == Mode.OPType.ADD)
                         {
                             ClearData();
                         }
-                        else if (mintOPType == Var.BillOPType.opSOToPO)
+                        else if (mintOPType == 6)
                         {
                             ResetAfterSaveSO(strPOID, strVoucherNo);
                         }
-                        else if (mintOPType == Var.BillOPType.opEdit)
+                        else if (mintOPType == Mode.OPType.MODIFY)
                         {
                             LoadDetail(mstrPOID);
                             mstrOldFlagForNeedSave = GetFlagForNeedSave();
@@ -3005,7 +3005,7 @@ namespace seltalor.Purchase
             try
             {
                 mblnIsFromSO = true;
-                mintOPType = Var.BillOPType.opEdit;
+                mintOPType = Mode.OPType.MODIFY;
                 mstrPOID = strPOID;
 
                 mcolGoodsRemove.Clear();

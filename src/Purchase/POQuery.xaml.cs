@@ -181,15 +181,15 @@ namespace seltalor.Purchase
                                 + " FORMAT(deposit," + Var.gSysParas.AmountDecimalPlaces.ToString() + ") as deposit_new, "
                                 + " customer_supplier.cs_name as supplier_name, buyer_table.fullname as buyer_name,prepare_person.fullname as prepared_by_name,modify_person.fullname as modified_by_name, "
                                 + " (CASE po.status_id " 
-                                + " when " + ((int)PublicParament.OrderStatus.RecGoodsAll).ToString() + " then 'Green' " 
-                                + " when " + ((int)PublicParament.OrderStatus.RecGoodsPar).ToString() + " then 'Blue' " 
+                                + " when " + 3.ToString() + " then 'Green' " 
+                                + " when " + 1.ToString() + " then 'Blue' " 
                                 + " else 'Red' end) as StatusColor, "
                                 + " (CASE po.status_id " 
-                                + " when " + ((int)PublicParament.OrderStatus.RecGoodsAll).ToString() + " then 0 " 
+                                + " when " + 3.ToString() + " then 0 " 
                                 + " else 1 end) as is_visible_of_ship_btn, "
                                 + " (CASE po.status_id " 
-                                + " when " + ((int)PublicParament.OrderStatus.RecGoodsAll).ToString() + " then " + PblFunction.SngQuote(PblFunction.ReadTextFromLanguage("10576")) 
-                                + " when " + ((int)PublicParament.OrderStatus.RecGoodsPar).ToString() + " then " + PblFunction.SngQuote(PblFunction.ReadTextFromLanguage("10574")) 
+                                + " when " + 3.ToString() + " then " + PblFunction.SngQuote(PblFunction.ReadTextFromLanguage("10576")) 
+                                + " when " + 1.ToString() + " then " + PblFunction.SngQuote(PblFunction.ReadTextFromLanguage("10574")) 
                                 + " else " + PblFunction.SngQuote(PblFunction.ReadTextFromLanguage("10573")) + " end) as status_name, "
                                 + " 0 as has_right_rec_goods,0 as has_right_edit,0 as has_right_delete "
                                 + " from po "
@@ -250,7 +250,7 @@ namespace seltalor.Purchase
                     // key that is not numeric throws in int.Parse.
                     if (int.Parse(strStatus) == 2)
                     {
-                        strWhere += " and (po.status_id=" + ((int)PublicParament.OrderStatus.RecGoodsNone).ToString() + " or po.status_id=" + ((int)PublicParament.OrderStatus.RecGoodsPar).ToString() + ")";
+                        strWhere += " and (po.status_id=" + 0.ToString() + " or po.status_id=" + 1.ToString() + ")";
                     }
                     else
                     {
@@ -351,7 +351,7 @@ namespace seltalor.Purchase
             {
                 string strPOID = (sender as Image).Tag.ToString();
                 MainWindow OpenNewTab = (MainWindow)Window.GetWindow(this);
-                OpenNewTab.OpenTab(sender, e, PublicParament.MenuName.POManage.GetHashCode(), PublicParament.CudOperation.v.GetHashCode(), strPOID);
+                OpenNewTab.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_PO, Mode.OPType.ADD_FROM, strPOID);
             }
             catch (Exception ex)
             {
@@ -364,7 +364,7 @@ namespace seltalor.Purchase
             {
                 string strPOID = (sender as Image).Tag.ToString();
                 MainWindow OpenNewTab = (MainWindow)Window.GetWindow(this);
-                OpenNewTab.OpenTab(sender, e, PublicParament.MenuName.POManage.GetHashCode(), PublicParament.CudOperation.e.GetHashCode(), strPOID);
+                OpenNewTab.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_PO, Mode.OPType.MODIFY, strPOID);
             }
             catch (Exception ex)
             {
@@ -493,7 +493,7 @@ namespace seltalor.Purchase
                 // change made elsewhere since the last load is respected. Only orders with nothing
                 // received can be deleted. If GetOrderStatus fails it returns null, int.Parse
                 // throws, and the catch below reports it.
-                if (int.Parse(GetOrderStatus(strPOID)) != ((int)PublicParament.OrderStatus.RecGoodsNone))
+                if (int.Parse(GetOrderStatus(strPOID)) != 0)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30230"));
                     //You can only delete order whose status is received goods none. So delete it fail
@@ -640,7 +640,7 @@ namespace seltalor.Purchase
 
                 // As with delete, the status is read fresh. Only fully received orders are
                 // refused, and partly received ones may receive the rest.
-                if (int.Parse(GetOrderStatus(strPOID)) == ((int)PublicParament.OrderStatus.RecGoodsAll))
+                if (int.Parse(GetOrderStatus(strPOID)) == 3)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30229"));
                     //The order has been received all goods. So can't receive goods now
@@ -648,7 +648,7 @@ namespace seltalor.Purchase
                 }
 
                 MainWindow OpenNewTab = (MainWindow)Window.GetWindow(this);
-                OpenNewTab.OpenTab(sender, e, PublicParament.MenuName.StockInManage.GetHashCode(), PublicParament.CudOperation.ao.GetHashCode(), strPOID);
+                OpenNewTab.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_PI, Mode.OPType.FROM_ORDER, strPOID);
             }
             catch (Exception ex)
             {
@@ -675,7 +675,7 @@ namespace seltalor.Purchase
             try
             {
                 MainWindow OpenNewTab = (MainWindow)Window.GetWindow(this);
-                OpenNewTab.OpenTab(sender, e, PublicParament.MenuName.POManage.GetHashCode(), PublicParament.CudOperation.add.GetHashCode());
+                OpenNewTab.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_PO, Mode.OPType.ADD);
             }
             catch (Exception ex)
             {
@@ -744,11 +744,11 @@ namespace seltalor.Purchase
                 // No message is shown here; a user without edit rights simply gets the view tab.
                 if (HasRightModifyVoucher(mstrPOID, false))
                 {
-                    OpenNewTab.OpenTab(sender, e, PublicParament.MenuName.POManage.GetHashCode(), PublicParament.CudOperation.e.GetHashCode(), mstrPOID);
+                    OpenNewTab.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_PO, Mode.OPType.MODIFY, mstrPOID);
                 }
                 else
                 {
-                    OpenNewTab.OpenTab(sender, e, PublicParament.MenuName.POManage.GetHashCode(), PublicParament.CudOperation.v.GetHashCode(), mstrPOID);
+                    OpenNewTab.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_PO, Mode.OPType.ADD_FROM, mstrPOID);
                 }
             }
             catch (Exception ex)
@@ -1081,7 +1081,7 @@ namespace seltalor.Purchase
                     // received all its goods.
                     if (Var.gUser.IsAdmin == 1 || Var.gUser.PiAdd == 1)
                     {
-                        if (intStatusID != ((int)PublicParament.OrderStatus.RecGoodsAll))
+                        if (intStatusID != 3)
                         {
                             intReceiveForbiddenDueToPermission = 1;
                         }

@@ -48,7 +48,7 @@ namespace seltalor.Purchase
         {
             try
             {
-                ExcelHelper.DownloadExcelTemplate((int)ExcelHelper.ExcelType.SupplierImport);
+                ExcelHelper.DownloadExcelTemplate(2);
             }
             catch (Exception ex)
             {

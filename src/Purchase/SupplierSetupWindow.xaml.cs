@@ -464,7 +464,7 @@ namespace seltalor.Purchase
                 // transaction, which relies on the duplicate-name check.
                 if (mintOPType == 1)
                 {
-                    strSQL = "select row_id from customer_supplier where owner_id=@owner_id and (type=" + ((int)ConstVar.CustomerType.Supplier).ToString() + " or type=" + ((int)ConstVar.CustomerType.Both).ToString() + ") and cs_name=@cs_name";
+                    strSQL = "select row_id from customer_supplier where owner_id=@owner_id and (type=" + 2.ToString() + " or type=" + 3.ToString() + ") and cs_name=@cs_name";
                     MySqlCommand mscmdID = new MySqlCommand(strSQL, MysqlClass.Connection, transaction);
                     mscmdID.Parameters.AddWithValue("@owner_id", Var.gstrOwnerID);
                     mscmdID.Parameters.AddWithValue("@cs_name", strSupplierName);

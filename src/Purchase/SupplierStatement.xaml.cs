@@ -225,7 +225,7 @@ namespace seltalor.Purchase
 
         private void OpenTab(object sender, RoutedEventArgs e,int intMsgID)
         {
-            ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, intMsgID, (int)Var.TemplateIndex.BLANK, null, null, null);
+            ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, intMsgID, -1, null, null, null);
         }
         #endregion
 
@@ -341,7 +341,7 @@ namespace seltalor.Purchase
                     // The query returns the absolute quantity, so the sign is added here from the
                     // voucher type.
                     oItem.Qty = Math.Round(decimal.Parse(mdrData["qty_abs"].ToString()), global::seltalor.MyClass.Var.gSysParas.QtyDecimalPlaces).ToString();
-                    if (int.Parse(strVoucherTypeID) == (int)global::seltalor.MyClass.Var.VoucherType.PI_RETURN)
+                    if (int.Parse(strVoucherTypeID) == 13)
                     {
                         // Return lines are shown with a leading minus, for example 5 becomes -5.
                         oItem.Qty = "-" + oItem.Qty;
@@ -537,7 +537,7 @@ namespace seltalor.Purchase
                     // total but not toward the amount total.
                     oItem.DueAdded = Math.Round(decimal.Parse(strInitial), seltalor.MyClass.Var.gSysParas.AmountDecimalPlaces).ToString();
                     oItem.VoucherDate = strVoucherDate;
-                    oItem.VoucherTypeID = ((int)Var.VoucherType.INITIAL).ToString();
+                    oItem.VoucherTypeID = 1.ToString();
                     oItem.VoucherTypeName = PblFunction.ReadTextFromLanguage("10545");
 
                     mcolStatement.Add(oItem);
@@ -588,11 +588,11 @@ namespace seltalor.Purchase
                     switch (voucher_type_id)
                     {
 
-                        case (int)Var.VoucherType.PI:
-                        case (int)Var.VoucherType.PI_RETURN:
+                        case 12:
+                        case 13:
                             {
 
-                            if (voucher_type_id == (int)Var.VoucherType.PI)
+                            if (voucher_type_id == 12)
                             { strVoucherTypeName = PblFunction.ReadTextFromLanguage("20506"); }
                             else
                             { strVoucherTypeName = PblFunction.ReadTextFromLanguage("20508"); }
@@ -612,7 +612,7 @@ namespace seltalor.Purchase
 
                                 break;
                             }
-                        case (int)Var.VoucherType.SUPPLIER_PAYMENT:
+                        case 21:
                             {
                                 strVoucherTypeName = PblFunction.ReadTextFromLanguage("20702");
                                 oItem.VoucherDate = dataTable.Rows[i]["voucher_date_new"].ToString();
@@ -624,7 +624,7 @@ namespace seltalor.Purchase
                                 break;
                             }
 
-                        case (int)Var.VoucherType.PO: //采购订单也显示      
+                        case 22: //采购订单也显示      
                             {
 
                                 // A purchase order appears only when money was paid on it.

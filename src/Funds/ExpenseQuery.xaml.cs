@@ -142,7 +142,7 @@ namespace seltalor.Funds
                     + " left join user as prepare_person on prepare_person.user_id=expense.created_by "
                     + " left join user as modify_person on modify_person.user_id=expense.modified_by "
                     + "  left join money_io on money_io.voucher_id=expense.expense_id "
-                    + "  where expense.owner_id=" + Var.gstrOwnerID + "  and money_io.voucher_type_id=" + ((int)VoucherType.CashExpense).ToString() + "";
+                    + "  where expense.owner_id=" + Var.gstrOwnerID + "  and money_io.voucher_type_id=" + 24.ToString() + "";
 
                 if (strKeyWords.Length > 0)
                 {
@@ -229,7 +229,7 @@ namespace seltalor.Funds
             try
             {
                 string strID = (sender as Image).Tag.ToString();
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)TabName.ExpenseModify, (int)ToolbarFlag.ViewDirectly, strID);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_EXPENSE, Mode.OPType.ADD_FROM, strID);
 
             }
             catch (Exception ex)
@@ -243,7 +243,7 @@ namespace seltalor.Funds
             try
             {
                 string strID = (sender as Image).Tag.ToString();
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)TabName.ExpenseModify, (int)ToolbarFlag.Edit, strID);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_EXPENSE, Mode.OPType.MODIFY, strID);
 
             }
             catch (Exception ex)
@@ -330,7 +330,7 @@ namespace seltalor.Funds
         {
             try
             {
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)TabName.ExpenseModify, (int)ToolbarFlag.AddNew);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_EXPENSE, Mode.OPType.ADD);
             }
             catch (Exception ex)
             {
@@ -408,11 +408,11 @@ namespace seltalor.Funds
                 {
 
 
-                    wd.OpenTab(sender, e, (int)TabName.ExpenseModify, (int)ToolbarFlag.Edit, mstrRowID);
+                    wd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_EXPENSE, Mode.OPType.MODIFY, mstrRowID);
                 }
                 else
                 {
-                    wd.OpenTab(sender, e, (int)TabName.ExpenseModify, (int)ToolbarFlag.ViewDirectly, mstrRowID);
+                    wd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_EXPENSE, Mode.OPType.ADD_FROM, mstrRowID);
                 }
 
 

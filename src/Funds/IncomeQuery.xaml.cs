@@ -129,7 +129,7 @@ namespace seltalor.Funds
                         " left join user as prepare_person on prepare_person.user_id=income.created_by " +
                         " left join user as modify_person on modify_person.user_id=income.modified_by " +
                         " left join money_io on money_io.voucher_id=income.income_id " +
-                        " where income.owner_id=" + Var.gstrOwnerID + " and money_io.voucher_type_id=" + (Int32)VoucherType.TI;
+                        " where income.owner_id=" + Var.gstrOwnerID + " and money_io.voucher_type_id=" + 25;
 
                 // Keywords and category go through parameters. The owner id and the dates are
                 // pasted into the SQL text.
@@ -210,7 +210,7 @@ namespace seltalor.Funds
             {
                 string strID = (sender as Image).Tag.ToString();
                 MainWindow win = (MainWindow)Window.GetWindow(this);
-                win.OpenTab(sender, e, 260, (int)FormOpenMode.Inspect, strID);
+                win.OpenTab(sender, e, 260, Mode.OPType.ADD_FROM, strID);
             }
             catch (Exception ex)
             {
@@ -224,7 +224,7 @@ namespace seltalor.Funds
             {
                 string strID = (sender as Image).Tag.ToString();
                 MainWindow win = (MainWindow)Window.GetWindow(this);
-                win.OpenTab(sender, e, 260, (int)FormOpenMode.Edit, strID);
+                win.OpenTab(sender, e, 260, Mode.OPType.MODIFY, strID);
             }
             catch (Exception ex)
             {
@@ -312,7 +312,7 @@ namespace seltalor.Funds
             try
             {
                 MainWindow win = (MainWindow)Window.GetWindow(this);
-                win.OpenTab(sender, e, 260, (int)FormOpenMode.Add);
+                win.OpenTab(sender, e, 260, Mode.OPType.ADD);
             }
             catch (Exception ex)
             {
@@ -385,11 +385,11 @@ namespace seltalor.Funds
                 // Passing false keeps the refusal message from popping up.
                 if (this.HasRightModifyVoucher(mstrRowID, false))
                 {
-                    win.OpenTab(sender, e, 260, (int)FormOpenMode.Edit, mstrRowID);
+                    win.OpenTab(sender, e, 260, Mode.OPType.MODIFY, mstrRowID);
                 }
                 else
                 {
-                    win.OpenTab(sender, e, 260, (int)FormOpenMode.Inspect, mstrRowID);
+                    win.OpenTab(sender, e, 260, Mode.OPType.ADD_FROM, mstrRowID);
                 }
             }
             catch (Exception ex)

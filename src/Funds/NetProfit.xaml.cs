@@ -139,7 +139,7 @@ namespace seltalor.Funds
                                                                             "left join goods_category on goods_category.category_id=goods.category_id " +
                                                                             "where stock_io.voucher_id=@voucher_id" +
                                                                             " and stock_io.owner_id=@owner_id" +
-                                                                            " and (stock_io.voucher_type_id=" + ((int)VoucherType.ctrp).ToString() + " or stock_io.voucher_type_id=" + ((int)VoucherType.ctrtn).ToString() + ")" +
+                                                                            " and (stock_io.voucher_type_id=" + 3.ToString() + " or stock_io.voucher_type_id=" + 4.ToString() + ")" +
                                                                             " and stock_io.is_valid=1 " +
                                                                             " order by stock_io.row_id asc"
                         , connection: MysqlClass.Connection);
@@ -164,7 +164,7 @@ namespace seltalor.Funds
                     addcls.Qty = Math.Round(decimal.Parse(s: reader["qty_abs"].ToString()), Var.gSysParas.QtyDecimalPlaces).ToString();
                     // Return lines are stored with a negative quantity. The query reads the
                     // absolute quantity, so adding a minus sign gives the signed value.
-                    if (int.Parse(s: reader["voucher_type_id"].ToString()) == (int)VoucherType.ctrtn)
+                    if (int.Parse(s: reader["voucher_type_id"].ToString()) == 4)
                     {
                         addcls.Qty = "-" + addcls.Qty;
                     }
@@ -410,7 +410,7 @@ namespace seltalor.Funds
                 reader = new MySql.Data.MySqlClient.MySqlCommand(cmdText: "select distinct expense_category.category_name,sum(paid) as total_paid " +
                                                         " from money_io " +
                                                         " inner join expense_category on expense_category.category_id =money_io.income_expense_category_id " +
-                                                        " where money_io.voucher_type_id=" + ((int)VoucherType.egi).ToString() +
+                                                        " where money_io.voucher_type_id=" + 24.ToString() +
                                                         " and money_io.owner_id=" + Var.gstrOwnerID +
                                                         " and money_io.voucher_date>=" + PblFunction.SngQuote(of: strDateFrom) +
                                                         " and money_io.voucher_date<=" + PblFunction.SngQuote(of: strDateTo) +
@@ -459,7 +459,7 @@ namespace seltalor.Funds
                 reader = new MySql.Data.MySqlClient.MySqlCommand(cmdText: "select distinct income_category.category_name,sum(paid) as total_paid " +
                                                         " from money_io " +
                                                         " inner join income_category on income_category.category_id =money_io.income_expense_category_id " +
-                                                        " where money_io.voucher_type_id=" + ((int)VoucherType.igi).ToString() +
+                                                        " where money_io.voucher_type_id=" + 25.ToString() +
                                                         " and money_io.owner_id=" + Var.gstrOwnerID +
                                                         " and money_io.voucher_date>=" + PblFunction.SngQuote(of: strDateFrom) +
                                                         " and money_io.voucher_date<=" + PblFunction.SngQuote(of: strDateTo) +

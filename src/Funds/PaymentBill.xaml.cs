@@ -147,7 +147,7 @@ namespace seltalor.Funds
                      , MysqlClass.Connection);
                 cmd.Parameters.AddWithValue("@voucher_id", strVoucherID);
                 cmd.Parameters.AddWithValue("@owner_id", Var.gstrOwnerID);
-                cmd.Parameters.AddWithValue("@voucher_type_id", ((int)VoucherType.IDEnum.PaymentInvoice).ToString());
+                cmd.Parameters.AddWithValue("@voucher_type_id", 21.ToString());
                 read = cmd.ExecuteReader();
                 mintSN = 0;//当前表格中的序号
                 mcolSA.Clear();
@@ -164,7 +164,7 @@ namespace seltalor.Funds
                     // as the display.
                     sAccount.AmountPaid = Math.Round(decimal.Parse(read["paid"].ToString()), Var.gSysParas.AmountDecimalPlaces).ToString();
                     // View mode locks every loaded row. Edit mode leaves them editable.
-                    sAccount.IsEnabled = (gintOPType != (int)OperateType.IdEnum.ViewOrder);
+                    sAccount.IsEnabled = (gintOPType != Mode.OPType.ADD_FROM);
                     
                     // Loaded rows are updated by row_id on save, not inserted again.
                     sAccount.IsNewAdded = false;
@@ -444,7 +444,7 @@ namespace seltalor.Funds
                         }
                         // Only rows that already exist in money_io are queued for deletion. A new
                         // row removed before saving simply disappears.
-                        if (gintOPType == (int)OperateType.IdEnum.EditOrder && mcolSA[i].IsNewAdded == false)
+                        if (gintOPType == Mode.OPType.MODIFY && mcolSA[i].IsNewAdded == false)
                         {
                             mcolSARemove.Add(mcolSA[i]);
                         }
@@ -492,7 +492,7 @@ namespace seltalor.Funds
                 // Assigned first, because LoadDetail and PermissionControl read it.
                 gintOPType = intOPType;
                 SysFunction.SetSaveButtonContent(btnSave, intOPType);
-                if (gintOPType == (int)OperateType.IdEnum.AddOrder)
+                if (gintOPType == Mode.OPType.ADD)
                 {
                     txtVoucherNo.Visibility = Visibility.Hidden;
                     txtVoucherNoTitle.Visibility = Visibility.Hidden;
@@ -500,7 +500,7 @@ namespace seltalor.Funds
                     AddNewRow();
                     
                 }
-                else if (gintOPType == (int)OperateType.IdEnum.EditOrder || gintOPType == (int)OperateType.IdEnum.ViewOrder)
+                else if (gintOPType == Mode.OPType.MODIFY || gintOPType == Mode.OPType.ADD_FROM)
                 {
                     gstrID = strVoucherID;
                     txtVoucherNo.Visibility = Visibility.Visible; ;
@@ -523,7 +523,7 @@ namespace seltalor.Funds
         {
             try
             {
-                if (gintOPType == (int)OperateType.IdEnum.ViewOrder)//查看
+                if (gintOPType == Mode.OPType.ADD_FROM)//查看
                 {
                     btnSave.Visibility = Visibility.Hidden;
                 }
@@ -554,7 +554,7 @@ namespace seltalor.Funds
             {
                 cmd = new MySqlCommand();
                 cmd.Connection = MysqlClass.Connection;
-                if (gintOPType == (int)OperateType.IdEnum.AddOrder)
+                if (gintOPType == Mode.OPType.ADD)
                 {
                     strSQL = "insert payment_bill(owner_id,supplier_id," +
                         "payer_id,voucher_no,voucher_date,description,total_amount,created_by,account_period)" +
@@ -643,7 +643,7 @@ namespace seltalor.Funds
                 // The new header's payment_id is found again by owner, supplier and voucher
                 // number. This relies on the voucher number being unique for that supplier. An
                 // empty result stops the save.
-                if (gintOPType == (int)OperateType.IdEnum.AddOrder)
+                if (gintOPType == Mode.OPType.ADD)
                 {
                     strSQL = "select payment_id from payment_bill where owner_id= "
                         + Var.gstrOwnerID + " and supplier_id="
@@ -656,7 +656,7 @@ namespace seltalor.Funds
                         return false;
                     }                    
                 }
-                else if (gintOPType == (int)OperateType.IdEnum.EditOrder)
+                else if (gintOPType == Mode.OPType.MODIFY)
                 {
                     strVoucherID = gstrID;
                     // Queued removals are deleted before the remaining rows are written. Their SN
@@ -674,11 +674,11 @@ namespace seltalor.Funds
                 for (i = 0; i < mcolSA.Count; i++)
                 {
                     MySqlCommand cmd = new MySqlCommand();
-                    if (gintOPType == (int)OperateType.IdEnum.AddOrder)
+                    if (gintOPType == Mode.OPType.ADD)
                     {
                         blnSaveHeadInfo = true;
                     }
-                    else if (gintOPType == (int)OperateType.IdEnum.EditOrder)
+                    else if (gintOPType == Mode.OPType.MODIFY)
                     {
                         // In edit mode, rows added on screen are inserted, while loaded rows are
                         // updated by their row_id.
@@ -714,7 +714,7 @@ namespace seltalor.Funds
                         cmd.Parameters.Add("@brief", MySqlDbType.VarChar);
                         cmd.Parameters[0].Value = Var.gstrOwnerID;
                         cmd.Parameters[1].Value = strSupplierID;
-                        cmd.Parameters[2].Value = (int)VoucherType.IDEnum.PaymentInvoice;
+                        cmd.Parameters[2].Value = 21;
                         cmd.Parameters[3].Value = strVoucherID;
                         // The voucher_date column takes the account period, which Save sets equal
                         // to the voucher date.
@@ -867,11 +867,11 @@ namespace seltalor.Funds
                 UpdateTotalAmount();
                  
                 
-                if (gintOPType == (int)OperateType.IdEnum.AddOrder)
+                if (gintOPType == Mode.OPType.ADD)
                 {
                     // A number is generated only when adding. In edit mode strNewVoucherNo stays
                     // empty and is not written to the header.
-                    strNewVoucherNo = SysFunction.GetNewVoucherNo((int)VoucherType.IDEnum.PaymentInvoice,true,false);
+                    strNewVoucherNo = SysFunction.GetNewVoucherNo(21,true,false);
                 }         
                   
                 
@@ -903,13 +903,13 @@ namespace seltalor.Funds
                     if (blnSuccess == true)
                     {
                         transaction.Commit();
-                        if (gintOPType == (int)OperateType.IdEnum.AddOrder)
+                        if (gintOPType == Mode.OPType.ADD)
                         {
                             // After an add, the screen resets for the next voucher but keeps the
                             // supplier, payer and date.
                             ClearData();
                         }
-                        else if (gintOPType == (int)OperateType.IdEnum.EditOrder)
+                        else if (gintOPType == Mode.OPType.MODIFY)
                         {
                             // The queued deletions are now in the database, so they must not be
                             // sent again.
@@ -982,7 +982,7 @@ namespace seltalor.Funds
 
                 if (mblnNeedToSave)
                 {                    
-                    if (gintOPType != (int)OperateType.IdEnum.ViewOrder)
+                    if (gintOPType != Mode.OPType.ADD_FROM)
                     {
                         if (Save() == false)
                         {
@@ -994,12 +994,12 @@ namespace seltalor.Funds
                 else
                 {
                     // In add mode with nothing to save there is no stored voucher to print.
-                    if (gintOPType == (int)OperateType.IdEnum.AddOrder)
+                    if (gintOPType == Mode.OPType.ADD)
                     {
                         return;//新添加时无数据
                     }
                 }
-                if (gintOPType == (int)OperateType.IdEnum.AddOrder)
+                if (gintOPType == Mode.OPType.ADD)
                 {
                     gstrID = GetLatestIDAfterAddNew();
                     if (gstrID == null)
@@ -1084,7 +1084,7 @@ namespace seltalor.Funds
             Settings.PrinterSetupWindow prtSetup = new Settings.PrinterSetupWindow();
             // The cast assumes this control is hosted in MainWindow.
             prtSetup.Owner = (MainWindow)Window.GetWindow(this);
-            prtSetup.ReceiverData((int) VoucherType.IDEnum.PaymentInvoice);
+            prtSetup.ReceiverData(21);
             prtSetup.ShowDialog();            
         }
         /// <summary>
@@ -1095,7 +1095,7 @@ namespace seltalor.Funds
         private void btnQuery_Click(object sender, RoutedEventArgs e)
         {
             MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
-            mainWindow.OpenTab(sender, e, (int)MyClass.TabHeaders.IDEnum.QueryPaymentBill,-1);
+            mainWindow.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKOUT_QUERY,-1);
         }
         private void txtAmount_KeyDown(object sender, KeyEventArgs e)
         {

@@ -117,7 +117,7 @@ namespace seltalor.Funds
                                                " left join settlement_account on settlement_account.account_id=money_io.settlement_account_id " + 
                                                " where voucher_id=@voucher_id" + 
                                                " and money_io.owner_id = @owner_id" + 
-                                               " and voucher_type_id=" + ((int)(PblConst.VoucherType.cus_cash)).ToString() + 
+                                               " and voucher_type_id=" + 20.ToString() + 
                                                " order by row_id asc", MysqlClass.Connection);
                 cmd.Parameters.AddWithValue("@voucher_id", strVoucherID);
                 cmd.Parameters.AddWithValue("@owner_id", Var.gstrOwnerID);
@@ -138,7 +138,7 @@ namespace seltalor.Funds
                     // Math.Round uses banker's rounding by default.
                     imp.AmountPaid = Math.Round(decimal.Parse(cmdReader["paid"].ToString()), Var.gSysParas.AmountDecimalPlaces).ToString();
                     // In view mode every row is read-only, including its add and remove icons.
-                    imp.IsEnabled = (gintOPType == ((int)(PblConst.OperationType.view))) ? false : true;
+                    imp.IsEnabled = (gintOPType == Mode.OPType.ADD_FROM) ? false : true;
                     imp.IsNewAdded = false;
                     mcolSA.Add(imp);
                 }
@@ -358,7 +358,7 @@ namespace seltalor.Funds
 
                         // Only rows that already exist in the database need deleting on save. Rows
                         // added during this session are simply dropped.
-                        if (gintOPType == ((int)(PblConst.OperationType.edit)) && !mcolSA[i].IsNewAdded)
+                        if (gintOPType == Mode.OPType.MODIFY && !mcolSA[i].IsNewAdded)
                         {
                             this.mcolSARemove.Add(mcolSA[i]);
                         }
@@ -409,7 +409,7 @@ namespace seltalor.Funds
                 gintOPType = intOPType;
                 SysFunction.SetSaveButtonContent(btnSave, intOPType);
 
-                if (gintOPType == ((int)(PblConst.OperationType.add)))
+                if (gintOPType == Mode.OPType.ADD)
                 {
                     this.txtVoucherNo.Visibility = Visibility.Collapsed;
                     this.txtVoucherNoTitle.Visibility = Visibility.Collapsed;
@@ -418,7 +418,7 @@ namespace seltalor.Funds
                     // delete the last row.
                     AddNewRow();
                 }
-                else if (gintOPType == ((int)(PblConst.OperationType.edit)) || gintOPType == ((int)(PblConst.OperationType.view)))
+                else if (gintOPType == Mode.OPType.MODIFY || gintOPType == Mode.OPType.ADD_FROM)
                 {
                     gstrID = strVoucherID;
                     this.txtVoucherNo.Visibility = Visibility.Visible;
@@ -444,7 +444,7 @@ namespace seltalor.Funds
         {
             try
             {
-                if (gintOPType == ((int)(PblConst.OperationType.view)))
+                if (gintOPType == Mode.OPType.ADD_FROM)
                 {
                     this.btnSave.Visibility = Visibility.Collapsed;
                 }
@@ -475,7 +475,7 @@ namespace seltalor.Funds
                 cmd = new MySqlCommand();
                 cmd.Connection = MysqlClass.Connection;
 
-                if (gintOPType == ((int)(PblConst.OperationType.add)))
+                if (gintOPType == Mode.OPType.ADD)
                 {
                     strSQL = "insert receipt(owner_id,customer_id,payee_id,voucher_no,voucher_date,description,total_amount,created_by,account_period)" + 
                              "value(@owner_id,@customer_id,@payee_id,@voucher_no,@voucher_date,@description,@total_amount,@created_by,@account_period)";
@@ -554,7 +554,7 @@ namespace seltalor.Funds
             
             try
             {
-                if (gintOPType == ((int)(PblConst.OperationType.add)))
+                if (gintOPType == Mode.OPType.ADD)
                 {
                     // Right after the header insert, the new receipt_id is looked up by owner,
                     // customer and voucher number inside the same transaction. If no row is found,
@@ -567,7 +567,7 @@ namespace seltalor.Funds
                         return false;
                     }
                 }
-                else if (gintOPType == ((int)(PblConst.OperationType.edit)))
+                else if (gintOPType == Mode.OPType.MODIFY)
                 {
                     strVoucherID = gstrID;
                     // Rows removed from the grid in edit mode are deleted by row_id before the
@@ -586,11 +586,11 @@ namespace seltalor.Funds
                 for (i = 0; i < this.mcolSA.Count; i++)
                 {
                     var cmd = new MySqlCommand();
-                    if (gintOPType == ((int)(PblConst.OperationType.add)))
+                    if (gintOPType == Mode.OPType.ADD)
                     {
                         blnIsInsert = true;
                     }
-                    else if (gintOPType == ((int)(PblConst.OperationType.edit)))
+                    else if (gintOPType == Mode.OPType.MODIFY)
                     {
                         // In edit mode, rows loaded from the database are updated by their SN
                         // (row_id), and rows added in the grid are inserted.
@@ -622,7 +622,7 @@ namespace seltalor.Funds
 
                         cmd.Parameters[0].Value = Var.gstrOwnerID;
                         cmd.Parameters[1].Value = strCustomerID;
-                        cmd.Parameters[2].Value = (int)(PblConst.VoucherType.cus_cash);
+                        cmd.Parameters[2].Value = 20;
                         cmd.Parameters[3].Value = strVoucherID;
                         // voucher_date is filled from strAccountPeriod, which Save sets equal to
                         // the formatted voucher date, so both columns carry the same value.
@@ -789,11 +789,11 @@ namespace seltalor.Funds
                 // txtTotalAmount.Text, not from the rows.
                 UpdateTotalAmount();
 
-                if (gintOPType == ((int)(PblConst.OperationType.add)))
+                if (gintOPType == Mode.OPType.ADD)
                 {
                     // A voucher number is generated only when adding. In edit mode strVoucherNo
                     // stays empty and the update statement does not change voucher_no.
-                    strVoucherNo = SysFunction.GetNewVoucherNo((int)(PblConst.VoucherType.cus_cash), true, false);
+                    strVoucherNo = SysFunction.GetNewVoucherNo(20, true, false);
                 }
 
                 // The cash entries are written only if the header insert or update affected a row.
@@ -826,9 +826,9 @@ namespace seltalor.Funds
                         // After a successful add, the form is reset to a single empty row for the
                         // next receipt. After an edit, the pending delete list is cleared so the
                         // same rows are not deleted again.
-                        if (gintOPType == ((int)(PblConst.OperationType.add)))
+                        if (gintOPType == Mode.OPType.ADD)
                             ClearData();
-                        else if (gintOPType == ((int)(PblConst.OperationType.edit)))
+                        else if (gintOPType == Mode.OPType.MODIFY)
                             this.mcolSARemove.Clear();
 
                         if (this.cboCustomer.SelectedValue != null)
@@ -911,17 +911,17 @@ namespace seltalor.Funds
                 // here.
                 if (mblnNeedToSave)
                 {
-                    if (gintOPType != ((int)(PblConst.OperationType.view)) && !Save())
+                    if (gintOPType != Mode.OPType.ADD_FROM && !Save())
                         return;
                 }
                 else
                 {
-                    if (gintOPType == ((int)(PblConst.OperationType.add)))
+                    if (gintOPType == Mode.OPType.ADD)
                         return;
                 }
 
 
-                if (gintOPType == ((int)(PblConst.OperationType.add)))
+                if (gintOPType == Mode.OPType.ADD)
                 {
                     gstrID = GetLatestIDAfterAddNew();
                     if (gstrID == null)
@@ -989,7 +989,7 @@ namespace seltalor.Funds
         {
             PrinterSetupWindow s = new PrinterSetupWindow();                       
             s.Owner = (MainWindow)Window.GetWindow(this);
-            s.ReceiverData(((int)(PblConst.DocType.so)));
+            s.ReceiverData(2);
             s.ShowDialog();
         }
 
@@ -997,7 +997,7 @@ namespace seltalor.Funds
         {
             MainWindow main = (MainWindow)Window.GetWindow(this);
 
-            main.OpenTab(sender, e, (int)(PblConst.LeftButtonIndex.Receipt_1), -1, null, null, null);
+            main.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKIN_QUERY, -1, null, null, null);
         }
 
 

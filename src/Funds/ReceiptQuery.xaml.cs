@@ -273,7 +273,7 @@ namespace seltalor.Funds
 
                 // 250 is the form code passed to OpenTab. View, edit, delete and add all use it,
                 // and only the open state differs.
-                mw.OpenTab(sender, e, 250, (Int32)enumOpenFormState.Readonly, strID);
+                mw.OpenTab(sender, e, 250, Mode.OPType.ADD_FROM, strID);
 
             }
             catch (Exception ex)
@@ -294,7 +294,7 @@ namespace seltalor.Funds
 
                 MainWindow mw = (MainWindow)Window.GetWindow(this);
 
-                mw.OpenTab(sender, e, 250, (Int32)enumOpenFormState.Edit, strID);
+                mw.OpenTab(sender, e, 250, Mode.OPType.MODIFY, strID);
 
             }
             catch (Exception ex)
@@ -495,11 +495,11 @@ namespace seltalor.Funds
                 // opens the voucher read-only.
                 if (HasRightModifyVoucher(mstrRowID, false))
                 {
-                    mw.OpenTab(sender, e, 250, (Int32)enumOpenFormState.Edit, mstrRowID);
+                    mw.OpenTab(sender, e, 250, Mode.OPType.MODIFY, mstrRowID);
                 }
                 else
                 {
-                    mw.OpenTab(sender, e, 250, (Int32)enumOpenFormState.Readonly, mstrRowID);
+                    mw.OpenTab(sender, e, 250, Mode.OPType.ADD_FROM, mstrRowID);
                 }
 
 

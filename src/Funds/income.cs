@@ -135,7 +135,7 @@ namespace seltalor.Funds
                     " left join expense_category on expense_category.category_id=money_io.income_expense_category_id " +
                     " where money_io.voucher_id=@voucher_id" +
                     " and money_io.owner_id = @owner_id" +
-                    " and money_io.voucher_type_id=" + ((int)PblClass.PblConstant.VoucherType.Income).ToString() +
+                    " and money_io.voucher_type_id=" + 25.ToString() +
                     " order by money_io.row_id asc", MyClass.MysqlClass.Connection);
                 cmd.Parameters.AddWithValue("@voucher_id", strVoucherID);
                 cmd.Parameters.AddWithValue("@owner_id", MyClass.Var.gstrOwnerID);
@@ -163,7 +163,7 @@ namespace seltalor.Funds
                     mcs.Remark = myData["remark"].ToString();
                     // In Query mode every loaded row is disabled, so its combo boxes, text boxes
                     // and images cannot be used.
-                    mcs.IsEnabled = !(Funds.Income.mintOPType == (int)PblClass.PblConstant.OPType.Query);
+                    mcs.IsEnabled = !(Funds.Income.mintOPType == Mode.OPType.ADD_FROM);
                     mcs.IsNewAdded = false;
 
                     mcol.Add(mcs);
@@ -333,7 +333,7 @@ namespace seltalor.Funds
                             // Only rows that already exist in money_io during an edit need a
                             // delete. Rows added in this session were never stored, so they are
                             // simply dropped.
-                            if (mintOPType == (int)PblClass.PblConstant.OPType.Edit && mcol[intRow].IsNewAdded == false)
+                            if (mintOPType == Mode.OPType.MODIFY && mcol[intRow].IsNewAdded == false)
                             {
                                 mcolRemove.Add(mcol[intRow]);
                             }
@@ -385,7 +385,7 @@ namespace seltalor.Funds
                 MyClass.SysFunction.SetSaveButtonContent(btnSave, intOPType);
 
                 //新增
-                if (mintOPType == (int)PblClass.PblConstant.OPType.Add)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     txtVoucherNo.Visibility = Visibility.Hidden;
                     txtVoucherNoTitle.Visibility = Visibility.Hidden;
@@ -395,7 +395,7 @@ namespace seltalor.Funds
                     AddNewRow();
                 }
                 //修改、查看
-                else if (mintOPType == (int)PblClass.PblConstant.OPType.Edit || mintOPType == (int)PblClass.PblConstant.OPType.Query)
+                else if (mintOPType == Mode.OPType.MODIFY || mintOPType == Mode.OPType.ADD_FROM)
                 {
                     mstrVoucherID = strVoucherID;
                     txtVoucherNo.Visibility = Visibility.Visible;
@@ -420,7 +420,7 @@ namespace seltalor.Funds
             try
             {
                 //查看
-                if (mintOPType == (int)PblClass.PblConstant.OPType.Query)
+                if (mintOPType == Mode.OPType.ADD_FROM)
                 {
                     btnSave.Visibility = Visibility.Hidden;
                 }
@@ -451,7 +451,7 @@ namespace seltalor.Funds
                 // or Edit, because the save button is hidden in Query mode.
                 cmd.Connection = MyClass.MysqlClass.Connection;
                 //新增
-                if (mintOPType == (int)PblClass.PblConstant.OPType.Add)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     strSQL = "insert income(owner_id,voucher_no,voucher_date,description,total_amount,created_by)" +
                     "value(@owner_id,@voucher_no,@voucher_date,@description,@total_amount,@created_by)";
@@ -519,7 +519,7 @@ namespace seltalor.Funds
             try
             {
                 //新增
-                if (mintOPType == (int)PblClass.PblConstant.OPType.Add)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     // The new voucher's id is found by owner and the voucher number just
                     // generated, so voucher_no must be unique per owner. An empty result shows
@@ -533,7 +533,7 @@ namespace seltalor.Funds
                         return false;
                     }
                 }
-                else if (mintOPType == (int)PblClass.PblConstant.OPType.Edit)
+                else if (mintOPType == Mode.OPType.MODIFY)
                 {
                     strVoucherID = mstrVoucherID;
                     //刪除修改時要被刪除的row
@@ -552,11 +552,11 @@ namespace seltalor.Funds
                 {
                     MySqlCommand mySqlCommand = new MySqlCommand();
                     //新增时有数据的情况下才录入
-                    if (mintOPType == (int)PblClass.PblConstant.OPType.Add)
+                    if (mintOPType == Mode.OPType.ADD)
                     {
                         insert = true;
                     }
-                    else if (mintOPType == (int)PblClass.PblConstant.OPType.Edit)
+                    else if (mintOPType == Mode.OPType.MODIFY)
                     {
                         // In Edit, rows added this session are inserted. Every other row is
                         // updated by row_id, using the SN loaded from the database.
@@ -589,7 +589,7 @@ namespace seltalor.Funds
 
                         mySqlCommand.Parameters[0].Value = MyClass.Var.gstrOwnerID;
                         mySqlCommand.Parameters[1].Value = mcol[intRow].CategoryID;
-                        mySqlCommand.Parameters[2].Value = (int)PblClass.PblConstant.VoucherType.Income;
+                        mySqlCommand.Parameters[2].Value = 25;
                         mySqlCommand.Parameters[3].Value = strVoucherID;
                         mySqlCommand.Parameters[4].Value = strVoucherDate;
                         // amount is always written as 0 for this voucher type. paid and due_added
@@ -601,7 +601,7 @@ namespace seltalor.Funds
                         mySqlCommand.Parameters[9].Value = MyClass.Var.gUser.UserID;
                         mySqlCommand.Parameters[10].Value = "其他收入";
                         mySqlCommand.Parameters[11].Value = mcol[intRow].Remark;
-                        mySqlCommand.Parameters[12].Value = (int)PblClass.PblConstant.CustomerOrSupplier.Enum.none;
+                        mySqlCommand.Parameters[12].Value = -1;
 
                         // An insert that affects no row counts as a failure. The update branch
                         // below only fails on -1, because an update can match zero rows.
@@ -721,11 +721,11 @@ namespace seltalor.Funds
                 // stores the current sum.
                 UpdateTotalAmount();
 
-                if (mintOPType == (int)PblClass.PblConstant.OPType.Add)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     // A voucher number is generated only for a new voucher. In Edit it stays empty
                     // and the update does not write it.
-                    strVoucherNo = MyClass.SysFunction.GetNewVoucherNo((int)PblClass.PblConstant.VoucherType.Income, true, false);
+                    strVoucherNo = MyClass.SysFunction.GetNewVoucherNo(25, true, false);
                 }
 
                 // Detail rows are saved only when the header write affected a row. Both writes
@@ -757,13 +757,13 @@ namespace seltalor.Funds
                     {
                         transaction.Commit();
 
-                        if (mintOPType == (int)PblClass.PblConstant.OPType.Add)
+                        if (mintOPType == Mode.OPType.ADD)
                         {
                             // After an Add, the form is reset for the next voucher. mstrVoucherID
                             // is not set here, and HandlePrint looks the id up separately.
                             ClearData();
                         }
-                        else if (mintOPType == (int)PblClass.PblConstant.OPType.Edit)
+                        else if (mintOPType == Mode.OPType.MODIFY)
                         {
                             mcolRemove.Clear();
                         }
@@ -836,7 +836,7 @@ namespace seltalor.Funds
                 if (mblnNeedToSave == true)
                 {
                     //如果保存失败，则不进行打印操作
-                    if (mintOPType != (int)PblClass.PblConstant.OPType.Query && Save() == false)
+                    if (mintOPType != Mode.OPType.ADD_FROM && Save() == false)
                     {
                         return;
                     }
@@ -844,14 +844,14 @@ namespace seltalor.Funds
                 else
                 {
                     //如果是单据新增,且不需要保存，则直接退出
-                    if (mintOPType == (int)PblClass.PblConstant.OPType.Add)
+                    if (mintOPType == Mode.OPType.ADD)
                     {
                         return;
                     }
                 }
 
                 //单据新增完成，刷新页面，然后打印
-                if (mintOPType == (int)PblClass.PblConstant.OPType.Add)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     mstrVoucherID = GetLatestIDAfterAddNew();
                     // This checks only for null. An empty id from the lookup still goes on to
@@ -924,13 +924,13 @@ namespace seltalor.Funds
         {
             Settings.PrinterSetupWindow psw = new Settings.PrinterSetupWindow();
             psw.Owner = (MainWindow)Window.GetWindow(this);
-            psw.ReceiverData((int)PblClass.PblConstant.PrinterType.SaleOrder);
+            psw.ReceiverData(2);
             psw.ShowDialog();
         }
 
         private void btnQuery_Click(object sender, RoutedEventArgs e)
         {
-            ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)PblClass.PblConstant.TabIndex.IncomeQuery);
+            ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_INCOME_QUERY);
         }
 
         private void txtAmount_KeyDown(object sender, KeyEventArgs e)

@@ -321,8 +321,8 @@ namespace seltalor.Funds
                 MysqlClass.CloseCnn();
 
                 _strSql = "select *  from customer_supplier  where owner_id=" + Var.gstrOwnerID
-                    + " and is_reserved=0 and (type=" + ((int)CustomerSupplierTypeEnum.Customer).ToString() + " or type=" +
-                    ((int)CustomerSupplierTypeEnum.All).ToString() + ")";
+                    + " and is_reserved=0 and (type=" + 1.ToString() + " or type=" +
+                    3.ToString() + ")";
 
                 //指定客户条件
 

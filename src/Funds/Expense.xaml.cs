@@ -139,7 +139,7 @@ namespace seltalor.Funds
                     " left join expense_category on expense_category.category_id=money_io.income_expense_category_id " +
                     " where money_io.voucher_id=@voucher_id" +
                                        " and money_io.owner_id = " + Var.gstrOwnerID +
-                    " and money_io.voucher_type_id=" + ((int)PblFunction.VoucherTypeEnum.OtherExpense).ToString() +
+                    " and money_io.voucher_type_id=" + 24.ToString() +
                     " order by money_io.row_id asc",
                         MysqlClass.Connection);
                 cmdDetail.Parameters.AddWithValue("@voucher_id", strVoucherID);
@@ -165,7 +165,7 @@ namespace seltalor.Funds
                     dcTemp.Remark = drMain["remark"].ToString();
                     // In delete mode every loaded row is read-only, because the grid cells bind
                     // IsEnabled.
-                    dcTemp.IsEnabled = (mintOPType == (int)PblFunction.enumOPType.otDeleteData) ? false : true;
+                    dcTemp.IsEnabled = (mintOPType == Mode.OPType.ADD_FROM) ? false : true;
                     dcTemp.IsNewAdded = false;
 
                     mcol.Add(dcTemp);
@@ -349,7 +349,7 @@ namespace seltalor.Funds
                         // Only rows that already exist in the database are queued for deletion on
                         // the next save. A row added in this session was never stored, so it is
                         // simply dropped.
-                        if (mintOPType == (int)PblFunction.enumOPType.otModifyData)
+                        if (mintOPType == Mode.OPType.MODIFY)
                         {
                             if (!mcol[i].IsNewAdded)
                             {
@@ -407,14 +407,14 @@ namespace seltalor.Funds
 
                 SysFunction.SetSaveButtonContent(btnSave, intOPType);
 
-                if (mintOPType == (int)PblFunction.enumOPType.otAddNew)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     txtVoucherNo.Visibility = Visibility.Hidden;
                     txtVoucherNoTitle.Visibility = Visibility.Hidden;
                     mintSN = 0;
                     AddNewRow();
                 }
-                else if (mintOPType == (int)PblFunction.enumOPType.otModifyData || mintOPType == (int)PblFunction.enumOPType.otDeleteData)
+                else if (mintOPType == Mode.OPType.MODIFY || mintOPType == Mode.OPType.ADD_FROM)
                 {
                     mstrVoucherID = strVoucherID;
 
@@ -438,7 +438,7 @@ namespace seltalor.Funds
         {
             try
             {
-                if (mintOPType == (int)PblFunction.enumOPType.otDeleteData)
+                if (mintOPType == Mode.OPType.ADD_FROM)
                 {
                     btnSave.Visibility = Visibility.Hidden;
                 }
@@ -472,7 +472,7 @@ namespace seltalor.Funds
                 cmd = new MySqlCommand();
                 cmd.Connection = MysqlClass.Connection;
 
-                if (mintOPType == (int)PblFunction.enumOPType.otAddNew)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     strSQL = "insert expense(owner_id,voucher_no,voucher_date,description,total_amount,created_by)" +
                    "value(@owner_id,@voucher_no,@voucher_date,@description,@total_amount,@created_by)";
@@ -556,9 +556,9 @@ namespace seltalor.Funds
 
             try
             {
-                if (mintOPType == (int)PblFunction.enumOPType.otAddNew)
+                if (mintOPType == Mode.OPType.ADD)
                 {
-                    strSQL = "select expense_id from expense where owner_id= " + Var.gstrOwnerID + " and voucher_no=" + strVoucherNo.SngQuote();
+                    strSQL = "select expense_id from expense where owner_id= " + Var.gstrOwnerID + " and voucher_no=" + PblFunction.SngQuote(strVoucherNo);
 
                     strVoucherID = MysqlClass.GetOneFieldValue(strSQL);
 
@@ -570,7 +570,7 @@ namespace seltalor.Funds
                         return false;
                     }
                 }
-                else if (mintOPType == (int)PblFunction.enumOPType.otModifyData)
+                else if (mintOPType == Mode.OPType.MODIFY)
                 {
                     strVoucherID = mstrVoucherID;
 
@@ -590,11 +590,11 @@ namespace seltalor.Funds
                 {
                     MySqlCommand mycmdIO = new MySqlCommand();
 
-                    if (mintOPType == (int)PblFunction.enumOPType.otAddNew)
+                    if (mintOPType == Mode.OPType.ADD)
                     {
                         blnAddNewRow = true;
                     }
-                    else if (mintOPType == (int)PblFunction.enumOPType.otModifyData)
+                    else if (mintOPType == Mode.OPType.MODIFY)
                     {
                         if (mcol[i].IsNewAdded)
                         {
@@ -637,7 +637,7 @@ namespace seltalor.Funds
 
                         mycmdIO.Parameters[0].Value = Var.gstrOwnerID;
                         mycmdIO.Parameters[1].Value = mcol[i].ExpenseCategoryID;
-                        mycmdIO.Parameters[2].Value = (int)PblFunction.VoucherTypeEnum.OtherExpense;
+                        mycmdIO.Parameters[2].Value = 24;
                         mycmdIO.Parameters[3].Value = strVoucherID;
                         mycmdIO.Parameters[4].Value = strVoucherDate;
                         // For an expense, amount is zero, paid holds the entered value and
@@ -753,7 +753,7 @@ namespace seltalor.Funds
                 }
 
 
-                strVoucherDate = dateVoucher.SelectedDate.Value.FormatDate();
+                strVoucherDate = PblFunction.FormatDate(dateVoucher.SelectedDate.Value);
 
                 // Check input at first
                 for (i = 0; i < mcol.Count; i++)
@@ -789,11 +789,11 @@ namespace seltalor.Funds
                 // txtTotalAmount.Text.
                 UpdateTotalAmount();
 
-                if (mintOPType == (int)PblFunction.enumOPType.otAddNew)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     // A voucher number is generated only for a new voucher. In modify mode the
                     // stored number is kept, and the header update does not touch it.
-                    strVoucherNo = SysFunction.GetNewVoucherNo((int)PblFunction.VoucherTypeEnum.OtherExpense, true, false);
+                    strVoucherNo = SysFunction.GetNewVoucherNo(24, true, false);
                 }
 
 
@@ -826,11 +826,11 @@ namespace seltalor.Funds
                         // After a committed add, the form resets to one blank row for the next
                         // entry. After a committed modify, the queued deletions have been applied
                         // and the queue is cleared.
-                        if (mintOPType == (int)PblFunction.enumOPType.otAddNew)
+                        if (mintOPType == Mode.OPType.ADD)
                         {
                             ClearData();
                         }
-                        else if (mintOPType == (int)PblFunction.enumOPType.otModifyData)
+                        else if (mintOPType == Mode.OPType.MODIFY)
                         {
                             mcolRemove.Clear();
                         }
@@ -909,7 +909,7 @@ namespace seltalor.Funds
 
                 if (mblnNeedToSave)
                 {
-                    if (mintOPType != (int)PblFunction.enumOPType.otDeleteData)
+                    if (mintOPType != Mode.OPType.ADD_FROM)
                     {
                         if (!Save())
                         {
@@ -917,12 +917,12 @@ namespace seltalor.Funds
                         }
                     }
                 }
-                else if (mintOPType == (int)PblFunction.enumOPType.otAddNew)
+                else if (mintOPType == Mode.OPType.ADD)
                 {
                     return;
                 }
 
-                if (mintOPType == (int)PblFunction.enumOPType.otAddNew)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     // An added voucher has no id on this screen, so it is looked up after the
                     // save.

@@ -95,10 +95,10 @@ namespace seltalor.Funds
 
                 // Both pickers must have a date here. .Value throws if either is empty, and the
                 // catch below then shows the error.
-                String strDateFrom = PblFunction.FormatDate(datePicker: dateFrom.SelectedDate.Value);
-                String strDateTo = PblFunction.FormatDate(datePicker: this.dateTo.SelectedDate.Value);
+                String strDateFrom = PblFunction.FormatDate(oDT: dateFrom.SelectedDate.Value);
+                String strDateTo = PblFunction.FormatDate(oDT: this.dateTo.SelectedDate.Value);
 
-                ExcelHelper.ExportNetProfit(mcol: mcolNetProfit, strDateFrom: strDateFrom, strDateTo: strDateTo, strTotalNetProfit: txtTotalNetProfit.Text);
+                ExcelHelper.ExportNetProfit(colNetProfit: mcolNetProfit, strDateFrom: strDateFrom, strDateTo: strDateTo, strTotalNetProfit: txtTotalNetProfit.Text);
             }
             catch (Exception ex)
             {
@@ -251,12 +251,12 @@ namespace seltalor.Funds
 
                 if (dateFrom.SelectedDate != null)
                 {
-                    strDateFrom = PblFunction.FormatDate(datePicker: dateFrom.SelectedDate.Value);
+                    strDateFrom = PblFunction.FormatDate(oDT: dateFrom.SelectedDate.Value);
                 }
 
                 if (dateTo.SelectedDate != null)
                 {
-                    strDateTo = PblFunction.FormatDate(datePicker: this.dateTo.SelectedDate.Value);
+                    strDateTo = PblFunction.FormatDate(oDT: this.dateTo.SelectedDate.Value);
                 }
 
                 //进销情况
@@ -267,11 +267,11 @@ namespace seltalor.Funds
                 strWhere = "";
                 if (dateFrom.SelectedDate != null)
                 {
-                    strWhere += " and sb.voucher_date>=" + PblFunction.SngQuote(of: strDateFrom);
+                    strWhere += " and sb.voucher_date>=" + PblFunction.SngQuote(str: strDateFrom);
                 }
                 if (this.dateTo.SelectedDate != null)
                 {
-                    strWhere += " and sb.voucher_date<=" + PblFunction.SngQuote(of: strDateTo);
+                    strWhere += " and sb.voucher_date<=" + PblFunction.SngQuote(str: strDateTo);
                 }
 
                 //Add the Voucher Info and the related Sales Bill Detail
@@ -376,12 +376,12 @@ namespace seltalor.Funds
                 // The stock-count total uses the formatted dates directly, unlike the sales
                 // filter, which checks each picker for null. If a picker is empty, the value
                 // passed to SngQuote is null.
-                strSSCost = MysqlClass.GetOneFieldValue(strSQLCmd:
+                strSSCost = MysqlClass.GetOneFieldValue(strSql:
                     "select sum(total_amount) as sum_amount " +
                             " from stock_count " +
                             " where owner_id=" + Var.gstrOwnerID +
-                            " and DATE_FORMAT(voucher_date,'%Y-%m-%d')>=" + PblFunction.SngQuote(of: strDateFrom) +
-                            " and DATE_FORMAT(voucher_date,'%Y-%m-%d')<=" + PblFunction.SngQuote(of: strDateTo));
+                            " and DATE_FORMAT(voucher_date,'%Y-%m-%d')>=" + PblFunction.SngQuote(str: strDateFrom) +
+                            " and DATE_FORMAT(voucher_date,'%Y-%m-%d')<=" + PblFunction.SngQuote(str: strDateTo));
                 // A null or empty result means no stock counts fall in the range, so the row shows
                 // zero and zero is added to net profit.
                 if (strSSCost != null)
@@ -412,8 +412,8 @@ namespace seltalor.Funds
                                                         " inner join expense_category on expense_category.category_id =money_io.income_expense_category_id " +
                                                         " where money_io.voucher_type_id=" + 24.ToString() +
                                                         " and money_io.owner_id=" + Var.gstrOwnerID +
-                                                        " and money_io.voucher_date>=" + PblFunction.SngQuote(of: strDateFrom) +
-                                                        " and money_io.voucher_date<=" + PblFunction.SngQuote(of: strDateTo) +
+                                                        " and money_io.voucher_date>=" + PblFunction.SngQuote(str: strDateFrom) +
+                                                        " and money_io.voucher_date<=" + PblFunction.SngQuote(str: strDateTo) +
                                                         " group by money_io.income_expense_category_id " +
                                                         " order by expense_category.category_id"
                     , connection: MysqlClass.Connection).ExecuteReader();
@@ -461,8 +461,8 @@ namespace seltalor.Funds
                                                         " inner join income_category on income_category.category_id =money_io.income_expense_category_id " +
                                                         " where money_io.voucher_type_id=" + 25.ToString() +
                                                         " and money_io.owner_id=" + Var.gstrOwnerID +
-                                                        " and money_io.voucher_date>=" + PblFunction.SngQuote(of: strDateFrom) +
-                                                        " and money_io.voucher_date<=" + PblFunction.SngQuote(of: strDateTo) +
+                                                        " and money_io.voucher_date>=" + PblFunction.SngQuote(str: strDateFrom) +
+                                                        " and money_io.voucher_date<=" + PblFunction.SngQuote(str: strDateTo) +
                                                         " group by money_io.income_expense_category_id " +
                                                         " order by income_category.category_id"
                     , connection: MysqlClass.Connection).ExecuteReader();

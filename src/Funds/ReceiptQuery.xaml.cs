@@ -77,7 +77,7 @@ namespace seltalor.Funds
 
         private void Permission()
         {
-            if (Var.gUser.ReceiptAdd == Convert.ToInt32(enumUserRight.HasRight) || Var.gUser.IsAdmin == Convert.ToInt32(enumUserRight.HasRight))
+            if (Var.gUser.ReceiptAdd == Convert.ToInt32(1) || Var.gUser.IsAdmin == Convert.ToInt32(1))
             {
                 btnAddNew.Visibility = Visibility.Visible;
             }
@@ -433,15 +433,15 @@ namespace seltalor.Funds
 
             try
             {
-                if (Var.gUser.IsAdmin == Convert.ToInt32(enumUserRight.HasRight))
+                if (Var.gUser.IsAdmin == Convert.ToInt32(1))
                 {
                     blnResult = true;
                 }
                 else
                 {
-                    if (Var.gUser.ReceiptEdit == Convert.ToInt32(enumUserRight.HasRight))
+                    if (Var.gUser.ReceiptEdit == Convert.ToInt32(1))
                     {
-                        if (Var.gUser.EditOtherVoucher == Convert.ToInt32(enumUserRight.HasRight))
+                        if (Var.gUser.EditOtherVoucher == Convert.ToInt32(1))
                         {
                             blnResult = true;
                         }
@@ -788,7 +788,7 @@ namespace seltalor.Funds
                     Int32 intCreatorID = Int32.Parse(dtTemp.Rows[i]["created_by"].ToString());
 
                     //If he/she is admin, he/she can both edit and delete
-                    if (Var.gUser.IsAdmin == Convert.ToInt32(enumUserRight.HasRight))
+                    if (Var.gUser.IsAdmin == Convert.ToInt32(1))
                     {
                         intHasRightEdit = 1;
                         intHasRightDelete = 1;
@@ -796,24 +796,24 @@ namespace seltalor.Funds
                     //If he is not admin but he/she is the creator, his/her edit/delete rights apply
                     else if (intCreatorID == Var.gUser.UserID)
                     {
-                        if (Var.gUser.ReceiptEdit == Convert.ToInt32(enumUserRight.HasRight))
+                        if (Var.gUser.ReceiptEdit == Convert.ToInt32(1))
                         {
                             intHasRightEdit = 1;
                         }
-                        if (Var.gUser.ReceiptDelete == Convert.ToInt32(enumUserRight.HasRight))
+                        if (Var.gUser.ReceiptDelete == Convert.ToInt32(1))
                         {
                             intHasRightDelete = 1;
                         }
                         
                     }
                     //If he is not admin but has right to edit/delete other's voucher, his/her edit/delete rights apply
-                    else if (Var.gUser.EditOtherVoucher == Convert.ToInt32(enumUserRight.HasRight))
+                    else if (Var.gUser.EditOtherVoucher == Convert.ToInt32(1))
                     {
-                        if (Var.gUser.ReceiptEdit == Convert.ToInt32(enumUserRight.HasRight))
+                        if (Var.gUser.ReceiptEdit == Convert.ToInt32(1))
                         {
                             intHasRightEdit = 1;
                         }
-                        if (Var.gUser.ReceiptDelete == Convert.ToInt32(enumUserRight.HasRight))
+                        if (Var.gUser.ReceiptDelete == Convert.ToInt32(1))
                         {
                             intHasRightDelete = 1;
                         }

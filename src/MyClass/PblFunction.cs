@@ -25,14 +25,14 @@ namespace seltalor.MyClass
         /// <summary>
         /// 读取语言翻译
         /// </summary>
-        public static string ReadTextFromLanguage(string strKeyName)
+        public static string ReadTextFromLanguage(string strID)
         {
             string strValue = null;
             try
             {
                 // Returns null when the key is not present in the application resources. The cast
                 // requires the resource to be a string.
-                strValue = (string)Application.Current.Resources[strKeyName];
+                strValue = (string)Application.Current.Resources[strID];
             }
             catch (Exception ex)
             {

@@ -260,7 +260,7 @@ namespace seltalor.Funds
                 strID = (sender as Image).Tag.ToString();
                 // The voucher number is looked up only so the delete confirmation can show it.
                 strVoucherID = MysqlClass.GetOneFieldValue("select voucher_no from expense where expense_id=" + strID);
-                if (MessageBox.Show(PblFunction.ReadTextFromLanguage("20410") + PblFunction.ReadTextFromLanguage("10405") + strVoucherID, PblFunction.ReadTextFromLanguage("30021"), MessageBoxButton.OKCancel) == MessageBoxResult.OK)
+                if (MessageBox.Show(PblFunction.ReadTextFromLanguage("30020") + PblFunction.ReadTextFromLanguage("10405") + strVoucherID, PblFunction.ReadTextFromLanguage("30021"), MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
                     if (DeleteClass.DeleteExpense(strID) == true)
                     {

@@ -36,7 +36,7 @@ namespace seltalor.Funds
                 Var.NeedRefreshReceiptQuery = false;
                 InitCtrls();
 
-                // The grid's account combo boxes bind to the DynamicResource colSettlementAccount.
+                // The grid's account combo boxes bind to the DynamicResource KeySettlementAccount.
                 // Because the binding is dynamic, they pick up the list even though it is loaded
                 // after InitCtrls.
                 SettlementAccountClass.LoadSettlementAccountToApp();

@@ -91,11 +91,11 @@ namespace seltalor.BaseDataFolder
                     }
                     else
                     {
-                        if (MyClass.Var.gUser.ExpenseCategoryEdit == 1)
+                        if (MyClass.Var.gUser.IncomeCategoryEdit == 1)
                         {
                             intEdit = 1;
                         }
-                        if (MyClass.Var.gUser.ExpenseCategoryDelete == 1)
+                        if (MyClass.Var.gUser.IncomeCategoryDelete == 1)
                         {
                             intDelete = 1;
                         }

@@ -948,7 +948,7 @@ namespace seltalor.Funds
         //收入類別資料設置
         private void imgCategorySettings_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            BaseDataFolder.ExpenseCategoryWindow frmExpenseCategory = new BaseDataFolder.ExpenseCategoryWindow();
+            BaseDataFolder.IncomeCategoryWindow frmExpenseCategory = new BaseDataFolder.IncomeCategoryWindow();
             frmExpenseCategory.Owner = Window.GetWindow(this);
             frmExpenseCategory.ShowDialog();
 

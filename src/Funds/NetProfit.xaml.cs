@@ -116,7 +116,7 @@ namespace seltalor.Funds
         {
             MainWindow win;
             win = (MainWindow)Window.GetWindow(dependencyObject: this);
-            win.OpenTab(sender: sender, e: e, intMsgID: intMsgID, intVoucherID: -1, strVoucherID: null, strVoucherDate: null, strAmount: null);
+            win.OpenTab(sender: sender, e: e, intHandlerMsgID: intMsgID, intOPType: -1, strPara1: null, strPara2: null, strPara3: null);
         }
 
         /// <summary>

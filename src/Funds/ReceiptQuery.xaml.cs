@@ -401,7 +401,7 @@ namespace seltalor.Funds
             {
                 MainWindow mw = (MainWindow)Window.GetWindow(this);
 
-                mw.OpenTab(sender, e, 250);
+                mw.OpenTab(sender, e, 250, Mode.OPType.ADD);
 
             }
             catch (Exception ex)

@@ -163,7 +163,7 @@ namespace seltalor.Funds
                     dcTemp.SettlementAccountName = drMain["account_name"].ToString();
                     dcTemp.Amount = Math.Round(decimal.Parse(drMain["paid"].ToString()), Var.gSysParas.AmountDecimalPlaces).ToString();
                     dcTemp.Remark = drMain["remark"].ToString();
-                    // In delete mode every loaded row is read-only, because the grid cells bind
+                    // In view mode every loaded row is read-only, because the grid cells bind
                     // IsEnabled.
                     dcTemp.IsEnabled = (mintOPType == Mode.OPType.ADD_FROM) ? false : true;
                     dcTemp.IsNewAdded = false;
@@ -396,7 +396,7 @@ namespace seltalor.Funds
 
         /// <summary>
         /// Entry point that the host calls to set the mode. Add mode hides the voucher number and
-        /// starts with one blank row. Modify and delete modes load the stored voucher. Both loads
+        /// starts with one blank row. Modify and view modes load the stored voucher. Both loads
         /// pass false so they do not close the shared connection in between.
         /// </summary>
         public void ReceiveData(int intOPType, string strVoucherID = null)

@@ -23,7 +23,7 @@ namespace seltalor.Funds
         private ObservableCollection<ExpenseClass> mcol = new ObservableCollection<ExpenseClass>();
         private ObservableCollection<ExpenseClass> mcolRemove = new ObservableCollection<ExpenseClass>();
 
-        private const int PrinterVoucherTypeID = 2;
+        private const int PrinterVoucherTypeID = 21;
         private const int OtherExpenseQueryTabID = 259;
 
         private int mintSN;

@@ -1084,7 +1084,7 @@ namespace seltalor.Funds
             Settings.PrinterSetupWindow prtSetup = new Settings.PrinterSetupWindow();
             // The cast assumes this control is hosted in MainWindow.
             prtSetup.Owner = (MainWindow)Window.GetWindow(this);
-            prtSetup.ReceiverData(2);
+            prtSetup.ReceiverData(21);
             prtSetup.ShowDialog();            
         }
         /// <summary>

@@ -1829,10 +1829,10 @@ namespace seltalor
                             tab.Tag = intHandlerMsgID;
                         }
                         else {
-                            // The reuse check compares the operation type against StockCount, and
-                            // the id against the static field used below.
+                            // The reuse check compares the operation type and the id against
+                            // StockCount's static fields.
                             if (StockCount.mintOPType == gintOPType) {
-                                if (gintOPType == Mode.OPType.ADD || (gintOPType != Mode.OPType.ADD && gstrPara1.Equals(GoodsTransfer.mstrID))) {
+                                if (gintOPType == Mode.OPType.ADD || (gintOPType != Mode.OPType.ADD && gstrPara1.Equals(StockCount.mstrID))) {
                                     this.tabControl.SelectedItem = tab;
                                     e.Handled = true;
                                     return;

@@ -17,7 +17,6 @@ using seltalor.GoodsFolder;
 using MySql.Data.MySqlClient;
 using System.IO;
 using System.Windows.Media.Effects;
-using seltalor.SaleModule;
 
 namespace seltalor
 {

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using seltalor.MyClass;
-using seltalor.Properties;
 
 namespace seltalor.GoodsFolder
 {

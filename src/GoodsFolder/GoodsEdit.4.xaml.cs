@@ -2,7 +2,7 @@ namespace seltalor.GoodsFolder {
     /// <summary>
     /// Interaction logic for GoodsEdit.xaml
     /// </summary>
-    public partial class GoodsEdit : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+    public partial class GoodsEdit : System.Windows.Controls.UserControl {
         /// <summary>
         /// 获取生产地ID
         /// </summary>

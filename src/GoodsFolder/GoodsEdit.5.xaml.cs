@@ -14,7 +14,7 @@ namespace seltalor.GoodsFolder {
     /// <summary>
     /// GoodsEdit
     /// </summary>
-    public partial class GoodsEdit : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+    public partial class GoodsEdit : System.Windows.Controls.UserControl {
         
         private bool SaveMultiSpec(MySqlTransaction transaction, string strBrandID,
             string strGoodsName, string strGoodsCode, string strBarcode, 
@@ -485,14 +485,6 @@ namespace seltalor.GoodsFolder {
                 MessageBox.Show(ss.Message);
             }
             return blnOK;
-        }
-        private static object GetParamValue(string strValue)
-        {
-            if (strValue == null || string.Compare(strValue, "NULL", true) == 0)
-            {
-                return DBNull.Value;
-            }
-            return strValue;
         }
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {

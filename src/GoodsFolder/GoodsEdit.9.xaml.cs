@@ -2,7 +2,6 @@ using MySql.Data.MySqlClient;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using seltalor.ProgressBarWithNo;
 using seltalor.MyClass;
 using Microsoft.Win32;
 

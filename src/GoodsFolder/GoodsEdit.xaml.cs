@@ -21,7 +21,6 @@ namespace seltalor.GoodsFolder
         private ObservableCollection<SpecSourceClass> mlstSpecSource = new ObservableCollection<SpecSourceClass>();//DataGrid数据源，规格行队列
         private ObservableCollection<SpecSourceClass> mlstSpecSourceOldData = new ObservableCollection<SpecSourceClass>();//DataGrid数据源，规格行队列,OldData用于编辑数据时保存数据
         private ObservableCollection<SpecSourceClass> mlstSpecSourceForInitialData = new ObservableCollection<SpecSourceClass>();//多规格商品DataGrid数据源，规格行队列
-        private static ObservableCollection<InitialClass> mlstInitial;//单规格商品初始库存DataGrid数据源，规格行队列
 
         //专门保存规格类别的队列
         private ObservableCollection<SpecTypeClass> mlstSpecType = new ObservableCollection<SpecTypeClass>();   //规格1、规格2、规格3：规格类别队列
@@ -30,10 +29,6 @@ namespace seltalor.GoodsFolder
         //规格队列
         private List<SpecClass> mlstSpec = new List<SpecClass>();  //按规格小类保存规格小类到相应的规格类别队列
         private List<SpecClass> mlstSpecChecked = new List<SpecClass>();  //按规格小类保存规格小类到相应的规格类别队列
-
-        //用于保存当前选择的商品分类ID和Name
-        private static string mstrCurCategoryID;
-        private static string mstrCurCategoryName;
 
         public GoodsEdit()
         {
@@ -110,9 +105,9 @@ namespace seltalor.GoodsFolder
 
                 //根据业务类别选择sql语句
                 strSQL = "select * from warehouse where owner_id=@owner_id";
-                // In edit mode only warehouses with is_valid = 1 are offered; in other modes
+                // When adding only warehouses with is_valid = 1 are offered; in edit and view modes
                 // inactive ones are listed too.
-                if (intOPType == (int)POS_OP_ENUM.OP_TYPE_EDIT)
+                if (intOPType == Mode.OPType.ADD)
                 {
                     strSQL += " and is_valid = 1 ";
                 }
@@ -210,9 +205,9 @@ namespace seltalor.GoodsFolder
 
                 //取出所有的可用的仓库
                 strSQL = "select * from warehouse where owner_id=@owner_id";
-                // In edit mode only warehouses with is_valid = 1 are listed, so stock stored for
-                // an inactive warehouse finds no matching row below and is not shown.
-                if (intOPType == (int)POS_OP_ENUM.OP_TYPE_EDIT)
+                // When adding only warehouses with is_valid = 1 are listed; in edit and view modes
+                // inactive ones are listed too, so their stored stock is shown.
+                if (intOPType == Mode.OPType.ADD)
                 {
                     strSQL += " and is_valid=1 ";
                 }
@@ -239,7 +234,7 @@ namespace seltalor.GoodsFolder
                 }
 
                 //再取出商品初始库存
-                if ((intOPType != (int)POS_OP_ENUM.OP_TYPE_EDIT) && (strGoodsID != null))
+                if ((intOPType != Mode.OPType.ADD) && (strGoodsID != null))
                 {
                     strSQL = "select *" + " from goods_initial " + "  where goods_id=@goods_id" + " order by warehouse_id asc";
 

@@ -403,7 +403,7 @@ namespace seltalor.GoodsFolder
                     {
                         if (strValue != null && !PblFunction.IsDecimal(strValue))
                         {
-                            MessageBox.Show(PblFunction.ReadTextFromLanguage("30119") + strRowNo);
+                            MessageBox.Show(PblFunction.ReadTextFromLanguage("30311") + strRowNo);
                             return false;
                         }
                     }
@@ -451,14 +451,14 @@ namespace seltalor.GoodsFolder
                         object objWarehouseID = cmdWarehouse.ExecuteScalar();
                         if (objInitial.WarehouseName == null || objWarehouseID == null || objWarehouseID == DBNull.Value)
                         {
-                            MessageBox.Show(PblFunction.ReadTextFromLanguage("30012") + strRowNo);
+                            MessageBox.Show(PblFunction.ReadTextFromLanguage("30310") + strRowNo);
                             return false;
                         }
                         objInitial.WarehouseID = objWarehouseID.ToString();
                         if ((objInitial.InitialQTY != null && !PblFunction.IsDecimal(objInitial.InitialQTY))
                             || (objInitial.InitialCost != null && !PblFunction.IsDecimal(objInitial.InitialCost)))
                         {
-                            MessageBox.Show(PblFunction.ReadTextFromLanguage("30119") + strRowNo);
+                            MessageBox.Show(PblFunction.ReadTextFromLanguage("30311") + strRowNo);
                             return false;
                         }
                     }
@@ -554,7 +554,7 @@ namespace seltalor.GoodsFolder
                     if (blnSaved)
                     {
                         objTrans.Commit();
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30313").Replace("?", intRecordCount.ToString()));
+                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30312").Replace("?", intRecordCount.ToString()));
                     }
                     else
                     {

@@ -11,24 +11,8 @@ using System.Windows.Input;
 
 namespace seltalor.Sale
 {
-    public class CustomerStatement : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector
+    public partial class CustomerStatement : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector
     {
-        internal CustomerStatement uc;
-        internal DockPanel dockMain;
-        internal StackPanel spBottom;
-        internal StackPanel spTotalAmount;
-        internal TextBlock txtTotalAmount;
-        internal TextBlock txtTotalDue;
-        internal Button btnExport;
-        internal StackPanel spSearch;
-        internal ComboBox cboCustomer;
-        internal DatePicker dateFrom;
-        internal DatePicker dateTo;
-        internal CheckBox chkShowInitialData;
-        internal Button btnSearch;
-        internal DataGrid grd;
-        private bool _contentLoaded;
-
         private ObservableCollection<StatementClass> mcolStatement = new ObservableCollection<StatementClass>();
         private ObservableCollection<CustomerClass> mcolCustomers = new ObservableCollection<CustomerClass>();
 
@@ -672,80 +656,5 @@ namespace seltalor.Sale
 
         }
         #endregion
-
-        [System.Diagnostics.DebuggerNonUserCode()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-                return;
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/seltalor;component/sale/customerstatement.xaml", System.UriKind.Relative);
-
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Design", "CA1033:InterfaceMethodsShouldBeCallableByChildTypes")]
-        [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
-        [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1800:DoNotCastUnnecessarily")]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    this.uc = ((seltalor.Sale.CustomerStatement)(target));
-                    this.uc.Loaded += new System.Windows.RoutedEventHandler(this.uc_Loaded);
-                    break;
-                case 2:
-                    this.dockMain = ((System.Windows.Controls.DockPanel)(target));
-                    return;
-                case 3:
-                    this.spBottom = ((System.Windows.Controls.StackPanel)(target));
-                    return;
-                case 4:
-                    this.spTotalAmount = ((System.Windows.Controls.StackPanel)(target));
-                    return;
-                case 5:
-                    this.txtTotalAmount = ((System.Windows.Controls.TextBlock)(target));
-                    return;
-                case 6:
-                    this.txtTotalDue = ((System.Windows.Controls.TextBlock)(target));
-                    return;
-                case 7:
-                    this.btnExport = ((System.Windows.Controls.Button)(target));
-                    this.btnExport.Click += new System.Windows.RoutedEventHandler(this.btnExport_Click);
-                    break;
-                case 8:
-                    this.spSearch = ((System.Windows.Controls.StackPanel)(target));
-                    return;
-                case 9:
-                    this.cboCustomer = ((System.Windows.Controls.ComboBox)(target));
-                    this.cboCustomer.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(this.cboCustomer_SelectionChanged);
-                    this.cboCustomer.KeyUp += new System.Windows.Input.KeyEventHandler(this.cboCustomer_KeyUp);
-                    break;
-                case 10:
-                    this.dateFrom = ((System.Windows.Controls.DatePicker)(target));
-                    return;
-                case 11:
-                    this.dateTo = ((System.Windows.Controls.DatePicker)(target));
-                    return;
-                case 12:
-                    this.chkShowInitialData = ((System.Windows.Controls.CheckBox)(target));
-                    return;
-                case 13:
-                    this.btnSearch = ((System.Windows.Controls.Button)(target));
-                    this.btnSearch.Click += new System.Windows.RoutedEventHandler(this.btnSearch_Click);
-                    break;
-                case 14:
-                    this.grd = ((System.Windows.Controls.DataGrid)(target));
-                    return;
-                default:
-                    this._contentLoaded = true;
-                    break;
-            }
-        }
     }
 }

@@ -317,7 +317,7 @@ namespace seltalor.Sale
                 seltalor.Sale.CustomerSetupWindow w = new CustomerSetupWindow();
                 w.Owner = Window.GetWindow(this);
 
-                w.ReceiveData((int)MyClassConst.OperationMode.OP_ADD_NEW, null);
+                w.ReceiveData((int)Mode.OPType.ADD, null);
                 w.ShowDialog();
                 // The modal dialog returns only after closing, so the flag is read after any
                 // Feedback call it made.
@@ -339,7 +339,7 @@ namespace seltalor.Sale
                 CustomerSetupWindow w = new CustomerSetupWindow();
                 w.Owner = Window.GetWindow(this);
 
-                w.ReceiveData((int)MyClassConst.OperationMode.OP_EDIT, strCustomerID);
+                w.ReceiveData((int)Mode.OPType.MODIFY, strCustomerID);
                 w.ShowDialog();
                 if (mblnNeedRefreshData)
                 {
@@ -403,7 +403,7 @@ namespace seltalor.Sale
 
                 CustomerSetupWindow w = new CustomerSetupWindow();
                 w.Owner = Window.GetWindow(this);
-                w.ReceiveData((int)MyClassConst.OperationMode.OP_VIEW, intCustomerID);
+                w.ReceiveData((int)Mode.OPType.ADD_FROM, intCustomerID);
                 w.ShowDialog();
 
                 if (mblnNeedRefreshData)
@@ -426,7 +426,7 @@ namespace seltalor.Sale
                 // Assumes this control sits inside MainWindow; any other host makes the cast
                 // throw, which the catch reports.
                 MainWindow w = (MainWindow)Window.GetWindow(this);
-                w.OpenTab(sender, e, (int)MyClassConst.OperationMode.OP_EXCLUSIVE_PRICE_SETTING, -1, strCustomerID, null, null);
+                w.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_EXCLUSIVEPRICE, -1, strCustomerID, null, null);
             }
             catch (Exception ex)
             {

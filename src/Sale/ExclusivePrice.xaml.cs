@@ -198,7 +198,7 @@ namespace seltalor.Sale
                 }
                 if (cboCustomer.SelectedValue == null)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage(ConstantClass.TEXT_ID_30034));
+                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30034"));
                     return;
                 }
 
@@ -551,7 +551,7 @@ namespace seltalor.Sale
             {
                 if (cboCustomer.SelectedValue == null)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage(ConstantClass.TEXT_ID_30034));
+                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30034"));
                     return;
                 }
                 string strCustomerID = cboCustomer.SelectedValue.ToString();
@@ -576,12 +576,12 @@ namespace seltalor.Sale
             {
                 if (mcolGoodsChose.Count <= 0)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage(ConstantClass.TEXT_ID_30244));
+                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30244"));
                     return blnReturnValue;
                 }
                 if (NeedToSave() == false)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage(ConstantClass.TEXT_ID_30055));
+                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30055"));
                     return blnReturnValue;
                 }
 
@@ -644,7 +644,7 @@ namespace seltalor.Sale
                     {
                         tra.Commit();
                         ClearFlagAfterSave();
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage(ConstantClass.TEXT_ID_30014));
+                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30014"));
                     }
                     else
                     {
@@ -691,8 +691,8 @@ namespace seltalor.Sale
                 string strGoodsID = (sender as Image).Tag.ToString();
                 string strGoodsCode = GoodsClass.GetGoodsCode(strGoodsID);
                 MessageBoxResult x = MessageBox.Show(
-                                    PblFunction.ReadTextFromLanguage(ConstantClass.TEXT_ID_30020) + PblFunction.ReadTextFromLanguage("21500") + strGoodsCode,
-                                    PblFunction.ReadTextFromLanguage(ConstantClass.TEXT_ID_30021), 
+                                    PblFunction.ReadTextFromLanguage("30020") + PblFunction.ReadTextFromLanguage("21500") + strGoodsCode,
+                                    PblFunction.ReadTextFromLanguage("30021"), 
                                     MessageBoxButton.OKCancel);
                 if (x != MessageBoxResult.OK)
                 {
@@ -708,7 +708,7 @@ namespace seltalor.Sale
                 if (intRet > 0)
                 {
                     RemoveGoods(strGoodsID);
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage(ConstantClass.TEXT_ID_30018));
+                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30018"));
                 }
             }
             catch (Exception ex)
@@ -725,7 +725,7 @@ namespace seltalor.Sale
             {
                 if (cboCustomer.SelectedValue == null)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage(ConstantClass.TEXT_ID_30034));
+                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30034"));
                     return;   
                 }
 
@@ -833,7 +833,7 @@ namespace seltalor.Sale
             {
                 if (Var.gblnIsUsingOnlineTrial && Var.gblnHasExpired)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage(ConstantClass.TEXT_ID_30227));
+                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30227"));
                     return;
                 }
                 ExclusivePriceImportWindow win = new ExclusivePriceImportWindow();
@@ -1172,11 +1172,11 @@ namespace seltalor.Sale
                     }
                     if (MyClass.Var.gUser.EPDelete == 1 || MyClass.Var.gUser.IsAdmin == 1)
                     {
-                        objGoods.CanDelete = ConstantClass.NUM_1;
+                        objGoods.CanDelete = 1;
                     }
                     else
                     {
-                        objGoods.CanDelete = ConstantClass.NUM_0;
+                        objGoods.CanDelete = 0;
                     }
                     mcolGoodsChose.Add(objGoods);
                 }

@@ -217,7 +217,7 @@ namespace seltalor.Sale
                     + " left join unit on unit.unit_id=stock_io.unit_id "
                     + " left join brand on brand.brand_id =goods.brand_id  "
                     + " left join goods_category on goods_category.category_id=goods.category_id "
-                    + " where stock_io.voucher_id=@voucher_id and stock_io.owner_id=@owner_id and (stock_io.voucher_type_id="+MyClass.EnumData.VoucherType.Sales.ToString("d")+" or stock_io.voucher_type_id="+MyClass.EnumData.VoucherType.SalesReturn.ToString("d")+") and stock_io.is_valid=1 "
+                    + " where stock_io.voucher_id=@voucher_id and stock_io.owner_id=@owner_id and (stock_io.voucher_type_id="+3.ToString("d")+" or stock_io.voucher_type_id="+4.ToString("d")+") and stock_io.is_valid=1 "
                     + " order by stock_io.row_id asc", MyClass.MysqlClass.Connection);
                 cmd.Parameters.AddWithValue("@voucher_id", strVoucherID);
                 cmd.Parameters.AddWithValue("@owner_id", MyClass.Var.gstrOwnerID);
@@ -263,7 +263,7 @@ namespace seltalor.Sale
                     objGrossProfit.Qty = Math.Round(decimal.Parse(dr["qty_abs"].ToString()), MyClass.Var.gSysParas.QtyDecimalPlaces).ToString();
                     // Return lines get a "-" prefix on the rounded absolute qty. The amount column
                     // is not negated here.
-                    if(int.Parse(dr["voucher_type_id"].ToString() )==(int)MyClass.EnumData.VoucherType.SalesReturn)
+                    if(int.Parse(dr["voucher_type_id"].ToString() )==(int)4)
                     {
                         objGrossProfit.Qty = "-" + objGrossProfit.Qty;
                     }
@@ -444,7 +444,7 @@ namespace seltalor.Sale
 
                         // Unit cost is looked up per bill, bill date and goods. A bill with the
                         // same goods on two lines gets the same unit cost on both.
-                        decCostUnitPrice = MyClass.GoodsClass.GetUnitCost(strVoucherID, strVoucherDate, mcolGrossProfit[i].GoodsID);
+                        decCostUnitPrice = MyClass.GoodsClass.GetUnitCost(strVoucherID, strVoucherDate, mcolGrossProfit[i].GoodsID, true);
                         mcolGrossProfit[i].UnitCost = decCostUnitPrice.ToString();
                         // Qty already carries a leading "-" for sales-return lines. The cost
                         // amount therefore turns negative as well. Example: qty -2 at unit cost 5

@@ -147,19 +147,23 @@ namespace seltalor.Sale
                 if (Var.gUser.SoView == 1 || Var.gUser.IsAdmin == 1)
                 {
                     spSaleOrderQuery.Visibility = Visibility.Visible;
+                    spSaleOrderFollowUp.Visibility = Visibility.Visible;
                 }
                 else
                 {
                     spSaleOrderQuery.Visibility = Visibility.Collapsed;
+                    spSaleOrderFollowUp.Visibility = Visibility.Collapsed;
                 }
 
                 if (Var.gUser.SbView == 1 || Var.gUser.IsAdmin == 1)
                 {
                     spSaleBillQuery.Visibility = Visibility.Visible;
+                    spSaleInvoice.Visibility = Visibility.Visible;
                 }
                 else
                 {
                     spSaleBillQuery.Visibility = Visibility.Collapsed;
+                    spSaleInvoice.Visibility = Visibility.Collapsed;
                 }
 
                 // The sales bill and sales return tiles share the single SbAdd right and always
@@ -266,8 +270,7 @@ namespace seltalor.Sale
 
         private void spSaleInvoice_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // This handler and the follow-up and receipt handlers have no tile in this control's
-            // markup.
+            // The receipt handler has no tile in this control's markup.
             OpenTab(sender, e, 20);
         }
 

@@ -1711,7 +1711,7 @@ namespace seltalor.Sale
 
         strSQL = "select row_id from money_io " +
           " where voucher_id= " + strSOID +
-          " and voucher_type_id = " + Var.enumVoucherType.SaleOrder.GetHashCode().ToString() +
+          " and voucher_type_id = " + 23.ToString() +
           " and owner_id=" + Var.gstrOwnerID;
         blnHaveSaved = MysqlClass.ExistedData(strSQL);
         if (blnRecordHadBeenDeleted)
@@ -1720,7 +1720,7 @@ namespace seltalor.Sale
           {
             strSQL = "delete from money_io " +
               " where voucher_id= " + strSOID +
-              " and voucher_type_id = " + Var.enumVoucherType.SaleOrder.GetHashCode().ToString() +
+              " and voucher_type_id = " + 23.ToString() +
               " and owner_id=" + Var.gstrOwnerID;
             intReturn = MysqlClass.ExecuteSQL(strSQL);
           }
@@ -1746,12 +1746,12 @@ namespace seltalor.Sale
               ",modified_by=" + Var.gUser.UserID.ToString() +
               ",modified_datetime=" + PblFunction.SngQuote(DateTime.Now.ToString()) +
               " where voucher_id= " + strSOID +
-              " and voucher_type_id = " + Var.enumVoucherType.SaleOrder.GetHashCode().ToString() +
+              " and voucher_type_id = " + 23.ToString() +
               " and owner_id=" + Var.gstrOwnerID;
           }
           else
           {
-            strSQL = "insert into money_io(owner_id,customer_supplier_id,voucher_type_id,voucher_id,voucher_date,amount,paid,settlement_account_id,due_added,brief,created_by) values(" + Var.gstrOwnerID + "," + strCustomerID + "," + Var.enumVoucherType.SaleOrder.GetHashCode().ToString() + "," + strSOID + "," + PblFunction.SngQuote(strVoucherDate) + ",0," + strDeposit + "," + strSAID + "," + strDueAdded + ","+PblFunction.SngQuote("收到销售订单定金")+"," + Var.gUser.UserID.ToString() + ")";
+            strSQL = "insert into money_io(owner_id,customer_supplier_id,voucher_type_id,voucher_id,voucher_date,amount,paid,settlement_account_id,due_added,brief,created_by) values(" + Var.gstrOwnerID + "," + strCustomerID + "," + 23.ToString() + "," + strSOID + "," + PblFunction.SngQuote(strVoucherDate) + ",0," + strDeposit + "," + strSAID + "," + strDueAdded + ","+PblFunction.SngQuote("收到销售订单定金")+"," + Var.gUser.UserID.ToString() + ")";
           }
           intReturn = MysqlClass.ExecuteSQL(strSQL);
         }
@@ -2090,7 +2090,7 @@ namespace seltalor.Sale
     {
       PrinterSetupWindow oModule = new PrinterSetupWindow();
       oModule.Owner = Window.GetWindow(this) as MainWindow;
-      oModule.ReceiverData(Var.enumPrintType.SaleOrder.GetHashCode());
+      oModule.ReceiverData(2);
       oModule.ShowDialog();
     }
     private void btnQuery_Click(object sender, RoutedEventArgs e) {

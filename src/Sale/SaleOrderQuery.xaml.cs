@@ -343,7 +343,7 @@ namespace seltalor.Sale
                 string strOrderID = (sender as Image).Tag.ToString();
 
                 MainWindow wnd = (MainWindow)Window.GetWindow(this);
-                wnd.OpenTab(sender, e, (int)eFunctionID.eSO, (int)eFunctionActionID.eViewSO, strOrderID);
+                wnd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_SO, (int)Mode.OPType.ADD_FROM, strOrderID);
             }
             catch (Exception ex)
             {
@@ -426,7 +426,7 @@ namespace seltalor.Sale
                 }
 
                 MainWindow wnd = (MainWindow)Window.GetWindow(this);
-                wnd.OpenTab(sender, e, (int)eFunctionID.eSO, (int)eFunctionActionID.eModifySO, strOrderID);
+                wnd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_SO, (int)Mode.OPType.MODIFY, strOrderID);
             }
             catch (Exception ex)
             {
@@ -591,7 +591,7 @@ namespace seltalor.Sale
                 }
 
                 MainWindow wnd = (MainWindow)Window.GetWindow(this);
-                wnd.OpenTab(sender, e, (int)eFunctionID.eSR, (int)eFunctionActionID.eAddNewSR, strOrderID);
+                wnd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_SB, (int)Mode.OPType.FROM_ORDER, strOrderID);
             }
             catch (Exception ex)
             {
@@ -632,7 +632,7 @@ namespace seltalor.Sale
             try
             {
                 MainWindow wnd = (MainWindow)Window.GetWindow(this);
-                wnd.OpenTab(sender, e, (int)eFunctionID.eSO, (int)eFunctionActionID.eAddNewSO);
+                wnd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_SO, (int)Mode.OPType.ADD);
             }
             catch (Exception ex)
             {
@@ -656,11 +656,11 @@ namespace seltalor.Sale
                 // opening the order read-only.
                 if (HasRightModifyVoucher(mstrSOID, false))
                 {
-                    wnd.OpenTab(sender, e, (int)eFunctionID.eSO, (int)eFunctionActionID.eModifySO, mstrSOID);
+                    wnd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_SO, (int)Mode.OPType.MODIFY, mstrSOID);
                 }
                 else
                 {
-                    wnd.OpenTab(sender, e, (int)eFunctionID.eSO, (int)eFunctionActionID.eViewSO, mstrSOID);
+                    wnd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_SO, (int)Mode.OPType.ADD_FROM, mstrSOID);
                  }
 
 

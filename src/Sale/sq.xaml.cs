@@ -143,7 +143,7 @@ namespace seltalor.Sale
                 }
 
                 // The invoice type box is shown only for the Simplified Chinese interface.
-                if (Var.gintCurLanguageID == (int)(Var.LANGUAGE.ChineseSimplified))
+                if (Var.gintCurLanguageID == (int)(0))
                 {
                     spInvoiceType.Visibility = Visibility.Visible;
                 }
@@ -1720,7 +1720,7 @@ namespace seltalor.Sale
             bool bln = false;
             int intDeliveryTypeID = -1;
             string strCustomerID = null;
-            string strAddrID = ((int)(Var.RECORD_ID.NOT_EXIST)).ToString();
+            string strAddrID = ((int)(-1)).ToString();
             string strSalesID = null;
             string strDesc = null;
             string strNewVoucherNo = "";
@@ -1731,7 +1731,7 @@ namespace seltalor.Sale
             bool blnTransNeedToBeFinished = false;
             decimal decTaxRate = 0;
             int intIncludedTax = 0;
-            int intInvoiceType = (int)(Var.RECORD_ID.NOT_EXIST);
+            int intInvoiceType = (int)(-1);
             string strStatusID = "0";
 
             try
@@ -1750,7 +1750,7 @@ namespace seltalor.Sale
                 strCustomerID = this.cboCustomer.SelectedValue.ToString();
 
                 // Address is optional; the not-exist id is stored when none is chosen.
-                strAddrID = ((int)(Var.RECORD_ID.NOT_EXIST)).ToString();
+                strAddrID = ((int)(-1)).ToString();
                 if (this.cboCustomerAddr.SelectedValue != null && this.cboCustomerAddr.SelectedValue.ToString().Trim().Length > 0)
                 {
                     strAddrID = this.cboCustomerAddr.SelectedValue.ToString().Trim();
@@ -1801,7 +1801,7 @@ namespace seltalor.Sale
                     }
                     else
                     {
-                        intInvoiceType = (int)(Var.RECORD_ID.NOT_EXIST);
+                        intInvoiceType = (int)(-1);
                     }
                 }
 
@@ -1825,8 +1825,8 @@ namespace seltalor.Sale
                 {
                     // New quotations always start as not reviewed and get a voucher number from
                     // the system counter.
-                    strStatusID = ((int)(ReviewClass.STATUS_ID.NOT_REVIEWED)).ToString();
-                    strNewVoucherNo = SysFunction.GetNewVoucherNo((int)(SysFunction.VOUCHER_TYPE.PRICE_QUOTE), true, false);
+                    strStatusID = ((int)(0)).ToString();
+                    strNewVoucherNo = SysFunction.GetNewVoucherNo((int)(5), true, false);
                 }
                 else
                 {
@@ -2244,7 +2244,7 @@ namespace seltalor.Sale
 
                 switch (intPrintType)
                 {
-                    case (int)(ExcelHelper.PRINT_TYPE.PRINT):
+                    case (int)(1):
                         // The printer is chosen per voucher type in the local settings.
                         string strName = Var.giniLocalConfig.ReadString("active_printer", "sq", "");
                         if (strName.Length <= 0)
@@ -2263,7 +2263,7 @@ namespace seltalor.Sale
                             return;
                         }
                         break;
-                    case (int)(ExcelHelper.PRINT_TYPE.EXPORT):
+                    case (int)(3):
                         strFullPath = ExportExcel(strVoucherNo);
                         if (strFullPath == null)
                         {
@@ -2364,19 +2364,19 @@ namespace seltalor.Sale
 
         private void btnPreview_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, (int)(ExcelHelper.PRINT_TYPE.PREVIEW));
+            HandlePrint(sender, e, (int)(2));
         }
 
         private void btnPrint_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, (int)(ExcelHelper.PRINT_TYPE.PRINT));
+            HandlePrint(sender, e, (int)(1));
         }
 
         private void btnPrinterSettings_Click(object sender, RoutedEventArgs e)
         {
             Settings.PrinterSetupWindow win = new Settings.PrinterSetupWindow();
             win.Owner = (MainWindow)(Window.GetWindow(this));
-            win.ReceiverData((int)(SysFunction.VOUCHER_TYPE.PRICE_QUOTE));
+            win.ReceiverData((int)(5));
             win.ShowDialog();
         }
 
@@ -2453,13 +2453,13 @@ namespace seltalor.Sale
                     // Rates at or above the VAT threshold select the VAT type, rates at or below
                     // the normal threshold select the normal type, and rates in between leave the
                     // choice empty.
-                    if (decTaxRate >= (decimal)(Var.TAX_RATE.VAT_READY))
+                    if (decTaxRate >= (decimal)(6))
                     {
-                        this.cboInvoiceType.SelectedValue = ((int)(Var.INVOICE_TYPE.VAT)).ToString();
+                        this.cboInvoiceType.SelectedValue = ((int)(2)).ToString();
                     }
-                    else if (decTaxRate <= (decimal)(Var.TAX_RATE.NORMAL))
+                    else if (decTaxRate <= (decimal)(3))
                     {
-                        this.cboInvoiceType.SelectedValue = ((int)(Var.INVOICE_TYPE.NORMAL)).ToString();
+                        this.cboInvoiceType.SelectedValue = ((int)(1)).ToString();
                     }
                 }
 
@@ -2480,7 +2480,7 @@ namespace seltalor.Sale
                     return;
                 }
 
-                HandlePrint(sender, e, (int)(ExcelHelper.PRINT_TYPE.EXPORT));
+                HandlePrint(sender, e, (int)(3));
             }
             catch (Exception er)
             {

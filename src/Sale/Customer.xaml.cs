@@ -123,8 +123,8 @@ namespace seltalor.Sale
                        + ", customer_supplier.category_id,customer_supplier.description,'' as due_new,'' as addr_new, '' as status_name, customer_category.category_name, '' as price_level_name, 0 as has_right_edit,0 as has_right_ep,0 as has_right_delete "
                        + " from customer_supplier "
                        + " left join customer_category on customer_category.category_id=customer_supplier.category_id   "
-                       + " where customer_supplier.owner_id=@owner_id  and (type=" + ((int)MyClassConst.CustomerType.Customer).ToString()
-                        + " or type=" + ((int)MyClassConst.CustomerType.MemberAndCustomer).ToString() + ")";
+                       + " where customer_supplier.owner_id=@owner_id  and (type=" + 1.ToString()
+                        + " or type=" + 3.ToString() + ")";
 
                 // check keywords
                 string strKeywords = txtKeywords.Text.Trim();
@@ -317,7 +317,7 @@ namespace seltalor.Sale
                 seltalor.Sale.CustomerSetupWindow w = new CustomerSetupWindow();
                 w.Owner = Window.GetWindow(this);
 
-                w.ReceiveData((int)Mode.OPType.ADD, null);
+                w.ReceiveData(Mode.OPType.ADD, null);
                 w.ShowDialog();
                 // The modal dialog returns only after closing, so the flag is read after any
                 // Feedback call it made.
@@ -339,7 +339,7 @@ namespace seltalor.Sale
                 CustomerSetupWindow w = new CustomerSetupWindow();
                 w.Owner = Window.GetWindow(this);
 
-                w.ReceiveData((int)Mode.OPType.MODIFY, strCustomerID);
+                w.ReceiveData(Mode.OPType.MODIFY, strCustomerID);
                 w.ShowDialog();
                 if (mblnNeedRefreshData)
                 {
@@ -403,7 +403,7 @@ namespace seltalor.Sale
 
                 CustomerSetupWindow w = new CustomerSetupWindow();
                 w.Owner = Window.GetWindow(this);
-                w.ReceiveData((int)Mode.OPType.ADD_FROM, intCustomerID);
+                w.ReceiveData(Mode.OPType.ADD_FROM, intCustomerID);
                 w.ShowDialog();
 
                 if (mblnNeedRefreshData)
@@ -426,7 +426,7 @@ namespace seltalor.Sale
                 // Assumes this control sits inside MainWindow; any other host makes the cast
                 // throw, which the catch reports.
                 MainWindow w = (MainWindow)Window.GetWindow(this);
-                w.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_EXCLUSIVEPRICE, -1, strCustomerID, null, null);
+                w.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_EXCLUSIVEPRICE, -1, strCustomerID, null, null);
             }
             catch (Exception ex)
             {
@@ -442,7 +442,7 @@ namespace seltalor.Sale
 
                 // Requires both the user's global edit right and the row's right, which is 0 for
                 // reserved customers.
-                if (MyClass.Var.gUser.CustomerEdit==(int)MyClassConst.YesNo.Yes && mintHasRightEdit == (int)MyClassConst.YesNo.Yes)
+                if (MyClass.Var.gUser.CustomerEdit==1 && mintHasRightEdit == 1)
                 {
                     ShowCustomerEdit(mstrCustomerID);
                 }
@@ -482,7 +482,7 @@ namespace seltalor.Sale
                 else
                 {
                     mstrCustomerID = null;
-                    mintHasRightEdit = (int)MyClassConst.YesNo.No;
+                    mintHasRightEdit = 0;
                 }
             }
             catch (Exception ex)
@@ -656,26 +656,26 @@ namespace seltalor.Sale
                     intPriceLevelID = int.Parse(objDataTable.Rows[i]["price_level_id"].ToString());
                     // Reserved customers keep all three rights at 0, so their edit, price and
                     // delete icons are collapsed.
-                    if (int.Parse(objDataTable.Rows[i]["is_reserved"].ToString()) == (int)MyClassConst.YesNo.No)
+                    if (int.Parse(objDataTable.Rows[i]["is_reserved"].ToString()) == 0)
                     {
-                        if (MyClass.Var.gUser.IsAdmin == (int)MyClassConst.YesNo.Yes)
+                        if (MyClass.Var.gUser.IsAdmin == 1)
                         {
-                            intHasRightEdit = (int)MyClassConst.YesNo.Yes;
-                            intHasRightDelete = (int)MyClassConst.YesNo.Yes;
+                            intHasRightEdit = 1;
+                            intHasRightDelete = 1;
                         }
                         else
                         {
-                            if (MyClass.Var.gUser.CustomerEdit == (int)MyClassConst.YesNo.Yes) intHasRightEdit = (int)MyClassConst.YesNo.Yes;
-                            if (MyClass.Var.gUser.CustomerDelete == (int)MyClassConst.YesNo.Yes) intHasRightDelete = (int)MyClassConst.YesNo.Yes;
+                            if (MyClass.Var.gUser.CustomerEdit == 1) intHasRightEdit = 1;
+                            if (MyClass.Var.gUser.CustomerDelete == 1) intHasRightDelete = 1;
                         }
 
                         // The exclusive price icon appears only for customers on the Exclusive
                         // price level, and then only for admins or users with EPView.
-                        if (intPriceLevelID == (int)MyClassConst.PriceLevel.Exclusive)
+                        if (intPriceLevelID == 3)
                         {
-                            if (MyClass.Var.gUser.IsAdmin == (int)MyClassConst.YesNo.Yes || MyClass.Var.gUser.EPView == (int)MyClassConst.YesNo.Yes)
+                            if (MyClass.Var.gUser.IsAdmin == 1 || MyClass.Var.gUser.EPView == 1)
                             {
-                                intHasRightEP = (int)MyClassConst.YesNo.Yes;
+                                intHasRightEP = 1;
                             }
                         }
                     }
@@ -691,17 +691,17 @@ namespace seltalor.Sale
                         // Price levels other than these three leave price_level_name empty.
                         switch (intPriceLevelID)
                         {
-                            case ((int)MyClassConst.PriceLevel.Level1):
+                            case 1:
                                 {
                                     objDataTable.Rows[i]["price_level_name"] = MyClass.PblFunction.ReadTextFromLanguage("10017");
                                     break;
                                 }
-                            case ((int)MyClassConst.PriceLevel.Level2):
+                            case 2:
                                 {
                                     objDataTable.Rows[i]["price_level_name"] = MyClass.PblFunction.ReadTextFromLanguage("10018");
                                     break;
                                 }
-                            case ((int)MyClassConst.PriceLevel.Exclusive):
+                            case 3:
                                 {
                                     objDataTable.Rows[i]["price_level_name"] = MyClass.PblFunction.ReadTextFromLanguage("20418");
                                     break;

@@ -586,7 +586,7 @@ namespace seltalor.Sale
                 {
                     // In new mode the fresh customer row id is looked up by owner, type and name.
                     // This depends on Save having already rejected duplicate names for this owner.
-                    strSql = "select row_id from customer_supplier where owner_id= " + MyClass.Var.gstrOwnerID + " and type=" + ((int)MyClass.CustomerClass.enumType.eumCustomer).ToString() + " and cs_name=" + MyClass.PblFunction.SngQuote(strCustomerName);
+                    strSql = "select row_id from customer_supplier where owner_id= " + MyClass.Var.gstrOwnerID + " and type=" + 1.ToString() + " and cs_name=" + MyClass.PblFunction.SngQuote(strCustomerName);
                     strAddressID = MyClass.MysqlClass.GetOneFieldValue(strSql);
                     if (strAddressID.Length <= 0)
                     {

@@ -263,7 +263,7 @@ namespace seltalor.Sale
                     objGrossProfit.Qty = Math.Round(decimal.Parse(dr["qty_abs"].ToString()), MyClass.Var.gSysParas.QtyDecimalPlaces).ToString();
                     // Return lines get a "-" prefix on the rounded absolute qty. The amount column
                     // is not negated here.
-                    if(int.Parse(dr["voucher_type_id"].ToString() )==(int)4)
+                    if(int.Parse(dr["voucher_type_id"].ToString() )==4)
                     {
                         objGrossProfit.Qty = "-" + objGrossProfit.Qty;
                     }

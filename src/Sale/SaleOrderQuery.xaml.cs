@@ -170,9 +170,9 @@ namespace seltalor.Sale
                 strSql = "select distinct so.*,"
                     + " DATE_FORMAT(so.created_datetime,'%Y-%m-%d %H:%i:%s') as created_datetime_new,"
                     + " DATE_FORMAT(voucher_date,'%Y-%m-%d') as voucher_date_new,"
-                    + " ( CASE so.status_id  when " + VoucherStatusClass.SO_STATUS_CLOSED.ToString()
+                    + " ( CASE so.status_id  when " + 3.ToString()
                     + " then " + MyClass.PblFunction.SngQuote(MyClass.PblFunction.ReadTextFromLanguage("10555"))
-                    + " when " + VoucherStatusClass.SO_STATUS_CONFIRMED.ToString()
+                    + " when " + 1.ToString()
                     + " then " + MyClass.PblFunction.SngQuote(MyClass.PblFunction.ReadTextFromLanguage("10553"))
                     + " else " + MyClass.PblFunction.SngQuote(MyClass.PblFunction.ReadTextFromLanguage("10552"))
                     + " end) as status_name,"
@@ -184,12 +184,12 @@ namespace seltalor.Sale
                     + " FORMAT(deposit," + MyClass.Var.gSysParas.AmountDecimalPlaces.ToString() + ") as deposit_new, "
                     + "customer_supplier.cs_name as customer_name,concat_ws('',truncate(total_shiped_qty/total_order_qty*100,0),'%') as progress, total_shiped_qty/total_order_qty*100 as progress_value,"
                     + " sales.fullname as sales_name,prepare_person.fullname as prepared_by_name,modify_person.fullname as modified_by_name,"
-                    + " ( CASE so.status_id  when " + VoucherStatusClass.SO_STATUS_CLOSED.ToString()
+                    + " ( CASE so.status_id  when " + 3.ToString()
                     + " then 'Green' "
-                    + " when " + VoucherStatusClass.SO_STATUS_CONFIRMED.ToString()
+                    + " when " + 1.ToString()
                     + " then 'Blue' "
                     + " else 'Red' end) as StatusColor,"
-                    + " ( CASE so.status_id  when " + VoucherStatusClass.SO_STATUS_CLOSED.ToString()
+                    + " ( CASE so.status_id  when " + 3.ToString()
                     + " then 0 "
                     + " else 1 end) as is_visible_of_ship_btn ,"
                     + " 0 as has_right_ship, 0 as has_right_edit, 0 as has_right_delete "
@@ -221,7 +221,7 @@ namespace seltalor.Sale
                         + " or so_detail.remark like " + MyClass.PblFunction.SqlLike(searchText)
                         + " or so.voucher_no like " + MyClass.PblFunction.SqlLike(searchText)
                         + " or so.description like " + MyClass.PblFunction.SqlLike(searchText)
-                        + " or (customer_supplier.cs_name like " + MyClass.PblFunction.SqlLike(searchText) + " and (customer_supplier.type=" + ((int)eCustomerSupplierType.eCustomer).ToString() + " or customer_supplier.type=" + ((int)eCustomerSupplierType.eCustomerAndSupplier).ToString() + "))"
+                        + " or (customer_supplier.cs_name like " + MyClass.PblFunction.SqlLike(searchText) + " and (customer_supplier.type=" + 1.ToString() + " or customer_supplier.type=" + 3.ToString() + "))"
                         + ")";
                 }
 
@@ -250,7 +250,7 @@ namespace seltalor.Sale
                     // Any other value is compared directly with so.status_id.
                     if (int.Parse(state) == 2)// not shipped
                     {
-                        strCondition = strCondition + " and (so.status_id=" + VoucherStatusClass.SO_STATUS_DRAFT.ToString() + " or so.status_id=" + VoucherStatusClass.SO_STATUS_CONFIRMED.ToString() + ")";
+                        strCondition = strCondition + " and (so.status_id=" + 0.ToString() + " or so.status_id=" + 1.ToString() + ")";
                     }
                     else
                     {
@@ -343,7 +343,7 @@ namespace seltalor.Sale
                 string strOrderID = (sender as Image).Tag.ToString();
 
                 MainWindow wnd = (MainWindow)Window.GetWindow(this);
-                wnd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_SO, (int)Mode.OPType.ADD_FROM, strOrderID);
+                wnd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_SO, Mode.OPType.ADD_FROM, strOrderID);
             }
             catch (Exception ex)
             {
@@ -426,7 +426,7 @@ namespace seltalor.Sale
                 }
 
                 MainWindow wnd = (MainWindow)Window.GetWindow(this);
-                wnd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_SO, (int)Mode.OPType.MODIFY, strOrderID);
+                wnd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_SO, Mode.OPType.MODIFY, strOrderID);
             }
             catch (Exception ex)
             {
@@ -451,7 +451,7 @@ namespace seltalor.Sale
                 // confirmed since the last load is still refused. Only drafts can be deleted.
                 string strStatus = GetOrderStatus(strOrderID);
 
-                if (int.Parse(strStatus) != VoucherStatusClass.SO_STATUS_DRAFT)
+                if (int.Parse(strStatus) != 0)
                 {
                     MessageBox.Show(seltalor.MyClass.PblFunction.ReadTextFromLanguage("30248")); //verified voucher can not be deleted
                     return ;
@@ -582,16 +582,16 @@ namespace seltalor.Sale
 
                 
                 string strStatus = GetOrderStatus(strOrderID);
-                // Only closed orders are refused here. Drafts and confirmed orders go on to the
-                // eSR add-new action with this order id.
-                if (int.Parse(strStatus) == VoucherStatusClass.SO_STATUS_CLOSED)
+                // Only closed orders are refused here. Drafts and confirmed orders go on to a
+                // new sales bill made from this order.
+                if (int.Parse(strStatus) == 3)
                 {
                     MessageBox.Show(seltalor.MyClass.PblFunction.ReadTextFromLanguage("30249"));
                     return;
                 }
 
                 MainWindow wnd = (MainWindow)Window.GetWindow(this);
-                wnd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_SB, (int)Mode.OPType.FROM_ORDER, strOrderID);
+                wnd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_SB, Mode.OPType.FROM_ORDER, strOrderID);
             }
             catch (Exception ex)
             {
@@ -632,7 +632,7 @@ namespace seltalor.Sale
             try
             {
                 MainWindow wnd = (MainWindow)Window.GetWindow(this);
-                wnd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_SO, (int)Mode.OPType.ADD);
+                wnd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_SO, Mode.OPType.ADD);
             }
             catch (Exception ex)
             {
@@ -656,11 +656,11 @@ namespace seltalor.Sale
                 // opening the order read-only.
                 if (HasRightModifyVoucher(mstrSOID, false))
                 {
-                    wnd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_SO, (int)Mode.OPType.MODIFY, mstrSOID);
+                    wnd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_SO, Mode.OPType.MODIFY, mstrSOID);
                 }
                 else
                 {
-                    wnd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_SO, (int)Mode.OPType.ADD_FROM, mstrSOID);
+                    wnd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_SO, Mode.OPType.ADD_FROM, mstrSOID);
                  }
 
 
@@ -1000,7 +1000,7 @@ namespace seltalor.Sale
                     //ship right
                     if (MyClass.Var.gUser.IsAdmin == 1 || MyClass.Var.gUser.SbAdd == 1)
                     {
-                        if (intStatus != VoucherStatusClass.SO_STATUS_CLOSED) 
+                        if (intStatus != 3) 
                         {
                             intHasRightShip = 1;
                         }

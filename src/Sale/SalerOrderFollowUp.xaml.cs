@@ -55,7 +55,7 @@ namespace seltalor.Sale
                 MySqlCommand cmd = new MySqlCommand();
                 cmd.Connection = MysqlClass.Connection;
                 cmd.Parameters.AddWithValue("@owner_id", Var.gstrOwnerID);
-                cmd.Parameters.AddWithValue("@status_closed", VoucherStatusClass.SO_STATUS_CLOSED);
+                cmd.Parameters.AddWithValue("@status_closed", 3);
 
                 string strKeywords = txtKeywords.Text.Trim();
                 if (strKeywords.Length > 0)

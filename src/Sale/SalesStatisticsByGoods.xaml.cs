@@ -191,7 +191,7 @@ namespace seltalor.Sale
                 // Only sales and sales returns for the current owner are summed; grouping by
                 // goods_id gives one row per product, so the distinct keyword has no further
                 // effect.
-                strSQL = "SELECT distinct stock_io.goods_id,sum(stock_io.qty_small_unit) as total_qty_small_unit, sum(stock_io.amount) as total_amount, goods.goods_code,goods.barcode,brand.brand_name,goods.goods_name, goods.model,goods.spec,goods.udf1,goods.udf2,goods.udf3,goods.udf4,goods.udf5, tblsmallunit.unit_name as small_unit_name  from goods  inner join stock_io on goods.goods_id=stock_io.goods_id  left join brand on brand.brand_id=goods.brand_id  left join unit as tblsmallunit on tblsmallunit.unit_id=goods.small_unit_id" + "  where stock_io.owner_id=" + Var.gstrOwnerID + " and " + " (stock_io.voucher_type_id=" + ((int)3).ToString() + " or stock_io.voucher_type_id=" + ((int)4).ToString() + ")";//销售,销售退货
+                strSQL = "SELECT distinct stock_io.goods_id,sum(stock_io.qty_small_unit) as total_qty_small_unit, sum(stock_io.amount) as total_amount, goods.goods_code,goods.barcode,brand.brand_name,goods.goods_name, goods.model,goods.spec,goods.udf1,goods.udf2,goods.udf3,goods.udf4,goods.udf5, tblsmallunit.unit_name as small_unit_name  from goods  inner join stock_io on goods.goods_id=stock_io.goods_id  left join brand on brand.brand_id=goods.brand_id  left join unit as tblsmallunit on tblsmallunit.unit_id=goods.small_unit_id" + "  where stock_io.owner_id=" + Var.gstrOwnerID + " and " + " (stock_io.voucher_type_id=" + 3.ToString() + " or stock_io.voucher_type_id=" + 4.ToString() + ")";//销售,销售退货
                 // The date bounds are inclusive on both ends; an empty picker drops that bound, so
                 // with both empty every date is included.
                 if (dateFrom.SelectedDate.HasValue) { strSql_Subquery = strSql_Subquery + " and stock_io.voucher_date>=" + PblFunction.SngQuote(PblFunction.FormatDate(dateFrom.SelectedDate.Value)); }
@@ -200,7 +200,7 @@ namespace seltalor.Sale
                 {
                     // The selected category is expanded to itself plus its descendants; an empty
                     // result adds no category filter at all rather than matching nothing.
-                    string strCategoryID = GoodsClass.GetAllCategoryID(cboGoodsCategory.SelectedValue.ToString(), (int)1);
+                    string strCategoryID = GoodsClass.GetAllCategoryID(cboGoodsCategory.SelectedValue.ToString(), 1);
                     if (strCategoryID.Length > 0) { strSql_Subquery = strSql_Subquery + " and goods.category_id in " + strCategoryID; }
                 }
 

@@ -143,7 +143,7 @@ namespace seltalor.Sale
                 }
 
                 // The invoice type box is shown only for the Simplified Chinese interface.
-                if (Var.gintCurLanguageID == (int)(0))
+                if (Var.gintCurLanguageID == 0)
                 {
                     spInvoiceType.Visibility = Visibility.Visible;
                 }
@@ -336,7 +336,7 @@ namespace seltalor.Sale
 
                     // In view mode all row inputs, the delete icon and the unit switch are
                     // disabled.
-                    goodsChoseClass.IsEnabled = !(mintOPType == (int)(MainWindow.OP_TYPE.VIEW));
+                    goodsChoseClass.IsEnabled = !(mintOPType == (Mode.OPType.ADD_FROM));
                     goodsChoseClass.IsNewAdded = false;
 
                     if (goodsChoseClass.EnabledDoubleUnits == true && goodsChoseClass.IsEnabled == true)
@@ -1335,7 +1335,7 @@ namespace seltalor.Sale
                     {
                         // Only in edit mode does a removed row have a stored detail row to delete
                         // on save; rows added in this session, or in add mode, are simply dropped.
-                        if (mintOPType == (int)(MainWindow.OP_TYPE.EDIT))
+                        if (mintOPType == (Mode.OPType.MODIFY))
                         {
                             this.mcolGoodsRemove.Add(this.mcolGoodsChose[i]);
                         }
@@ -1366,12 +1366,12 @@ namespace seltalor.Sale
 
                 SysFunction.SetSaveButtonContent(btnSave, intOPType);
 
-                if (mintOPType == (int)(MainWindow.OP_TYPE.ADD))
+                if (mintOPType == (Mode.OPType.ADD))
                 {
                     spVoucherNo.Visibility = Visibility.Collapsed;
                     cboStatus.Visibility = Visibility.Collapsed;
                 }
-                else if (mintOPType == (int)(MainWindow.OP_TYPE.EDIT) || mintOPType == (int)(MainWindow.OP_TYPE.VIEW))
+                else if (mintOPType == (Mode.OPType.MODIFY) || mintOPType == (Mode.OPType.ADD_FROM))
                 {
                     mstrCurQuotationID = strID;
                     spVoucherNo.Visibility = Visibility.Visible;
@@ -1422,7 +1422,7 @@ namespace seltalor.Sale
                     strTax = "0";
                 }
 
-                if (mintOPType == (int)(MainWindow.OP_TYPE.ADD))
+                if (mintOPType == (Mode.OPType.ADD))
                 {
                     // New quotations always store discount_rate_for_whole as 100, and status_id is
                     // left to the column default.
@@ -1539,7 +1539,7 @@ namespace seltalor.Sale
 
             try
             {
-                if (mintOPType == (int)(MainWindow.OP_TYPE.EDIT))
+                if (mintOPType == (Mode.OPType.MODIFY))
                 {
                     for (i = 0; i < this.mcolGoodsRemove.Count; i++)
                     {
@@ -1558,11 +1558,11 @@ namespace seltalor.Sale
                 {
                     MySqlCommand mysqlCommand = new MySqlCommand();
 
-                    if (mintOPType == (int)(MainWindow.OP_TYPE.ADD))
+                    if (mintOPType == (Mode.OPType.ADD))
                     {
                         blnGoodsNewAdded = true;
                     }
-                    else if (mintOPType == (int)(MainWindow.OP_TYPE.EDIT))
+                    else if (mintOPType == (Mode.OPType.MODIFY))
                     {
                         // In edit mode rows added during this session are inserted and rows loaded
                         // from the database are updated by DetailID.
@@ -1720,7 +1720,7 @@ namespace seltalor.Sale
             bool bln = false;
             int intDeliveryTypeID = -1;
             string strCustomerID = null;
-            string strAddrID = ((int)(-1)).ToString();
+            string strAddrID = (-1).ToString();
             string strSalesID = null;
             string strDesc = null;
             string strNewVoucherNo = "";
@@ -1731,7 +1731,7 @@ namespace seltalor.Sale
             bool blnTransNeedToBeFinished = false;
             decimal decTaxRate = 0;
             int intIncludedTax = 0;
-            int intInvoiceType = (int)(-1);
+            int intInvoiceType = -1;
             string strStatusID = "0";
 
             try
@@ -1750,7 +1750,7 @@ namespace seltalor.Sale
                 strCustomerID = this.cboCustomer.SelectedValue.ToString();
 
                 // Address is optional; the not-exist id is stored when none is chosen.
-                strAddrID = ((int)(-1)).ToString();
+                strAddrID = (-1).ToString();
                 if (this.cboCustomerAddr.SelectedValue != null && this.cboCustomerAddr.SelectedValue.ToString().Trim().Length > 0)
                 {
                     strAddrID = this.cboCustomerAddr.SelectedValue.ToString().Trim();
@@ -1801,7 +1801,7 @@ namespace seltalor.Sale
                     }
                     else
                     {
-                        intInvoiceType = (int)(-1);
+                        intInvoiceType = -1;
                     }
                 }
 
@@ -1821,12 +1821,12 @@ namespace seltalor.Sale
                 transaction = MysqlClass.Connection.BeginTransaction();
                 blnTransNeedToBeFinished = true;
 
-                if (mintOPType == (int)(MainWindow.OP_TYPE.ADD))
+                if (mintOPType == (Mode.OPType.ADD))
                 {
                     // New quotations always start as not reviewed and get a voucher number from
                     // the system counter.
-                    strStatusID = ((int)(0)).ToString();
-                    strNewVoucherNo = SysFunction.GetNewVoucherNo((int)(5), true, false);
+                    strStatusID = 0.ToString();
+                    strNewVoucherNo = SysFunction.GetNewVoucherNo(5, true, false);
                 }
                 else
                 {
@@ -1839,7 +1839,7 @@ namespace seltalor.Sale
                 int intTmpCnt = SaveSQ(transaction, strCustomerID, strSalesID, strVoucherDate, strAddrID, strDesc, strNewVoucherNo, intDeliveryTypeID, intIncludedTax, decTaxRate, intInvoiceType, strStatusID);
                 if (intTmpCnt > 0)
                 {
-                    if (mintOPType == (int)(MainWindow.OP_TYPE.ADD))
+                    if (mintOPType == (Mode.OPType.ADD))
                     {
                         // The new id is found by owner, customer and voucher number. This relies
                         // on that combination being unique.
@@ -1898,13 +1898,13 @@ namespace seltalor.Sale
                         Var.giniLocalConfig.WriteString("tax_rate", Var.gUser.UserID.ToString(), decTaxRate.ToString());
                         Var.giniLocalConfig.WriteInt("delivery_type", Var.gUser.UserID.ToString(), intDeliveryTypeID);
 
-                        if (mintOPType == (int)(MainWindow.OP_TYPE.ADD))
+                        if (mintOPType == (Mode.OPType.ADD))
                         {
                             // Add mode clears the screen for the next quotation, and the SN
                             // counter restarts at 0.
                             ClearData();
                         }
-                        else if (mintOPType == (int)(MainWindow.OP_TYPE.EDIT))
+                        else if (mintOPType == (Mode.OPType.MODIFY))
                         {
                             this.mcolGoodsRemove.Clear();
 
@@ -2190,7 +2190,7 @@ namespace seltalor.Sale
 
                 switch (mintOPType)
                 {
-                    case (int)(MainWindow.OP_TYPE.ADD):
+                    case (Mode.OPType.ADD):
                         if (Var.gUser.SqAdd == 1 || Var.gUser.IsAdmin == 1)
                         {
                             // Save is called with the cursor left as Wait and without the save
@@ -2217,7 +2217,7 @@ namespace seltalor.Sale
 
                         break;
 
-                    case (int)(MainWindow.OP_TYPE.EDIT):
+                    case (Mode.OPType.MODIFY):
                         if (Var.gUser.SqEdit == 1 || Var.gUser.IsAdmin == 1)
                         {
                             if (NeedSave() == true)
@@ -2244,7 +2244,7 @@ namespace seltalor.Sale
 
                 switch (intPrintType)
                 {
-                    case (int)(1):
+                    case 1:
                         // The printer is chosen per voucher type in the local settings.
                         string strName = Var.giniLocalConfig.ReadString("active_printer", "sq", "");
                         if (strName.Length <= 0)
@@ -2263,7 +2263,7 @@ namespace seltalor.Sale
                             return;
                         }
                         break;
-                    case (int)(3):
+                    case 3:
                         strFullPath = ExportExcel(strVoucherNo);
                         if (strFullPath == null)
                         {
@@ -2364,19 +2364,19 @@ namespace seltalor.Sale
 
         private void btnPreview_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, (int)(2));
+            HandlePrint(sender, e, 2);
         }
 
         private void btnPrint_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, (int)(1));
+            HandlePrint(sender, e, 1);
         }
 
         private void btnPrinterSettings_Click(object sender, RoutedEventArgs e)
         {
             Settings.PrinterSetupWindow win = new Settings.PrinterSetupWindow();
             win.Owner = (MainWindow)(Window.GetWindow(this));
-            win.ReceiverData((int)(5));
+            win.ReceiverData(5);
             win.ShowDialog();
         }
 
@@ -2453,13 +2453,13 @@ namespace seltalor.Sale
                     // Rates at or above the VAT threshold select the VAT type, rates at or below
                     // the normal threshold select the normal type, and rates in between leave the
                     // choice empty.
-                    if (decTaxRate >= (decimal)(6))
+                    if (decTaxRate >= 6)
                     {
-                        this.cboInvoiceType.SelectedValue = ((int)(2)).ToString();
+                        this.cboInvoiceType.SelectedValue = 2.ToString();
                     }
-                    else if (decTaxRate <= (decimal)(3))
+                    else if (decTaxRate <= 3)
                     {
-                        this.cboInvoiceType.SelectedValue = ((int)(1)).ToString();
+                        this.cboInvoiceType.SelectedValue = 1.ToString();
                     }
                 }
 
@@ -2480,7 +2480,7 @@ namespace seltalor.Sale
                     return;
                 }
 
-                HandlePrint(sender, e, (int)(3));
+                HandlePrint(sender, e, 3);
             }
             catch (Exception er)
             {

@@ -296,7 +296,7 @@ namespace seltalor.Sale
 
             try
             {
-                string strGoodsID = (sender as System.Windows.Controls.Image).Tag.ToString();
+                string strGoodsCode = (sender as System.Windows.Controls.Image).Tag.ToString();
 
                 if (dateFrom.SelectedDate.HasValue) { strDateFrom = PblFunction.FormatDate(dateFrom.SelectedDate.Value); }
                 if (dateTo.SelectedDate.HasValue) { strDateTo = PblFunction.FormatDate(dateTo.SelectedDate.Value); }
@@ -304,7 +304,7 @@ namespace seltalor.Sale
                 MainWindow mw = (MainWindow)Window.GetWindow(this);//取得MainWindow实例
                 // The detail tab receives the same date range as the summary so its movements line
                 // up with the summed figures; a null date means that bound is open.
-                mw.OpenTab(sender, e, 12, -1, strGoodsID, strDateFrom, strDateTo);
+                mw.OpenTab(sender, e, 12, -1, strGoodsCode, strDateFrom, strDateTo);
             }
             catch (Exception ex)
             {

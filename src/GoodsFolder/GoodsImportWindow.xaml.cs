@@ -18,38 +18,35 @@ namespace seltalor.GoodsFolder
         private static UpdateProgressBarDelegate mDelegateProgressBar;
         private static bool mblnIsImportingData;
 
-        //商品资料导入模板的列（数据从第5行开始）
-        const int COL_GOODS_CODE = 1;
-        const int COL_BARCODE = 2;
-        const int COL_BRAND = 3;
-        const int COL_GOODS_NAME = 4;
-        const int COL_CATEGORY = 5;
-        const int COL_MODEL = 6;
-        const int COL_SPEC = 7;
-        const int COL_PRODUCTION_PLACE = 8;
-        const int COL_GRADE = 9;
-        const int COL_SMALL_UNIT = 10;
-        const int COL_ENABLED_DOUBLE_UNITS = 11;
-        const int COL_BIG_UNIT = 12;
-        const int COL_CONVERSION_RATE = 13;
-        const int COL_RETAIL_PRICE = 14;
-        const int COL_WHOLESALE_PRICE = 15;
-        const int COL_PURCHASE_PRICE = 16;
-        const int COL_RETAIL_PRICE_BIG_UNIT = 17;
-        const int COL_WHOLESALE_PRICE_BIG_UNIT = 18;
-        const int COL_PURCHASE_PRICE_BIG_UNIT = 19;
-        const int COL_MIN_STOCK = 20;
-        const int COL_MAX_STOCK = 21;
-        const int COL_REMARK = 22;
-        const int COL_UDF1 = 23;
+        //商品资料导入模板的列，同 ExcelHelper 的 COLUMN_*_GOODS_IMPORT（A=1；数据从标题行 ROW_NO_TITLE_GOODS_IMPORT 的下一行开始）
+        const int COL_GOODS_CODE = 1;           //A
+        const int COL_BARCODE = 2;              //B
+        const int COL_CATEGORY = 3;             //C
+        const int COL_BRAND = 4;                //D
+        const int COL_GOODS_NAME = 5;           //E
+        const int COL_MODEL = 6;                //F
+        const int COL_SPEC = 7;                 //G
+        const int COL_SMALL_UNIT = 11;          //K
+        const int COL_BIG_UNIT = 12;            //L
+        const int COL_CONVERSION_RATE = 13;     //M
+        const int COL_PURCHASE_PRICE = 14;      //N
+        const int COL_RETAIL_PRICE = 15;        //O
+        const int COL_WHOLESALE_PRICE = 16;     //P
+        const int COL_PURCHASE_PRICE_BIG_UNIT = 17;     //Q
+        const int COL_RETAIL_PRICE_BIG_UNIT = 18;       //R
+        const int COL_WHOLESALE_PRICE_BIG_UNIT = 19;    //S
+        const int COL_PRODUCTION_PLACE = 20;    //T
+        const int COL_GRADE = 21;               //U
+        const int COL_REMARK = 22;              //V
+        const int COL_UDF1 = 23;                //W
         const int COL_UDF2 = 24;
         const int COL_UDF3 = 25;
         const int COL_UDF4 = 26;
-        const int COL_UDF5 = 27;
-        const int COL_WAREHOUSE = 28;
-        const int COL_INITIAL_QTY = 29;
-        const int COL_INITIAL_UNIT_COST = 30;
-        const int FIRST_DATA_ROW = 5;
+        const int COL_UDF5 = 27;                //AA
+        const int COL_WAREHOUSE = ExcelHelper.COLUMN_START_NO_INITIAL_DATA_GOODS_IMPORT;  //AB: 期初仓库、数量、单位成本
+        const int COL_INITIAL_QTY = COL_WAREHOUSE + 1;
+        const int COL_INITIAL_UNIT_COST = COL_WAREHOUSE + 2;
+        const int FIRST_DATA_ROW = ExcelHelper.ROW_NO_TITLE_GOODS_IMPORT + 1;
 
         public GoodsImportWindow()
         {
@@ -332,7 +329,7 @@ namespace seltalor.GoodsFolder
                     objGoods.ProductionPlace = GetCellText(objRange, intRow, COL_PRODUCTION_PLACE);
                     objGoods.Grade = GetCellText(objRange, intRow, COL_GRADE);
                     objGoods.SmallUnitName = GetCellText(objRange, intRow, COL_SMALL_UNIT);
-                    objGoods.EnabledDoubleUnits = GetCellText(objRange, intRow, COL_ENABLED_DOUBLE_UNITS);
+                    objGoods.EnabledDoubleUnits = GetCellText(objRange, intRow, COL_BIG_UNIT) != null ? "1" : "0";
                     objGoods.BigUnitName = GetCellText(objRange, intRow, COL_BIG_UNIT);
                     objGoods.ConversionRate = GetCellText(objRange, intRow, COL_CONVERSION_RATE);
                     objGoods.RetailPrice = GetCellText(objRange, intRow, COL_RETAIL_PRICE);
@@ -341,8 +338,6 @@ namespace seltalor.GoodsFolder
                     objGoods.RetailPriceOfBigUnit = GetCellText(objRange, intRow, COL_RETAIL_PRICE_BIG_UNIT);
                     objGoods.WholesalePriceOfBigUnit = GetCellText(objRange, intRow, COL_WHOLESALE_PRICE_BIG_UNIT);
                     objGoods.PurchasingPriceOfBigUnit = GetCellText(objRange, intRow, COL_PURCHASE_PRICE_BIG_UNIT);
-                    objGoods.MinStock = GetCellText(objRange, intRow, COL_MIN_STOCK);
-                    objGoods.MaxStock = GetCellText(objRange, intRow, COL_MAX_STOCK);
                     objGoods.Remark = GetCellText(objRange, intRow, COL_REMARK);
                     objGoods.UDF1 = GetCellText(objRange, intRow, COL_UDF1);
                     objGoods.UDF2 = GetCellText(objRange, intRow, COL_UDF2);
@@ -398,8 +393,7 @@ namespace seltalor.GoodsFolder
                         objGoods.EnabledDoubleUnits = "0";
                     }
                     foreach (string strValue in new string[] { objGoods.RetailPrice, objGoods.WholesalePrice, objGoods.PurchasingPrice,
-                        objGoods.RetailPriceOfBigUnit, objGoods.WholesalePriceOfBigUnit, objGoods.PurchasingPriceOfBigUnit,
-                        objGoods.MinStock, objGoods.MaxStock })
+                        objGoods.RetailPriceOfBigUnit, objGoods.WholesalePriceOfBigUnit, objGoods.PurchasingPriceOfBigUnit })
                     {
                         if (strValue != null && !PblFunction.IsDecimal(strValue))
                         {

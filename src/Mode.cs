@@ -7,7 +7,8 @@ namespace seltalor
     {
         /// <summary>
         /// What a voucher screen's ReceiveData is asked to do: 1 add, 2 edit, 3 view an existing
-        /// one. The screens' own "from another voucher" codes (5, 6) stay literal.
+        /// one, 5 a bill from an order. A purchase order from sales order lines (6) stays literal,
+        /// as MainWindow's case writes it.
         /// </summary>
         public static class OPType
         {

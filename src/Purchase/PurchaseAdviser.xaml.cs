@@ -641,16 +641,12 @@ namespace seltalor.Purchase
 
         private void chkSelect_Checked(object sender, RoutedEventArgs e)
         {
-            // The box raises this before its binding writes IsChecked back to the row, so the count
-            // runs once the click is done.
-            Dispatcher.BeginInvoke(new Action(UpdateTotalSelected));
+            UpdateTotalSelected();
         }
 
         private void chkSelect_Unchecked(object sender, RoutedEventArgs e)
         {
-            // The box raises this before its binding writes IsChecked back to the row, so the count
-            // runs once the click is done.
-            Dispatcher.BeginInvoke(new Action(UpdateTotalSelected));
+            UpdateTotalSelected();
         }
 
         private void chkSelectAll_Checked(object sender, RoutedEventArgs e)

@@ -75,7 +75,7 @@ namespace seltalor.Sale
             }
         }
 
-        public void RefreshGrid()
+        private void RefreshGrid()
         {
             try
             {

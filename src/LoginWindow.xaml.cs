@@ -431,7 +431,7 @@ namespace seltalor
                         Var.gUser.Fullname = mdr["fullname"].ToString();
                         Var.gUser.IsAdmin = int.Parse(mdr["is_admin"].ToString());
                         Var.gUser.ViewCost = int.Parse(mdr["view_cost"].ToString());
-                        Var.gUser.ViewProfit = int.Parse(mdr["view_cost"].ToString());
+                        Var.gUser.ViewProfit = int.Parse(mdr["view_profit"].ToString());
                         Var.gUser.EditOtherVoucher = int.Parse(mdr["edit_other_voucher"].ToString());
                         Var.gUser.EPView = int.Parse(mdr["ep_view"].ToString());
                         Var.gUser.EPEdit = int.Parse(mdr["ep_edit"].ToString());
@@ -587,6 +587,7 @@ namespace seltalor
                         Var.gUser.VoucherStartLettlersEdit = int.Parse(mdr["voucher_start_letters_edit"].ToString());
                         Var.gUser.UserView = int.Parse(mdr["user_view"].ToString());
                         Var.gUser.UserAdd = int.Parse(mdr["user_add"].ToString());
+                        Var.gUser.UserEdit = int.Parse(mdr["user_edit"].ToString());
                         Var.gUser.UserDelete = int.Parse(mdr["user_delete"].ToString());
                         Var.gUser.PrintTemplateEdit = int.Parse(mdr["print_template_edit"].ToString());
 

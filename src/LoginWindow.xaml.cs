@@ -760,8 +760,10 @@ namespace seltalor
 
         private void chkRememberPSW_Unchecked(object sender, RoutedEventArgs e)
         {
-            string code = cboUsername.Text.Trim();
-            Var.giniConfig.WriteInt("remember_psw", code, 0);
+            if (cboUsername.SelectedValue != null)
+            {
+                Var.giniLocalConfig.WriteInt("remember_psw", cboUsername.SelectedValue.ToString(), 0);
+            }
         }
 
         private void btnSettings_Click(object sender, RoutedEventArgs e)

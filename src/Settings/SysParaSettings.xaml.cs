@@ -95,8 +95,8 @@ namespace seltalor.Settings
                string strSQL = "select field_id,field_name from field order by sort_id";
                 SysFunction.cboLoadFromDB(cboField, strSQL, false, false, 0);
                strSQL = "select field_id from owner where owner_id=" + Var.gstrOwnerID;
-                // If the stored id matches no entry, nothing is selected, and saving is blocked
-                // until the user picks an industry.
+                // If the stored id matches no entry, nothing is selected, and where the row is
+                // shown saving is blocked until the user picks an industry.
                 cboField.SelectedValue = MysqlClass.GetOneFieldValue(strSQL);
                 // The industry row is shown only when the current language id is 0.
                 if (Var.gintCurLanguageID == 0)
@@ -179,9 +179,9 @@ namespace seltalor.Settings
             int intEnabledUDF5 = 0;
             try
             {
-                // Saving is refused until an industry is chosen, because its id goes straight into
-                // the owner update.
-                if (cboField.SelectedValue == null)
+                // Where the industry row is shown, saving is refused until an industry is chosen,
+                // because its id goes straight into the owner update.
+                if (spIndustry.Visibility == Visibility.Visible && cboField.SelectedValue == null)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30257"));
                     return;
@@ -190,9 +190,9 @@ namespace seltalor.Settings
                 {
                     return;
                 }
-	            // Read only after the null check above, so ToString cannot fail on a missing
-	            // selection.
-	            strFieldID= cboField.SelectedValue.ToString();
+	            // Empty when the row is hidden and no industry is chosen; the owner's industry is
+	            // then left as it is.
+	            strFieldID= Convert.ToString(cboField.SelectedValue);
                 // Closed before the updates, matching LoadData, and closed again in finally.
                 MysqlClass.CloseCnn();
                 if (chkSingleRowDiscount.IsChecked == true)
@@ -286,7 +286,7 @@ namespace seltalor.Settings
 			    // The owner update runs first, and a negative result stops before sys_para is
 			    // written. The two updates run separately, so if the second fails, the new
 			    // industry stays saved.
-			    if (MysqlClass.ExecuteSQL(strSQL)<0) 
+			    if (strFieldID.Length > 0 && MysqlClass.ExecuteSQL(strSQL)<0) 
 			        {return;} 
                 
                strSQL = "update sys_para set enabled_single_row_discount=@enabled_single_row_discount" +

@@ -140,9 +140,6 @@ namespace seltalor.Settings
             new CompanySettingsWindow { Owner = Window.GetWindow(this) }.ShowDialog();
         }
 
-        /// <summary>
-        /// No element in this control's markup is wired to this handler.
-        /// </summary>
         private void spBizFiled_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
              new FiledSettingsWindow { Owner = Window.GetWindow(this) }.ShowDialog();

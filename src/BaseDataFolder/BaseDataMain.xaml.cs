@@ -223,10 +223,6 @@ namespace seltalor.BaseDataFolder
             ww.ShowDialog();
         }
 
-        private void spShop_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
-        {
-        }
-
         /// <summary>
         /// Each modal dialog is owned by the main window, so it stays on top of it and blocks input
         /// to it until closed.

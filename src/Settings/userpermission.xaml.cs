@@ -1139,6 +1139,18 @@ namespace seltalor.Settings
         /// </summary>
         private void ShowUserStatus(int intForbidLogin)
         {
+            if (intForbidLogin == 1)
+            {
+                txtStatus.Text = MyClass.PblFunction.ReadTextFromLanguage("10348");
+                btnForbidLogin.Visibility = Visibility.Collapsed;
+                btnAllowLogin.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                txtStatus.Text = MyClass.PblFunction.ReadTextFromLanguage("10349");
+                btnForbidLogin.Visibility = Visibility.Visible;
+                btnAllowLogin.Visibility = Visibility.Collapsed;
+            }
         }
 
         /// <summary>

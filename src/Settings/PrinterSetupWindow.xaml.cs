@@ -72,6 +72,7 @@ namespace seltalor.Settings
                         strSection = "sq";
                         break;
                     case 2:
+                    case 21:
                         strSection = "so";
                         break;
                     case 3:
@@ -192,6 +193,7 @@ namespace seltalor.Settings
                         strParentKey = "sq";
                         break;
                     case 2:
+                    case 21:
                         strParentKey = "so";
                         break;
                     case 3:

@@ -232,23 +232,23 @@ namespace seltalor.GoodsFolder
 
 
                 // The same view-cost rule hides these two columns for users without the right.
-                // Column 30 is also gated on double units being enabled.
+                // Column 31 is also gated on double units being enabled.
                 if (MyClass.Var.gUser.IsAdmin == 1 || MyClass.Var.gUser.ViewCost == 1)
                 {
-                    grd.Columns[18].Visibility = System.Windows.Visibility.Visible;
+                    grd.Columns[19].Visibility = System.Windows.Visibility.Visible;
                     if (MyClass.Var.gSysParas.EnabledDoubleUnits)
                     {
-                        grd.Columns[30].Visibility = System.Windows.Visibility.Visible;
+                        grd.Columns[31].Visibility = System.Windows.Visibility.Visible;
                     }
                     else
                     {
-                        grd.Columns[30].Visibility = System.Windows.Visibility.Collapsed;
+                        grd.Columns[31].Visibility = System.Windows.Visibility.Collapsed;
                     }
                 }
                 else
                 {
-                    grd.Columns[18].Visibility = System.Windows.Visibility.Collapsed;
-                    grd.Columns[30].Visibility = System.Windows.Visibility.Collapsed;
+                    grd.Columns[19].Visibility = System.Windows.Visibility.Collapsed;
+                    grd.Columns[31].Visibility = System.Windows.Visibility.Collapsed;
                 }
 
 
@@ -304,7 +304,7 @@ namespace seltalor.GoodsFolder
 
                 if (MyClass.Var.gSysParas.EnabledDoubleUnits)
                 {
-                    // With double units on, columns 21 to 25 and 31 are always shown. The five
+                    // With double units on, columns 21 to 25 are always shown. The five
                     // big-unit custom prices at 26 to 30 follow the same per-level switches as the
                     // small-unit ones.
                     int intDoubleUnitColumnStart = GRID_INDEX_BIG_UNIT_BEGIN;
@@ -362,8 +362,6 @@ namespace seltalor.GoodsFolder
                     }
                     else
                     { grd.Columns[intStartIndex].Visibility = System.Windows.Visibility.Collapsed; }
-
-                    grd.Columns[intDoubleUnitColumnStart + 10].Visibility = System.Windows.Visibility.Visible;
                 }
                 else
                 {

@@ -185,7 +185,7 @@ namespace seltalor.GoodsFolder
                     decQty = GetDecimal(objInitial.InitialQty);
                     decUnitCost = GetDecimal(objInitial.UnitCost);
 
-                    cmd = new MySqlCommand("insert into goods_initial(owner_id,goods_id,warehouse_id,initial_qty,initial_qty_small_unit,initial_unit_cost,initial_amount) values(@owner_id,@goods_id,@warehouse_id,@initial_qty,@initial_qty,@initial_unit_cost,@initial_amount)",
+                    cmd = new MySqlCommand("insert into goods_initial(owner_id,goods_id,warehouse_id,initial_qty,initial_qty_small_unit,initial_unit_cost,initial_amount,location) values(@owner_id,@goods_id,@warehouse_id,@initial_qty,@initial_qty,@initial_unit_cost,@initial_amount,(select location from goods_location where goods_id=@goods_id and warehouse_id=@warehouse_id limit 1))",
                         MysqlClass.Connection, objTrans);
                     cmd.Parameters.AddWithValue("@owner_id", Var.gstrOwnerID);
                     cmd.Parameters.AddWithValue("@goods_id", mstrGoodsID);

@@ -324,7 +324,7 @@ namespace seltalor.GoodsFolder
                     }
                 }
 
-                if (cboBrand.SelectedValue != null)
+                if (cboBrand.SelectedValue != null && cboBrand.SelectedValue.ToString().Length > 0)
                 {
                     strSql = strSql + " and goods.brand_id=@brand_id";
                 }
@@ -339,7 +339,7 @@ namespace seltalor.GoodsFolder
                 {
                     cmd.Parameters.AddWithValue("@keywords", "%" + strKeywords + "%");
                 }
-                if (cboBrand.SelectedValue != null)
+                if (cboBrand.SelectedValue != null && cboBrand.SelectedValue.ToString().Length > 0)
                 {
                     cmd.Parameters.AddWithValue("@brand_id", cboBrand.SelectedValue.ToString());
                 }

@@ -326,7 +326,7 @@ namespace seltalor.MyClass
             {
                 for (int i = 0; i < Var.glstPriceLevel.Count; i++)
                 {
-                    if (Var.glstPriceLevel[i].text.Equals(strName))
+                    if (Var.glstPriceLevel[i].text != null && Var.glstPriceLevel[i].text.Equals(strName))
                     {
                         strRet = Var.glstPriceLevel[i].id.ToString();
                         break;

@@ -270,19 +270,19 @@ namespace seltalor.MyClass
                         // Cancelling rolls back every row saved so far.
                         if (Var.gblnNeedToCancelImportCustomer) return false;
                         #endregion
-                        // The status, the currency ("2") and "100" are fixed for every imported
-                        // customer. Only the name, category, price level, credit limit and
-                        // discount come from the sheet.
+                        // The price level used where no exclusive price is set ("2") and the
+                        // initial due ("0") are fixed for every imported customer. Only the name,
+                        // category, price level and discount come from the sheet.
                         if(CustomerClass.SaveCustomer(
                             objTrans, 
-                            1,                  //status
+                            1,                  //新增
                             strCustomerName, 
                             strCategoryID, 
                             strPriceLevelID, 
-                            2.ToString(),       //货币种类
-                            "100", 
-                            strCreditLimit, 
-                            strDiscount,
+                            2.ToString(),       //批发价
+                            strDiscount, 
+                            null, 
+                            "0",
                             null,
                             null,
                             null,
@@ -306,8 +306,8 @@ namespace seltalor.MyClass
                         if (strReceiver != null || strContactPerson != null || strAddress != null || strCity != null
                             || strState != null || strCountry != null)
                         {
-                            if (SaveCustomerSupplierAddr(objTrans, strCustomerID, strReceiver, strContactPerson, strAddress,
-                                strCity, strState, strPostalCode, strCountry) <= 0)
+                            if (SaveCustomerSupplierAddr(objTrans, strCustomerID, strContactPerson, null, null,
+                                null, null, strAddress, null) <= 0)
                             {
                                 return false;
                             }

@@ -616,7 +616,7 @@ namespace seltalor.Sale
                         cmdUpdate.Parameters.AddWithValue("@exclusive_price_small_unit", strExclusivePriceSmallUnit);
                         cmdUpdate.Parameters.AddWithValue("@exclusive_price_big_unit", strExclusivePriceBigUnit);
                         cmdUpdate.Parameters.AddWithValue("@modified_by", MyClass.Var.gUser.UserID.ToString());
-                        cmdUpdate.Parameters.AddWithValue("@modified_datetime", System.DateTime.Now.ToString());
+                        cmdUpdate.Parameters.AddWithValue("@modified_datetime", PblFunction.FormatDateTime(System.DateTime.Now));
                         cmdUpdate.Parameters.AddWithValue("@owner_id", MyClass.Var.gstrOwnerID);
                         cmdUpdate.Parameters.AddWithValue("@customer_id", strCustomerID);
                         cmdUpdate.Parameters.AddWithValue("@goods_id", mcolGoodsChose[i].GoodsID);

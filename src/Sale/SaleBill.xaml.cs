@@ -2401,7 +2401,7 @@ namespace seltalor.Sale
 						myUpdateCommand.Transaction = transaction;
 						myUpdateCommand.Parameters.AddWithValue("@price", this.mcolGoodsChose[i].PriceAfterDiscount);
 						myUpdateCommand.Parameters.AddWithValue("@modified_by", Var.gUser.UserID.ToString());
-						myUpdateCommand.Parameters.AddWithValue("@modified_datetime", System.DateTime.Now.ToString());
+						myUpdateCommand.Parameters.AddWithValue("@modified_datetime", PblFunction.FormatDateTime(System.DateTime.Now));
 						myUpdateCommand.Parameters.AddWithValue("@owner_id", Var.gstrOwnerID);
 						myUpdateCommand.Parameters.AddWithValue("@customer_id", strCustomerID);
 						myUpdateCommand.Parameters.AddWithValue("@goods_id", this.mcolGoodsChose[i].GoodsID);

@@ -1744,7 +1744,7 @@ namespace seltalor.Sale
               ",customer_supplier_id=" + strCustomerID +
               ",voucher_date=" + PblFunction.SngQuote(strVoucherDate) +
               ",modified_by=" + Var.gUser.UserID.ToString() +
-              ",modified_datetime=" + PblFunction.SngQuote(DateTime.Now.ToString()) +
+              ",modified_datetime=" + PblFunction.SngQuote(PblFunction.FormatDateTime(DateTime.Now)) +
               " where voucher_id= " + strSOID +
               " and voucher_type_id = " + 23.ToString() +
               " and owner_id=" + Var.gstrOwnerID;

@@ -48,6 +48,7 @@ namespace seltalor.Sale
         {
             MyClass.AddressClasss AddressClasss = new MyClass.AddressClasss();
             AddressClasss.IsNewAdded = true;
+            AddressClasss.IsVisibleDeleteBtn = true;
             mcolAddr.Add(AddressClasss);
         }
 

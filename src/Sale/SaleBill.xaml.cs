@@ -601,6 +601,7 @@ namespace seltalor.Sale
 					txtDesc.Text = myDataReader["description"].ToString();
 
 					strOrderVoucher = myDataReader["order_voucher_no"].ToString();
+					txtOrderVoucherNo.Text = strOrderVoucher;
 					if (strOrderVoucher != null && strOrderVoucher.Length > 0) {
 						this.spOrderVoucherNo.Visibility = Visibility.Visible;
 					} else {

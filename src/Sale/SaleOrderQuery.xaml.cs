@@ -46,7 +46,7 @@ namespace seltalor.Sale
 
                 mblnFirstTimeLoad = true;
 
-                seltalor.MyClass.Var.NeedRefreshSqQuery = false;
+                seltalor.MyClass.Var.NeedRefreshSaleOrderQuery = false;
 
                 seltalor.MyClass.MysqlClass.CloseCnn();
                 InitCtrls();
@@ -134,7 +134,7 @@ namespace seltalor.Sale
                 ShowDataOfCurPage(mintCurPageNo);
                 // This is cleared even when a load fails, because both calls above catch and
                 // report their own errors.
-                seltalor.MyClass.Var.NeedRefreshSqQuery = false;
+                seltalor.MyClass.Var.NeedRefreshSaleOrderQuery = false;
             }
             catch (Exception ex)
             {

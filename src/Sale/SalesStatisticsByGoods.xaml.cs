@@ -42,9 +42,9 @@ namespace seltalor.Sale
         {
             try
             {
-                // Export is allowed for users with the sales-performance export right or for
+                // Export is allowed for users with the sales-by-goods export right or for
                 // administrators; Hidden keeps the button's space in the bottom bar.
-                if (Var.gUser.SalesPerformanceExport == 1 || Var.gUser.IsAdmin == 1)
+                if (Var.gUser.SSByGoodsExport == 1 || Var.gUser.IsAdmin == 1)
                 { btnExport.Visibility = Visibility.Visible; }
                 else
                 { btnExport.Visibility = Visibility.Hidden; }//无权导出

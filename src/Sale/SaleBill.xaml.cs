@@ -2649,7 +2649,7 @@ namespace seltalor.Sale
 
 		/// <summary>
 		/// Copies the workbook template to the chosen file. The template is read from
-		/// Local\PrintTemplate and is first copied there from Resources when it is missing. Returns
+		/// the language's template folder under Local and is first copied there from Resources when it is missing. Returns
 		/// null when the user cancels or the copy fails.
 		/// </summary>
 		private string ExportExcel(string strVoucherNo)
@@ -2676,10 +2676,10 @@ namespace seltalor.Sale
 					return null;
 				}
 
-				strFilePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Local\\PrintTemplate\\" + strFile;
+				strFilePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Local\\" + ExcelHelper.GetPrintTemplateFolderName() + "\\" + strFile;
 
 				if(System.IO.File.Exists(strFilePath) == false) {
-					strFilePathTemp = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\PrintTemplate\\" + strFile;
+					strFilePathTemp = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + ExcelHelper.GetPrintTemplateFolderName() + "\\" + strFile;
 					if(System.IO.File.Exists(strFilePathTemp) == false) {
 						MessageBox.Show(PblFunction.ReadTextFromLanguage("30104") + "\n" + strFile);
 						return null;

@@ -2328,10 +2328,10 @@ namespace seltalor.Sale
 
                 // A local copy of the template is used first so it can be edited; when none exists
                 // the bundled one is copied there, and later exports use that copy.
-                strFullTemplatePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Local\PrintTemplate\" + strFileName;
+                strFullTemplatePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Local\" + ExcelHelper.GetPrintTemplateFolderName() + @"\" + strFileName;
                 if (File.Exists(strFullTemplatePath) == false)
                 {
-                    strFullTemplatePath_Resources = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Resources\" + @"Template\" + @"PrintTemplate\" + strFileName;
+                    strFullTemplatePath_Resources = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Resources\" + @"Template\" + ExcelHelper.GetPrintTemplateFolderName() + @"\" + strFileName;
                     if (File.Exists(strFullTemplatePath_Resources) == false)
                     {
                         MessageBox.Show(PblFunction.ReadTextFromLanguage("30104") + "\n" + strFileName);

@@ -136,13 +136,13 @@ namespace seltalor.Sale
                 }
 
                 // Check Customer Type
-                if (cboCustomerCategory.SelectedValue != null)
+                if (cboCustomerCategory.SelectedValue != null && cboCustomerCategory.SelectedValue.ToString().Length > 0)
                 {
                     strFilterSourceSQL = strFilterSourceSQL + " and customer_supplier.category_id=@category_id";
                 }
 
                 // Check Price Level
-                if (cboPriceLevel.SelectedValue != null)
+                if (cboPriceLevel.SelectedValue != null && cboPriceLevel.SelectedValue.ToString().Length > 0)
                 {
                     strFilterSourceSQL = strFilterSourceSQL + " and customer_supplier.price_level_id=@price_level_id";
                 }
@@ -160,13 +160,13 @@ namespace seltalor.Sale
 
                 objCMD = new MySqlCommand(strSQL, MyClass.MysqlClass.Connection);
                 objCMD.Parameters.AddWithValue("@owner_id", MyClass.Var.gstrOwnerID);
-                // Each parameter is added under the same null test that added its placeholder, so
+                // Each parameter is added under the same test that added its placeholder, so
                 // the SQL and parameter list always match.
-                if (cboCustomerCategory.SelectedValue != null)
+                if (cboCustomerCategory.SelectedValue != null && cboCustomerCategory.SelectedValue.ToString().Length > 0)
                 {
                     objCMD.Parameters.AddWithValue("@category_id", cboCustomerCategory.SelectedValue.ToString());
                 }
-                if (cboPriceLevel.SelectedValue != null)
+                if (cboPriceLevel.SelectedValue != null && cboPriceLevel.SelectedValue.ToString().Length > 0)
                 {
                     objCMD.Parameters.AddWithValue("@price_level_id", cboPriceLevel.SelectedValue.ToString());
                 }

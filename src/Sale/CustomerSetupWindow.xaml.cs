@@ -444,7 +444,7 @@ namespace seltalor.Sale
                     MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30241"));
                     return;
                 }
-                if (cboPriceLevel.SelectedValue == null)
+                if (cboPriceLevel.SelectedValue == null || cboPriceLevel.SelectedValue.ToString().Length <= 0)
                 {
                     MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30242"));
                     return;
@@ -490,7 +490,7 @@ namespace seltalor.Sale
                 blnStartTrans = true;
 
                 //保存客户分类
-                if(cboCategory.SelectedValue!=null)
+                if(cboCategory.SelectedValue!=null && cboCategory.SelectedValue.ToString().Length > 0)
                 {
                     strCategoryID = cboCategory.SelectedValue.ToString();
                 }

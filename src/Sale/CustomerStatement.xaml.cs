@@ -461,7 +461,7 @@ namespace seltalor.Sale
                 this.mintSN = 0;
 
                 string strCustomerID = string.Empty;
-                if (this.cboCustomer.SelectedValue == null)
+                if (this.cboCustomer.SelectedValue == null || this.cboCustomer.SelectedValue.ToString().Length <= 0)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30034"));
                     return;

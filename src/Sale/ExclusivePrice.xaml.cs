@@ -196,7 +196,7 @@ namespace seltalor.Sale
                 {
                     return;
                 }
-                if (cboCustomer.SelectedValue == null)
+                if (cboCustomer.SelectedValue == null || cboCustomer.SelectedValue.ToString().Length <= 0)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30034"));
                     return;
@@ -549,7 +549,7 @@ namespace seltalor.Sale
         {
             try
             {
-                if (cboCustomer.SelectedValue == null)
+                if (cboCustomer.SelectedValue == null || cboCustomer.SelectedValue.ToString().Length <= 0)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30034"));
                     return;
@@ -723,7 +723,7 @@ namespace seltalor.Sale
         {
             try
             {
-                if (cboCustomer.SelectedValue == null)
+                if (cboCustomer.SelectedValue == null || cboCustomer.SelectedValue.ToString().Length <= 0)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30034"));
                     return;   

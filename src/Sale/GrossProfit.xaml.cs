@@ -358,7 +358,7 @@ namespace seltalor.Sale
                 }
 
                 //Sales
-                if (cboSales.SelectedValue != null)
+                if (cboSales.SelectedValue != null && cboSales.SelectedValue.ToString().Length > 0)
                 {
                     // The selected id is concatenated into the SQL as it stands, not passed as a
                     // parameter.
@@ -366,7 +366,7 @@ namespace seltalor.Sale
                 }
 
                 //Report by
-                if (cboCreatedBy.SelectedValue != null)
+                if (cboCreatedBy.SelectedValue != null && cboCreatedBy.SelectedValue.ToString().Length > 0)
                 {
                     strWhere = strWhere + " and sb.created_by=" + cboCreatedBy.SelectedValue.ToString();
                 }
@@ -374,7 +374,7 @@ namespace seltalor.Sale
 
 
                 //Customer
-                if (cboCustomer.SelectedValue != null)
+                if (cboCustomer.SelectedValue != null && cboCustomer.SelectedValue.ToString().Length > 0)
                 {
                     strWhere = strWhere + " and  sb.customer_id= " + cboCustomer.SelectedValue.ToString();
                 }

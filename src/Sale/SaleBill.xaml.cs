@@ -3307,7 +3307,7 @@ namespace seltalor.Sale
                 }
 
 				//check custommer valid
-				if(this.cboCustomer.SelectedValue == null)
+				if(this.cboCustomer.SelectedValue == null || this.cboCustomer.SelectedValue.ToString().Length <= 0)
 				{
 					MessageBox.Show(PblFunction.ReadTextFromLanguage("30034"));
 					return false;
@@ -3322,7 +3322,7 @@ namespace seltalor.Sale
 				} 
 				
 				//check sales valid
-				if(this.cboSales.SelectedValue == null)
+				if(this.cboSales.SelectedValue == null || this.cboSales.SelectedValue.ToString().Length <= 0)
 				{
 					MessageBox.Show(PblFunction.ReadTextFromLanguage("30223"));
 					return false;
@@ -3344,7 +3344,7 @@ namespace seltalor.Sale
 				// -1 stands for no settlement account when nothing was collected.
 				strSettlementID = (-1).ToString();
 				if(this.cboSettlementAccount.Visibility == Visibility.Visible) {
-					if(cboSettlementAccount.SelectedValue == null) {
+					if(cboSettlementAccount.SelectedValue == null || cboSettlementAccount.SelectedValue.ToString().Length <= 0) {
 						MessageBox.Show(PblFunction.ReadTextFromLanguage("30024"));
 						return false;
 					}

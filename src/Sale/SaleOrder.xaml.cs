@@ -1554,7 +1554,7 @@ namespace seltalor.Sale
         }
 
         //检查客户，如果没选择客户列表，则提示错误
-        if (cboCustomer.SelectedValue == null) {
+        if (cboCustomer.SelectedValue == null || cboCustomer.SelectedValue.ToString().Length <= 0) {
           MessageBox.Show(PblFunction.ReadTextFromLanguage("30034"));
           return blnResult;
         }
@@ -1564,7 +1564,7 @@ namespace seltalor.Sale
           strAddrID = cboCustomerAddr.SelectedValue.ToString().Trim();
         }
         //检查是否选择了业务员
-        if (cboSales.SelectedValue == null) {
+        if (cboSales.SelectedValue == null || cboSales.SelectedValue.ToString().Length <= 0) {
           MessageBox.Show(PblFunction.ReadTextFromLanguage("30223"));
           return blnResult;
         }
@@ -1593,7 +1593,7 @@ namespace seltalor.Sale
         }
         //检测是否设置了结账帐户
         if (cboSettlementAccount.Visibility == System.Windows.Visibility.Visible) {
-          if (cboSettlementAccount.SelectedValue == null) {
+          if (cboSettlementAccount.SelectedValue == null || cboSettlementAccount.SelectedValue.ToString().Length <= 0) {
             MessageBox.Show(PblFunction.ReadTextFromLanguage("30024"));
             return blnResult;
           }

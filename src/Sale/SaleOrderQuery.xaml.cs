@@ -226,7 +226,7 @@ namespace seltalor.Sale
                 }
 
 
-                if (cboGoodsCategory.SelectedValue != null)
+                if (cboGoodsCategory.SelectedValue != null && cboGoodsCategory.SelectedValue.ToString().Length > 0)
                 {
                     // The returned text goes straight after "in", so it must be a parenthesised
                     // list. An empty result adds no category filter.
@@ -237,13 +237,13 @@ namespace seltalor.Sale
                     }
                 }
 
-                if (cboSales.SelectedValue != null)
+                if (cboSales.SelectedValue != null && cboSales.SelectedValue.ToString().Length > 0)
                 {
                     string strID = cboSales.SelectedValue.ToString();
                     strCondition = strCondition + " and so.sales_id=" + strID;
                 }
 
-                if (cboOrderStatus.SelectedValue != null)
+                if (cboOrderStatus.SelectedValue != null && cboOrderStatus.SelectedValue.ToString().Length > 0)
                 {
                     string state = cboOrderStatus.SelectedValue.ToString();
                     // The value 2 is not used as a status_id. It expands to draft-or-confirmed.

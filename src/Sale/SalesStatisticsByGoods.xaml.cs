@@ -196,7 +196,7 @@ namespace seltalor.Sale
                 // with both empty every date is included.
                 if (dateFrom.SelectedDate.HasValue) { strSql_Subquery = strSql_Subquery + " and stock_io.voucher_date>=" + PblFunction.SngQuote(PblFunction.FormatDate(dateFrom.SelectedDate.Value)); }
                 if (dateTo.SelectedDate.HasValue) { strSql_Subquery = strSql_Subquery + " and stock_io.voucher_date<=" + PblFunction.SngQuote(PblFunction.FormatDate(dateTo.SelectedDate.Value)); }
-                if (cboGoodsCategory.SelectedValue != null)
+                if (cboGoodsCategory.SelectedValue != null && cboGoodsCategory.SelectedValue.ToString().Length > 0)
                 {
                     // The selected category is expanded to itself plus its descendants; an empty
                     // result adds no category filter at all rather than matching nothing.

@@ -174,7 +174,7 @@ namespace seltalor.Sale
                         " or (customer_supplier.cs_name like " + PblFunction.SqlLike(strTmp) + " and (customer_supplier.type=1 or customer_supplier.type=3)))";
                 }
 
-                if (cboGoodsCategory.SelectedValue != null)
+                if (cboGoodsCategory.SelectedValue != null && cboGoodsCategory.SelectedValue.ToString().Length > 0)
                 {
                     string strCategoryIdArray = GoodsClass.GetAllCategoryID(cboGoodsCategory.SelectedValue.ToString(), 1);
                     if (strCategoryIdArray.Length > 0)
@@ -183,13 +183,13 @@ namespace seltalor.Sale
                     }
                 }
 
-                if (cboSales.SelectedValue != null)
+                if (cboSales.SelectedValue != null && cboSales.SelectedValue.ToString().Length > 0)
                 {
                     string strSales = cboSales.SelectedValue.ToString();
                     strCondition += " and sq.sales_id=" + strSales;
                 }
 
-                if (cboStatus.SelectedValue != null)
+                if (cboStatus.SelectedValue != null && cboStatus.SelectedValue.ToString().Length > 0)
                 {
                     string strStatus = cboStatus.SelectedValue.ToString();
                     strCondition += " and sq.status_id=" + strStatus;

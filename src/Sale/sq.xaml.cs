@@ -1742,7 +1742,7 @@ namespace seltalor.Sale
                     return bln;
                 }
 
-                if (this.cboCustomer.SelectedValue == null)
+                if (this.cboCustomer.SelectedValue == null || this.cboCustomer.SelectedValue.ToString().Length <= 0)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30034"));
                     return bln;
@@ -1756,7 +1756,7 @@ namespace seltalor.Sale
                     strAddrID = this.cboCustomerAddr.SelectedValue.ToString().Trim();
                 }
 
-                if (this.cboSales.SelectedValue == null)
+                if (this.cboSales.SelectedValue == null || this.cboSales.SelectedValue.ToString().Length <= 0)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30223"));
                     return bln;
@@ -1769,7 +1769,7 @@ namespace seltalor.Sale
                     return bln;
                 }
 
-                if (this.cboDeliveryType.SelectedValue != null)
+                if (this.cboDeliveryType.SelectedValue != null && this.cboDeliveryType.SelectedValue.ToString().Length > 0)
                 {
                     intDeliveryTypeID = int.Parse(this.cboDeliveryType.SelectedValue.ToString());
                 }
@@ -1792,7 +1792,7 @@ namespace seltalor.Sale
                     // not-exist id is stored.
                     if (spInvoiceType.Visibility == Visibility.Visible)
                     {
-                        if (this.cboInvoiceType.SelectedValue == null)
+                        if (this.cboInvoiceType.SelectedValue == null || this.cboInvoiceType.SelectedValue.ToString().Length <= 0)
                         {
                             MessageBox.Show(PblFunction.ReadTextFromLanguage("30251"));
                             return bln;
@@ -1830,7 +1830,7 @@ namespace seltalor.Sale
                 }
                 else
                 {
-                    if (this.cboStatus.SelectedValue != null)
+                    if (this.cboStatus.SelectedValue != null && this.cboStatus.SelectedValue.ToString().Length > 0)
                     {
                         strStatusID = this.cboStatus.SelectedValue.ToString();
                     }

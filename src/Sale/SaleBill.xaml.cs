@@ -601,6 +601,7 @@ namespace seltalor.Sale
 					txtDesc.Text = myDataReader["description"].ToString();
 
 					strOrderVoucher = myDataReader["order_voucher_no"].ToString();
+					txtOrderVoucherNo.Text = strOrderVoucher;
 					if (strOrderVoucher != null && strOrderVoucher.Length > 0) {
 						this.spOrderVoucherNo.Visibility = Visibility.Visible;
 					} else {
@@ -2401,7 +2402,7 @@ namespace seltalor.Sale
 						myUpdateCommand.Transaction = transaction;
 						myUpdateCommand.Parameters.AddWithValue("@price", this.mcolGoodsChose[i].PriceAfterDiscount);
 						myUpdateCommand.Parameters.AddWithValue("@modified_by", Var.gUser.UserID.ToString());
-						myUpdateCommand.Parameters.AddWithValue("@modified_datetime", System.DateTime.Now.ToString());
+						myUpdateCommand.Parameters.AddWithValue("@modified_datetime", PblFunction.FormatDateTime(System.DateTime.Now));
 						myUpdateCommand.Parameters.AddWithValue("@owner_id", Var.gstrOwnerID);
 						myUpdateCommand.Parameters.AddWithValue("@customer_id", strCustomerID);
 						myUpdateCommand.Parameters.AddWithValue("@goods_id", this.mcolGoodsChose[i].GoodsID);
@@ -2648,7 +2649,7 @@ namespace seltalor.Sale
 
 		/// <summary>
 		/// Copies the workbook template to the chosen file. The template is read from
-		/// Local\PrintTemplate and is first copied there from Resources when it is missing. Returns
+		/// the language's template folder under Local and is first copied there from Resources when it is missing. Returns
 		/// null when the user cancels or the copy fails.
 		/// </summary>
 		private string ExportExcel(string strVoucherNo)
@@ -2675,10 +2676,10 @@ namespace seltalor.Sale
 					return null;
 				}
 
-				strFilePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Local\\PrintTemplate\\" + strFile;
+				strFilePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Local\\" + ExcelHelper.GetPrintTemplateFolderName() + "\\" + strFile;
 
 				if(System.IO.File.Exists(strFilePath) == false) {
-					strFilePathTemp = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\PrintTemplate\\" + strFile;
+					strFilePathTemp = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + ExcelHelper.GetPrintTemplateFolderName() + "\\" + strFile;
 					if(System.IO.File.Exists(strFilePathTemp) == false) {
 						MessageBox.Show(PblFunction.ReadTextFromLanguage("30104") + "\n" + strFile);
 						return null;
@@ -3306,7 +3307,7 @@ namespace seltalor.Sale
                 }
 
 				//check custommer valid
-				if(this.cboCustomer.SelectedValue == null)
+				if(this.cboCustomer.SelectedValue == null || this.cboCustomer.SelectedValue.ToString().Length <= 0)
 				{
 					MessageBox.Show(PblFunction.ReadTextFromLanguage("30034"));
 					return false;
@@ -3321,7 +3322,7 @@ namespace seltalor.Sale
 				} 
 				
 				//check sales valid
-				if(this.cboSales.SelectedValue == null)
+				if(this.cboSales.SelectedValue == null || this.cboSales.SelectedValue.ToString().Length <= 0)
 				{
 					MessageBox.Show(PblFunction.ReadTextFromLanguage("30223"));
 					return false;
@@ -3343,7 +3344,7 @@ namespace seltalor.Sale
 				// -1 stands for no settlement account when nothing was collected.
 				strSettlementID = (-1).ToString();
 				if(this.cboSettlementAccount.Visibility == Visibility.Visible) {
-					if(cboSettlementAccount.SelectedValue == null) {
+					if(cboSettlementAccount.SelectedValue == null || cboSettlementAccount.SelectedValue.ToString().Length <= 0) {
 						MessageBox.Show(PblFunction.ReadTextFromLanguage("30024"));
 						return false;
 					}

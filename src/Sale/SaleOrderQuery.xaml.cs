@@ -46,7 +46,7 @@ namespace seltalor.Sale
 
                 mblnFirstTimeLoad = true;
 
-                seltalor.MyClass.Var.NeedRefreshSqQuery = false;
+                seltalor.MyClass.Var.NeedRefreshSaleOrderQuery = false;
 
                 seltalor.MyClass.MysqlClass.CloseCnn();
                 InitCtrls();
@@ -134,7 +134,7 @@ namespace seltalor.Sale
                 ShowDataOfCurPage(mintCurPageNo);
                 // This is cleared even when a load fails, because both calls above catch and
                 // report their own errors.
-                seltalor.MyClass.Var.NeedRefreshSqQuery = false;
+                seltalor.MyClass.Var.NeedRefreshSaleOrderQuery = false;
             }
             catch (Exception ex)
             {
@@ -226,7 +226,7 @@ namespace seltalor.Sale
                 }
 
 
-                if (cboGoodsCategory.SelectedValue != null)
+                if (cboGoodsCategory.SelectedValue != null && cboGoodsCategory.SelectedValue.ToString().Length > 0)
                 {
                     // The returned text goes straight after "in", so it must be a parenthesised
                     // list. An empty result adds no category filter.
@@ -237,13 +237,13 @@ namespace seltalor.Sale
                     }
                 }
 
-                if (cboSales.SelectedValue != null)
+                if (cboSales.SelectedValue != null && cboSales.SelectedValue.ToString().Length > 0)
                 {
                     string strID = cboSales.SelectedValue.ToString();
                     strCondition = strCondition + " and so.sales_id=" + strID;
                 }
 
-                if (cboOrderStatus.SelectedValue != null)
+                if (cboOrderStatus.SelectedValue != null && cboOrderStatus.SelectedValue.ToString().Length > 0)
                 {
                     string state = cboOrderStatus.SelectedValue.ToString();
                     // The value 2 is not used as a status_id. It expands to draft-or-confirmed.

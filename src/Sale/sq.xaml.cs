@@ -1742,7 +1742,7 @@ namespace seltalor.Sale
                     return bln;
                 }
 
-                if (this.cboCustomer.SelectedValue == null)
+                if (this.cboCustomer.SelectedValue == null || this.cboCustomer.SelectedValue.ToString().Length <= 0)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30034"));
                     return bln;
@@ -1756,7 +1756,7 @@ namespace seltalor.Sale
                     strAddrID = this.cboCustomerAddr.SelectedValue.ToString().Trim();
                 }
 
-                if (this.cboSales.SelectedValue == null)
+                if (this.cboSales.SelectedValue == null || this.cboSales.SelectedValue.ToString().Length <= 0)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30223"));
                     return bln;
@@ -1769,7 +1769,7 @@ namespace seltalor.Sale
                     return bln;
                 }
 
-                if (this.cboDeliveryType.SelectedValue != null)
+                if (this.cboDeliveryType.SelectedValue != null && this.cboDeliveryType.SelectedValue.ToString().Length > 0)
                 {
                     intDeliveryTypeID = int.Parse(this.cboDeliveryType.SelectedValue.ToString());
                 }
@@ -1792,7 +1792,7 @@ namespace seltalor.Sale
                     // not-exist id is stored.
                     if (spInvoiceType.Visibility == Visibility.Visible)
                     {
-                        if (this.cboInvoiceType.SelectedValue == null)
+                        if (this.cboInvoiceType.SelectedValue == null || this.cboInvoiceType.SelectedValue.ToString().Length <= 0)
                         {
                             MessageBox.Show(PblFunction.ReadTextFromLanguage("30251"));
                             return bln;
@@ -1830,7 +1830,7 @@ namespace seltalor.Sale
                 }
                 else
                 {
-                    if (this.cboStatus.SelectedValue != null)
+                    if (this.cboStatus.SelectedValue != null && this.cboStatus.SelectedValue.ToString().Length > 0)
                     {
                         strStatusID = this.cboStatus.SelectedValue.ToString();
                     }
@@ -2328,10 +2328,10 @@ namespace seltalor.Sale
 
                 // A local copy of the template is used first so it can be edited; when none exists
                 // the bundled one is copied there, and later exports use that copy.
-                strFullTemplatePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Local\PrintTemplate\" + strFileName;
+                strFullTemplatePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Local\" + ExcelHelper.GetPrintTemplateFolderName() + @"\" + strFileName;
                 if (File.Exists(strFullTemplatePath) == false)
                 {
-                    strFullTemplatePath_Resources = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Resources\" + @"Template\" + @"PrintTemplate\" + strFileName;
+                    strFullTemplatePath_Resources = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Resources\" + @"Template\" + ExcelHelper.GetPrintTemplateFolderName() + @"\" + strFileName;
                     if (File.Exists(strFullTemplatePath_Resources) == false)
                     {
                         MessageBox.Show(PblFunction.ReadTextFromLanguage("30104") + "\n" + strFileName);

@@ -2,6 +2,7 @@ using Microsoft.Office.Interop.Excel;
 using Microsoft.Win32;
 using MySql.Data.MySqlClient;
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Ink;
@@ -161,10 +162,10 @@ namespace seltalor.MyClass
                         if (range.Cells[r, 3].Value2 != null)
                             strPhone = (string)range.Cells[r, 3].Value2.ToString();
                         else
-                            strPhone = "0";
-                        // An empty phone cell becomes "0", so it passes this numeric check. Only a
-                        // non-numeric phone value aborts the import.
-                        if (!PblFunction.IsDecimal(strPhone))
+                            strPhone = null;
+                        // An empty phone cell is skipped by this numeric check. Only a non-numeric
+                        // phone value aborts the import.
+                        if (strPhone != null && !PblFunction.IsDecimal(strPhone))
                         {
                             // Unlike the other row messages, this one appends a closing
                             // parenthesis after the row number.
@@ -194,11 +195,11 @@ namespace seltalor.MyClass
 
 
                         //保存到customer_supplier表
-                        if (Var.gblnNeedToCancelImportCustomer)
+                        if (Var.gblnNeedToCancelImportSupplier)
                             return false;
                         // The cancel flag is checked once per row, before saving. Returning false
                         // here rolls back every row saved so far.
-                        intReturnVal = PurchaseClass.SaveSupplier(objTran, 1, strCompanyName, strCategoryID, strContact, strPhone, null);
+                        intReturnVal = PurchaseClass.SaveSupplier(objTran, 1, strCompanyName, strCategoryID, null, "0", null);
                         if (intReturnVal <= 0)
                             return false;
 
@@ -215,9 +216,10 @@ namespace seltalor.MyClass
                         #region [保存到customer_supplier_address表]
                         // Country is left out of this test. A row with only a country gets no
                         // address record.
-                        if (str1Add != null || str2Add != null || strCity != null || strState != null || strOtherAdd != null || strPostcode != null)
+                        if (strContact != null || strPhone != null || str1Add != null || str2Add != null || strCity != null || strState != null || strOtherAdd != null || strPostcode != null)
                         {
-                            intReturnVal = SaveCustomerSupplierAddr(objTran, strID, str1Add, str2Add, strCity, strState, strOtherAdd, strCountry, strPostcode);
+                            intReturnVal = SaveCustomerSupplierAddr(objTran, strID, strContact, null, strPhone, null, null,
+                                string.Join(" ", new string[] { str1Add, str2Add, strCity, strState, strPostcode, strCountry }.Where(s => s != null)), strOtherAdd);
                             if (intReturnVal <= 0)
                                 return false;
                         }

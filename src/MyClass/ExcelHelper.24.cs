@@ -13,12 +13,13 @@ namespace seltalor.MyClass
     partial class ExcelHelper
     {
         /// <summary>
-        /// Fills a copy of the purchase-order template for one order and then acts on intPrintType:
+        /// Fills a copy of the purchase-order template for one order (for 3, the file chosen to save
+        /// as) and then acts on intPrintType:
         /// 1 prints, 2 shows the print preview and 3 opens the workbook in Excel. Any other value
         /// only saves the filled copy. Returns false only when no template copy could be made. An
         /// exception is shown in a message box and the method still returns true.
         /// </summary>
-        public static bool PrintPO(string strPOID, int intPrintType, bool blnMargeSameItem)
+        public static bool PrintPO(string strPOID, int intPrintType, bool blnMargeSameItem, string strSaveFilePath = null)
         {
 
             Excel.Application objApp = null;
@@ -46,7 +47,7 @@ namespace seltalor.MyClass
 
             try
             {
-                string strTmpFile = GetNewTempalteFile("purchase_order.xlsx");
+                string strTmpFile = intPrintType == 3 ? strSaveFilePath : GetNewTempalteFile("purchase_order.xlsx");
                 if (strTmpFile == null)
                 {
                     return false;

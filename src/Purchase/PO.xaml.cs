@@ -2106,6 +2106,7 @@ namespace seltalor.Purchase
             bool blnNeedForSetting = false;
             bool blnIfMerge;
             string strVoucherNo = null;
+            string strDestFile = null;
             try
             {
                 Mouse.OverrideCursor = Cursors.Wait;
@@ -2173,7 +2174,7 @@ namespace seltalor.Purchase
                         break;
                     case 3:
                         //导出
-                        string strDestFile = ExportExcel(strVoucherNo);
+                        strDestFile = ExportExcel(strVoucherNo);
                         if (strDestFile == null)
                         {                            
                             return;
@@ -2190,7 +2191,7 @@ namespace seltalor.Purchase
                     blnIfMerge = false;
                 }
 
-                ExcelHelper.PrintPO(mstrPOID, intPrintType, blnIfMerge);
+                ExcelHelper.PrintPO(mstrPOID, intPrintType, blnIfMerge, strDestFile);
             }
             catch (Exception ex)
             {
@@ -2241,10 +2242,10 @@ namespace seltalor.Purchase
                     return null;
                 }
 
-                strSrcFilePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Local\PrintTemplate\" + strTemplateFile;
+                strSrcFilePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Local\" + ExcelHelper.GetPrintTemplateFolderName() + @"\" + strTemplateFile;
                 if (!File.Exists(strSrcFilePath))
                 {
-                    strSrcFilePath2 = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Resources\Template\PrintTemplate\" + strTemplateFile;
+                    strSrcFilePath2 = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Resources\Template\" + ExcelHelper.GetPrintTemplateFolderName() + @"\" + strTemplateFile;
                     if (!File.Exists(strSrcFilePath2))
                     {
                         MessageBox.Show(PblFunction.ReadTextFromLanguage("30104") + "\n" + strTemplateFile);

@@ -1893,7 +1893,7 @@ namespace seltalor.Purchase
                     {
                         strSQL = "update money_io set paid=@paid,due_added=@due_added,amount=0,settlement_account_id=@settlement_account_id,customer_supplier_id=@customer_supplier_id,voucher_date=@voucher_date,modified_by=@modified_by,brief=@brief,modified_datetime=@modified_datetime where voucher_id=@voucher_id and voucher_type_id = 22 and owner_id=@owner_id";
                         objCmd.Parameters.Add("@modified_by", MySqlDbType.Int32).Value = Var.gUser.UserID;
-                        objCmd.Parameters.Add("@modified_datetime", MySqlDbType.VarChar).Value = DateTime.Now.ToString();
+                        objCmd.Parameters.Add("@modified_datetime", MySqlDbType.VarChar).Value = PblFunction.FormatDateTime(DateTime.Now);
                     }
                     else
                     {

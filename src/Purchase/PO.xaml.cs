@@ -1584,6 +1584,7 @@ namespace seltalor.Purchase
             string strGoodsID;
             string strUnitID;
             decimal decQty;
+            decimal decAmount;
             try
             {
                 mcolGoodsChoseMerge.Clear();
@@ -1594,11 +1595,13 @@ namespace seltalor.Purchase
                     if (ExistedGoodsOnMarge(strGoodsID, strUnitID) == false)
                     {
                         decQty = 0;
+                        decAmount = 0;
                         for (intIndex2=0;intIndex2 <mcolGoodsChose.Count ;intIndex2++)
                         {
                             if (mcolGoodsChose[intIndex2].GoodsID.Equals(strGoodsID) && mcolGoodsChose[intIndex2].UnitID.Equals(strUnitID))
                             {
                                 decQty = decQty + Math.Round(decimal.Parse(mcolGoodsChose[intIndex2].QTY), Var.gSysParas.QtyDecimalPlaces);
+                                decAmount = decAmount + decimal.Parse(mcolGoodsChose[intIndex2].Amount);
                             }
                         }
 
@@ -1620,7 +1623,7 @@ namespace seltalor.Purchase
                         objChose.UnitPrice = objSource.UnitPrice;
                         objChose.DiscountRate = objSource.DiscountRate;
                         objChose.PriceAfterDiscount = objSource.PriceAfterDiscount;
-                        objChose.Amount = objSource.Amount;
+                        objChose.Amount = decAmount.ToString();
                         objChose.Remark = objSource.Remark;
 
                         objChose.QTY = decQty.ToString();

@@ -3014,16 +3014,11 @@ namespace seltalor.Purchase
 
                 mcolGoodsRemove.Clear();
 
-                mstrOldFlagForNeedSave = GetFlagForNeedSave();
-
                 txtVoucherNo.Text = strVoucherNo;
                 spVoucherNo.Visibility = System.Windows.Visibility.Visible;
 
-                for (int intIndex = 0; intIndex < mcolGoodsChose.Count; intIndex++)
-                {
-                    //商品均设为“非新增的”
-                    mcolGoodsChose[intIndex].IsNewAdded = false;
-                }
+                LoadDetail(strPOID);
+                mstrOldFlagForNeedSave = GetFlagForNeedSave();
             }
             catch (Exception ex)
             {

@@ -3334,7 +3334,7 @@ namespace seltalor.Purchase
                 }
                 strSupplierID = cboSupplier.SelectedValue.ToString();
 
-                if (cboBuyer.SelectedValue != null)
+                if (cboBuyer.SelectedValue != null && cboBuyer.SelectedValue.ToString().Length > 0)
                 {
                     strBuyerID = cboBuyer.SelectedValue.ToString();
                 }
@@ -3362,7 +3362,7 @@ namespace seltalor.Purchase
                 // visibility set by the payment box, not the payment value itself.
                 if (cboSettlementAccount.Visibility == Visibility.Visible)
                 {
-                    if (cboSettlementAccount.SelectedValue == null)
+                    if (cboSettlementAccount.SelectedValue == null || cboSettlementAccount.SelectedValue.ToString().Length <= 0)
                     {
                         MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30024"));
                         return false;

@@ -2820,7 +2820,7 @@ namespace seltalor.Purchase
                     strSupplierID = cboSupplier.SelectedValue.ToString();
                 }
 
-                if (cboBuyer.SelectedValue == null)
+                if (cboBuyer.SelectedValue == null || cboBuyer.SelectedValue.ToString().Length <= 0)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30217"));
                     return false;
@@ -2859,7 +2859,7 @@ namespace seltalor.Purchase
                 }
                 if (cboSettlementAccount.Visibility == System.Windows.Visibility.Visible && decimal.Parse(strDeposit) != 0)
                 {
-                    if (cboSettlementAccount.SelectedValue == null)
+                    if (cboSettlementAccount.SelectedValue == null || cboSettlementAccount.SelectedValue.ToString().Length <= 0)
                     {
                         MessageBox.Show(PblFunction.ReadTextFromLanguage("30024"));
                         return false;

@@ -223,7 +223,7 @@ namespace seltalor.Purchase
                     lstParas.Add(new MySqlParameter("@keywords", "%" + strKeywords + "%"));
                 }
 
-                if (cboGoodsCategory.SelectedValue != null)
+                if (cboGoodsCategory.SelectedValue != null && cboGoodsCategory.SelectedValue.ToString().Length > 0)
                 {
                     // The returned text is placed straight after "in", so it must be a
                     // parenthesised list; an empty result adds no condition.
@@ -234,7 +234,7 @@ namespace seltalor.Purchase
                     }
                 }
 
-                if (cboBuyer.SelectedValue != null)
+                if (cboBuyer.SelectedValue != null && cboBuyer.SelectedValue.ToString().Length > 0)
                 {
                     string strID = cboBuyer.SelectedValue.ToString();
                     strWhere += " and po.buyer_id=@buyer_id";

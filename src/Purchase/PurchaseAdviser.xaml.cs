@@ -288,7 +288,7 @@ namespace seltalor.Purchase
                 }
                 // The selected category expands to itself and its subcategories through
                 // GetAllCategoryID. An empty result adds no category filter.
-                if (this.cboGoodsCategory.SelectedValue != null)
+                if (this.cboGoodsCategory.SelectedValue != null && this.cboGoodsCategory.SelectedValue.ToString().Length > 0)
                 {
                     string strSelectCategoryIDs = seltalor.MyClass.GoodsClass.GetAllCategoryID(this.cboGoodsCategory.SelectedValue.ToString(), 1);
                     if (strSelectCategoryIDs.Length > 0)
@@ -296,7 +296,7 @@ namespace seltalor.Purchase
                         strCond = strCond + " and goods.category_id in " + strSelectCategoryIDs;
                     }
                 }
-                if (this.cboBrand.SelectedValue != null)
+                if (this.cboBrand.SelectedValue != null && this.cboBrand.SelectedValue.ToString().Length > 0)
                 {
                     strCond = strCond + " and goods.brand_id=@brandId";
                     sqlParams.Add(new MySqlParameter("@brandId", this.cboBrand.SelectedValue.ToString()));

@@ -133,10 +133,10 @@ namespace seltalor.Purchase
                 {
                     strWhere += " and customer_supplier.cs_name like @keywords";
                 }
-                // A null SelectedValue means no category filter. The same null test decides below
+                // A null or blank SelectedValue means no category filter. The same test decides below
                 // whether @category_id is added, so the clause and the parameter must change
                 // together.
-                if (cboCategory.SelectedValue != null)
+                if (cboCategory.SelectedValue != null && cboCategory.SelectedValue.ToString().Length > 0)
                 {
                     strWhere += " and customer_supplier.supplier_category_id=@category_id";
                 }
@@ -154,7 +154,7 @@ namespace seltalor.Purchase
                     // name.
                     objCmd.Parameters.AddWithValue("@keywords", "%" + strKeywords + "%");
                 }
-                if (cboCategory.SelectedValue != null)
+                if (cboCategory.SelectedValue != null && cboCategory.SelectedValue.ToString().Length > 0)
                 {
                     objCmd.Parameters.AddWithValue("@category_id", cboCategory.SelectedValue.ToString());
                 }

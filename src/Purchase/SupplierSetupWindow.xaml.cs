@@ -399,7 +399,7 @@ namespace seltalor.Purchase
 
                 // A selected item supplies its id; text typed into the editable combo is looked
                 // up, or created, by name.
-                if (cboCategory.SelectedValue != null) strCategoryID = cboCategory.SelectedValue.ToString();
+                if (cboCategory.SelectedValue != null && cboCategory.SelectedValue.ToString().Length > 0) strCategoryID = cboCategory.SelectedValue.ToString();
                 else if (cboCategory.Text.Trim().Length <= 0) strCategoryID = "-1";
                 else strCategoryID = GetCategoryID(cboCategory.Text.Trim());
 

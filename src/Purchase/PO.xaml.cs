@@ -1584,6 +1584,7 @@ namespace seltalor.Purchase
             string strGoodsID;
             string strUnitID;
             decimal decQty;
+            decimal decAmount;
             try
             {
                 mcolGoodsChoseMerge.Clear();
@@ -1594,11 +1595,13 @@ namespace seltalor.Purchase
                     if (ExistedGoodsOnMarge(strGoodsID, strUnitID) == false)
                     {
                         decQty = 0;
+                        decAmount = 0;
                         for (intIndex2=0;intIndex2 <mcolGoodsChose.Count ;intIndex2++)
                         {
                             if (mcolGoodsChose[intIndex2].GoodsID.Equals(strGoodsID) && mcolGoodsChose[intIndex2].UnitID.Equals(strUnitID))
                             {
                                 decQty = decQty + Math.Round(decimal.Parse(mcolGoodsChose[intIndex2].QTY), Var.gSysParas.QtyDecimalPlaces);
+                                decAmount = decAmount + decimal.Parse(mcolGoodsChose[intIndex2].Amount);
                             }
                         }
 
@@ -1620,7 +1623,7 @@ namespace seltalor.Purchase
                         objChose.UnitPrice = objSource.UnitPrice;
                         objChose.DiscountRate = objSource.DiscountRate;
                         objChose.PriceAfterDiscount = objSource.PriceAfterDiscount;
-                        objChose.Amount = objSource.Amount;
+                        objChose.Amount = decAmount.ToString();
                         objChose.Remark = objSource.Remark;
 
                         objChose.QTY = decQty.ToString();
@@ -1893,7 +1896,7 @@ namespace seltalor.Purchase
                     {
                         strSQL = "update money_io set paid=@paid,due_added=@due_added,amount=0,settlement_account_id=@settlement_account_id,customer_supplier_id=@customer_supplier_id,voucher_date=@voucher_date,modified_by=@modified_by,brief=@brief,modified_datetime=@modified_datetime where voucher_id=@voucher_id and voucher_type_id = 22 and owner_id=@owner_id";
                         objCmd.Parameters.Add("@modified_by", MySqlDbType.Int32).Value = Var.gUser.UserID;
-                        objCmd.Parameters.Add("@modified_datetime", MySqlDbType.VarChar).Value = DateTime.Now.ToString();
+                        objCmd.Parameters.Add("@modified_datetime", MySqlDbType.VarChar).Value = PblFunction.FormatDateTime(DateTime.Now);
                     }
                     else
                     {
@@ -2106,6 +2109,7 @@ namespace seltalor.Purchase
             bool blnNeedForSetting = false;
             bool blnIfMerge;
             string strVoucherNo = null;
+            string strDestFile = null;
             try
             {
                 Mouse.OverrideCursor = Cursors.Wait;
@@ -2173,7 +2177,7 @@ namespace seltalor.Purchase
                         break;
                     case 3:
                         //导出
-                        string strDestFile = ExportExcel(strVoucherNo);
+                        strDestFile = ExportExcel(strVoucherNo);
                         if (strDestFile == null)
                         {                            
                             return;
@@ -2190,7 +2194,7 @@ namespace seltalor.Purchase
                     blnIfMerge = false;
                 }
 
-                ExcelHelper.PrintPO(mstrPOID, intPrintType, blnIfMerge);
+                ExcelHelper.PrintPO(mstrPOID, intPrintType, blnIfMerge, strDestFile);
             }
             catch (Exception ex)
             {
@@ -2241,10 +2245,10 @@ namespace seltalor.Purchase
                     return null;
                 }
 
-                strSrcFilePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Local\PrintTemplate\" + strTemplateFile;
+                strSrcFilePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Local\" + ExcelHelper.GetPrintTemplateFolderName() + @"\" + strTemplateFile;
                 if (!File.Exists(strSrcFilePath))
                 {
-                    strSrcFilePath2 = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Resources\Template\PrintTemplate\" + strTemplateFile;
+                    strSrcFilePath2 = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Resources\Template\" + ExcelHelper.GetPrintTemplateFolderName() + @"\" + strTemplateFile;
                     if (!File.Exists(strSrcFilePath2))
                     {
                         MessageBox.Show(PblFunction.ReadTextFromLanguage("30104") + "\n" + strTemplateFile);
@@ -2816,7 +2820,7 @@ namespace seltalor.Purchase
                     strSupplierID = cboSupplier.SelectedValue.ToString();
                 }
 
-                if (cboBuyer.SelectedValue == null)
+                if (cboBuyer.SelectedValue == null || cboBuyer.SelectedValue.ToString().Length <= 0)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30217"));
                     return false;
@@ -2855,7 +2859,7 @@ namespace seltalor.Purchase
                 }
                 if (cboSettlementAccount.Visibility == System.Windows.Visibility.Visible && decimal.Parse(strDeposit) != 0)
                 {
-                    if (cboSettlementAccount.SelectedValue == null)
+                    if (cboSettlementAccount.SelectedValue == null || cboSettlementAccount.SelectedValue.ToString().Length <= 0)
                     {
                         MessageBox.Show(PblFunction.ReadTextFromLanguage("30024"));
                         return false;
@@ -3010,16 +3014,11 @@ namespace seltalor.Purchase
 
                 mcolGoodsRemove.Clear();
 
-                mstrOldFlagForNeedSave = GetFlagForNeedSave();
-
                 txtVoucherNo.Text = strVoucherNo;
                 spVoucherNo.Visibility = System.Windows.Visibility.Visible;
 
-                for (int intIndex = 0; intIndex < mcolGoodsChose.Count; intIndex++)
-                {
-                    //商品均设为“非新增的”
-                    mcolGoodsChose[intIndex].IsNewAdded = false;
-                }
+                LoadDetail(strPOID);
+                mstrOldFlagForNeedSave = GetFlagForNeedSave();
             }
             catch (Exception ex)
             {

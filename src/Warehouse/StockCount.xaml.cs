@@ -827,15 +827,9 @@ namespace seltalor.Warehouse
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30297"));
                     return;
                 }
-                if (mintOPType == 2)
-                {
-                    strDetailID = MysqlClass.GetOneFieldValue("select row_id from stock_io where " +
-                                    "owner_id=" + Var.gstrOwnerID +
-                                    " and voucher_id=" + mstrID +
-                                    " and voucher_type_id=" + 31.ToString());
-                }
                 for (i = 0; i < mcolGoodsChose.Count; i++)
                 {
+                    strDetailID = mintOPType == 2 ? mcolGoodsChose[i].DetailID : null;
                     if (blnSpecifyGoods)
                     {
                         if (mcolGoodsChose[i].GoodsID.Equals(strGoodsID))

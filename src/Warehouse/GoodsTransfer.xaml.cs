@@ -1553,6 +1553,7 @@ namespace seltalor.Warehouse
 
                             myCommand = new MySqlCommand("update stock_io set " +
                                     "voucher_date=@voucher_date," +
+                                    "warehouse_id=@warehouse_id," +
                                     "unit_id=@unit_id," +
                                     "qty=@qty," +
                                     "qty_small_unit=@qty_small_unit," +
@@ -1562,6 +1563,7 @@ namespace seltalor.Warehouse
                                     , MysqlClass.Connection);
                             myCommand.Transaction = transaction;
                             myCommand.Parameters.AddWithValue("@voucher_date", PblFunction.FormatDate(dateVoucher.SelectedDate.Value));
+                            myCommand.Parameters.AddWithValue("@warehouse_id", strID2);
                             myCommand.Parameters.AddWithValue("@unit_id", mcolGoodsChose[i].UnitID);
                             myCommand.Parameters.AddWithValue("@qty", strQty);
                             myCommand.Parameters.AddWithValue("@qty_small_unit", strQtySmallUnit);

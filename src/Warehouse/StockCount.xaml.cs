@@ -1365,6 +1365,7 @@ namespace seltalor.Warehouse
                     strDetialID = mcolGoodsChose[i].DetailID;
                     myCom = new MySqlCommand("update stock_io set " +
                                                     " voucher_date=@voucher_date" +
+                                                    ", warehouse_id=@warehouse_id" +
                                                     ", unit_id=@unit_id" +
                                                     ", qty_inventory=@qty_inventory" +
                                                     ", qty_stock_count=@qty_stock_count" +
@@ -1375,6 +1376,7 @@ namespace seltalor.Warehouse
                                                     " where row_id =@row_id",
                                 MysqlClass.Connection, transaction);
                     myCom.Parameters.Add("@voucher_date", MySqlDbType.VarString).Value = strDatetime;
+                    myCom.Parameters.Add("@warehouse_id", MySqlDbType.Int32).Value = strWarehouseID;
                     myCom.Parameters.Add("@unit_id", MySqlDbType.Int32).Value = mcolGoodsChose[i].UnitID;
                     myCom.Parameters.Add("@qty_inventory", MySqlDbType.Decimal).Value = mcolGoodsChose[i].QTYInStock;
                     myCom.Parameters.Add("@qty_stock_count", MySqlDbType.Decimal).Value = mcolGoodsChose[i].QTYStockCount;

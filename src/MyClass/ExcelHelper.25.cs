@@ -310,11 +310,11 @@ namespace seltalor.MyClass
                 {
                     // The header row is looked up by row_id alone, with no owner filter, while the
                     // goods lines use voucher_id together with the owner.
-                    SQL = "select internal_stockin.*, DATE_FORMAT(voucher_date,'%Y-%m-%d') as voucher_date_new , ROUND(total_qty,"+ Var.gSysParas.QtyDecimalPlaces.ToString() + ") as total_qty_new,  table_created_by.fullname as name_created_by, table_created_by.fullname as handled_by_name  from internal_stockin  left join user as table_created_by on table_created_by.user_id=internal_stockin.created_by  left join user as table_handled_by on table_handled_by.user_id=internal_stockin.handled_by  where internal_stockin.row_id=@voucher_id";
+                    SQL = "select internal_stockin.*, DATE_FORMAT(voucher_date,'%Y-%m-%d') as voucher_date_new , ROUND(total_qty,"+ Var.gSysParas.QtyDecimalPlaces.ToString() + ") as total_qty_new,  table_created_by.fullname as name_created_by, table_handled_by.fullname as handled_by_name  from internal_stockin  left join user as table_created_by on table_created_by.user_id=internal_stockin.created_by  left join user as table_handled_by on table_handled_by.user_id=internal_stockin.handled_by  where internal_stockin.row_id=@voucher_id";
                 }
                 else
                 {
-                    SQL = "select internal_stockout.*, DATE_FORMAT(voucher_date,'%Y-%m-%d') as voucher_date_new , ROUND(total_qty,"+ Var.gSysParas.QtyDecimalPlaces.ToString() + ") as total_qty_new,  table_created_by.fullname as name_created_by, table_created_by.fullname as handled_by_name  from internal_stockout  left join user as table_created_by on table_created_by.user_id=internal_stockout.created_by  left join user as table_handled_by on table_handled_by.user_id=internal_stockout.handled_by  where internal_stockout.row_id=@voucher_id";
+                    SQL = "select internal_stockout.*, DATE_FORMAT(voucher_date,'%Y-%m-%d') as voucher_date_new , ROUND(total_qty,"+ Var.gSysParas.QtyDecimalPlaces.ToString() + ") as total_qty_new,  table_created_by.fullname as name_created_by, table_handled_by.fullname as handled_by_name  from internal_stockout  left join user as table_created_by on table_created_by.user_id=internal_stockout.created_by  left join user as table_handled_by on table_handled_by.user_id=internal_stockout.handled_by  where internal_stockout.row_id=@voucher_id";
                 }
 
                 cmdData = new MySqlCommand(SQL, MysqlClass.Connection);

@@ -471,28 +471,11 @@ namespace seltalor.Warehouse
                     expando.GoodsName = rst["goods_name"].ToString();
                     expando.Model = rst["model"].ToString();
                     expando.Spec = rst["spec"].ToString();
-                    // NULL UDF values leave the member unset; a binding to a missing member shows
-                    // an empty cell.
-                    if (!(rst["udf1"] is DBNull))
-                    {
-                        expando.UDF1 = rst["udf1"].ToString();
-                    }
-                    if (!(rst["udf2"] is DBNull))
-                    {
-                        expando.UDF2 = rst["udf2"].ToString();
-                    }
-                    if (!(rst["udf3"] is DBNull))
-                    {
-                        expando.UDF3 = rst["udf3"].ToString();
-                    }
-                    if (!(rst["udf4"] is DBNull))
-                    {
-                        expando.UDF4 = rst["udf4"].ToString();
-                    }
-                    if (!(rst["udf5"] is DBNull))
-                    {
-                        expando.UDF5 = rst["udf5"].ToString();
-                    }
+                    expando.UDF1 = rst["udf1"].ToString();
+                    expando.UDF2 = rst["udf2"].ToString();
+                    expando.UDF3 = rst["udf3"].ToString();
+                    expando.UDF4 = rst["udf4"].ToString();
+                    expando.UDF5 = rst["udf5"].ToString();
 
 
                     expando.SmallUnitID = rst["small_unit_id"].ToString();

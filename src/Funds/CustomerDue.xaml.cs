@@ -363,7 +363,7 @@ namespace seltalor.Funds
                     // the start day out of the opening balance, because GetDueAdd counts it.
                     _dateBegin = _dateBegin.AddDays(-1);
 
-                    _dateLastDayOfMonth = _dateBegin.ToShortDateString();
+                    _dateLastDayOfMonth = PblFunction.FormatDate(_dateBegin);
                     // A null lower bound means no start date, so everything up to that day is
                     // included.
                     _c.DueInitial = CustomerClass.GetTotalDue(_c.CustomerSupplierID, null, _dateLastDayOfMonth);

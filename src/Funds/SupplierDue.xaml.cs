@@ -342,7 +342,7 @@ namespace seltalor.Funds
                     // 1st of a month, the cutoff is the last day of the previous month.
                     DateTime time = Convert.ToDateTime(strBeginDate);
                     time = time.AddDays(-1.0);
-                    strThatDayBefore = time.ToShortDateString();
+                    strThatDayBefore = PblFunction.FormatDate(time);
                     // The lower bound is null, so this sums every earlier entry for the supplier,
                     // not only those inside a window.
                     item.DueInitial = PurchaseClass.GetTotalDue(item.CustomerSupplierID, null, strThatDayBefore);

@@ -326,7 +326,7 @@ namespace seltalor.Funds
 
                 //指定客户条件
 
-                if (cboCustomer.SelectedValue != null)
+                if (cboCustomer.SelectedValue != null && cboCustomer.SelectedValue.ToString().Length > 0)
                 {
                     // A customer picked from the list takes priority. Free text is used only when
                     // nothing is selected, and it matches by name.

@@ -151,7 +151,7 @@ namespace seltalor.Funds
                     strWhere = " and (expense.voucher_no like @keywords or  expense.description like @keywords)";
                 }
 
-                if (cboExpenceCategory.SelectedValue != null)
+                if (cboExpenceCategory.SelectedValue != null && cboExpenceCategory.SelectedValue.ToString().Length > 0)
                 {
                     strWhere = strWhere + " and money_io.income_expense_category_id=" + cboExpenceCategory.SelectedValue.ToString();
                 }

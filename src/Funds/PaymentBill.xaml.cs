@@ -813,7 +813,7 @@ namespace seltalor.Funds
                 }
                 
                 strSupplierID = cboSupplier.SelectedValue.ToString();
-                if (cboPayer.SelectedValue == null)
+                if (cboPayer.SelectedValue == null || cboPayer.SelectedValue.ToString().Length <= 0)
                 {
                     // A missing payer is saved as -1 rather than blocking the save.
                     strPayerID = "-1";

@@ -198,7 +198,7 @@ namespace seltalor.Funds
 
 
                 //  选中了付款人的情况下
-                if (cboPayer.SelectedValue != null)
+                if (cboPayer.SelectedValue != null && cboPayer.SelectedValue.ToString().Length > 0)
                 {
                     string strColleagueID = cboPayer.SelectedValue.ToString();
                     strWhere = strWhere + " and payment_bill.payer_id=" + strColleagueID;

@@ -737,7 +737,7 @@ namespace seltalor.Funds
                 }
                 strCustomerID = this.cboCustomer.SelectedValue.ToString();
 
-                if (cboPayee.SelectedValue == null)
+                if (cboPayee.SelectedValue == null || cboPayee.SelectedValue.ToString().Length <= 0)
                 {
                     strPayeeID = "-1";
                 }

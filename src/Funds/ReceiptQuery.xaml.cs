@@ -178,7 +178,7 @@ namespace seltalor.Funds
                 }
 
                 //Employee ID
-                if (cboPayee.SelectedValue != null)
+                if (cboPayee.SelectedValue != null && cboPayee.SelectedValue.ToString().Length > 0)
                 {
                     string strEmployeeID = cboPayee.SelectedValue.ToString();
                     // The SelectedValue text goes straight into the SQL as a number, so the

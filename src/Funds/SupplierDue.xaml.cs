@@ -319,7 +319,7 @@ namespace seltalor.Funds
                 // A picked supplier filters by exact id and takes precedence. Typed text that
                 // matches no list entry falls back to a name "like" match. With an empty box, all
                 // suppliers are listed.
-                if (this.cboSupplier.SelectedValue != null)
+                if (this.cboSupplier.SelectedValue != null && this.cboSupplier.SelectedValue.ToString().Length > 0)
                 {
                     strSQL = strSQL + " and row_id=" + this.cboSupplier.SelectedValue.ToString();
                 }

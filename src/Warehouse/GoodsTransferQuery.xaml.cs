@@ -185,7 +185,7 @@ namespace seltalor.Warehouse
 
                
 
-                if (cboGoodsCategory.SelectedValue != null)
+                if (cboGoodsCategory.SelectedValue != null && cboGoodsCategory.SelectedValue.ToString().Length > 0)
                 {
                     string strCateIDList = GoodsClass.GetAllCategoryID(cboGoodsCategory.SelectedValue.ToString(), 1);
                     // The category filter is added only when the list of category IDs is
@@ -211,7 +211,7 @@ namespace seltalor.Warehouse
                     strWhere = strWhere + " and goods_transfer.voucher_date<=" + PblFunction.SngQuote(PblFunction.FormatDate((DateTime)dateVoucherTo.SelectedDate));
                 }
 
-                if (cboWarehouseFrom.SelectedValue != null)
+                if (cboWarehouseFrom.SelectedValue != null && cboWarehouseFrom.SelectedValue.ToString().Length > 0)
                 {
                     strWhere = strWhere + " and goods_transfer.warehouse_id_from=" + cboWarehouseFrom.SelectedValue.ToString();
                 }

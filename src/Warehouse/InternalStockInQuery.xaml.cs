@@ -162,7 +162,7 @@ namespace seltalor.Warehouse
                                 ")";
                 }
 
-                if (cboGoodsCategory.SelectedValue != null)
+                if (cboGoodsCategory.SelectedValue != null && cboGoodsCategory.SelectedValue.ToString().Length > 0)
                 {
                     string strCategoryIDAry = GoodsClass.GetAllCategoryID(cboGoodsCategory.SelectedValue.ToString(), 1);
                     if (strCategoryIDAry.Length > 0)
@@ -181,12 +181,12 @@ namespace seltalor.Warehouse
                     strCondition = strCondition + " and internal_stockin.voucher_date<=" + PblFunction.SngQuote(PblFunction.FormatDate(dateVoucherTo.SelectedDate.Value) + " 23:59:59");
                 }
 
-                if (cboHandledBy.SelectedValue != null)
+                if (cboHandledBy.SelectedValue != null && cboHandledBy.SelectedValue.ToString().Length > 0)
                 {
                     strCondition = strCondition + " and internal_stockin.handled_by=" + cboHandledBy.SelectedValue.ToString();
                 }              
 
-                if (cboWarehouse.SelectedValue != null)
+                if (cboWarehouse.SelectedValue != null && cboWarehouse.SelectedValue.ToString().Length > 0)
                 {
                     strCondition = strCondition + " and stock_io.warehouse_id=" + cboWarehouse.SelectedValue.ToString();
                 }              

@@ -176,7 +176,7 @@ namespace seltalor.Warehouse
                                 " or internal_stockout.description like " + MyClass.PblFunction.SqlLike(strKeyword) + ")";
                 }
 
-                if (cboGoodsCategory.SelectedValue != null)
+                if (cboGoodsCategory.SelectedValue != null && cboGoodsCategory.SelectedValue.ToString().Length > 0)
                 {
                     // The selected category is widened to a list of category ids, which is used as
                     // an "in" clause. An empty list adds no category filter.
@@ -199,12 +199,12 @@ namespace seltalor.Warehouse
                     strWhere += " and internal_stockout.voucher_date<=" + MyClass.PblFunction.SngQuote(MyClass.PblFunction.FormatDate(dateVoucherTo.SelectedDate.Value) + " 23:59:59");
                 }
 
-                if (cboHandledBy.SelectedValue != null)
+                if (cboHandledBy.SelectedValue != null && cboHandledBy.SelectedValue.ToString().Length > 0)
                 {
                     strWhere += " and internal_stockout.handled_by=" + cboHandledBy.SelectedValue.ToString();
                 }
 
-                if (cboWarehouse.SelectedValue != null)
+                if (cboWarehouse.SelectedValue != null && cboWarehouse.SelectedValue.ToString().Length > 0)
                 {
                     strWhere += " and stock_io.warehouse_id=" + cboWarehouse.SelectedValue.ToString();
                 }

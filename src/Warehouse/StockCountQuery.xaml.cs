@@ -169,7 +169,7 @@ namespace seltalor.Warehouse
                         ")";
                 }
 
-                if (cboGoodsCategory.SelectedValue != null)
+                if (cboGoodsCategory.SelectedValue != null && cboGoodsCategory.SelectedValue.ToString().Length > 0)
                 {
                     string allGoodCategory = GoodsClass.GetAllCategoryID(cboGoodsCategory.SelectedValue.ToString(), 1);
                     if (allGoodCategory.Length > 0)
@@ -190,7 +190,7 @@ namespace seltalor.Warehouse
                     strWhere += " and stock_count.voucher_date<=" + PblFunction.SngQuote(PblFunction.FormatDate(dateVoucherTo.SelectedDate.Value) + " 23:59:59");
                 }
 
-                if (cboWarehouse.SelectedValue != null)
+                if (cboWarehouse.SelectedValue != null && cboWarehouse.SelectedValue.ToString().Length > 0)
                 {
                     strWhere += " and stock_count.warehouse_id=" + cboWarehouse.SelectedValue.ToString();
                 }

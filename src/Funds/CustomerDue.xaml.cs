@@ -326,7 +326,7 @@ namespace seltalor.Funds
 
                 //指定客户条件
 
-                if (cboCustomer.SelectedValue != null)
+                if (cboCustomer.SelectedValue != null && cboCustomer.SelectedValue.ToString().Length > 0)
                 {
                     // A customer picked from the list takes priority. Free text is used only when
                     // nothing is selected, and it matches by name.
@@ -363,7 +363,7 @@ namespace seltalor.Funds
                     // the start day out of the opening balance, because GetDueAdd counts it.
                     _dateBegin = _dateBegin.AddDays(-1);
 
-                    _dateLastDayOfMonth = _dateBegin.ToShortDateString();
+                    _dateLastDayOfMonth = PblFunction.FormatDate(_dateBegin);
                     // A null lower bound means no start date, so everything up to that day is
                     // included.
                     _c.DueInitial = CustomerClass.GetTotalDue(_c.CustomerSupplierID, null, _dateLastDayOfMonth);

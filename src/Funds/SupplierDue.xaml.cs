@@ -319,7 +319,7 @@ namespace seltalor.Funds
                 // A picked supplier filters by exact id and takes precedence. Typed text that
                 // matches no list entry falls back to a name "like" match. With an empty box, all
                 // suppliers are listed.
-                if (this.cboSupplier.SelectedValue != null)
+                if (this.cboSupplier.SelectedValue != null && this.cboSupplier.SelectedValue.ToString().Length > 0)
                 {
                     strSQL = strSQL + " and row_id=" + this.cboSupplier.SelectedValue.ToString();
                 }
@@ -342,7 +342,7 @@ namespace seltalor.Funds
                     // 1st of a month, the cutoff is the last day of the previous month.
                     DateTime time = Convert.ToDateTime(strBeginDate);
                     time = time.AddDays(-1.0);
-                    strThatDayBefore = time.ToShortDateString();
+                    strThatDayBefore = PblFunction.FormatDate(time);
                     // The lower bound is null, so this sums every earlier entry for the supplier,
                     // not only those inside a window.
                     item.DueInitial = PurchaseClass.GetTotalDue(item.CustomerSupplierID, null, strThatDayBefore);

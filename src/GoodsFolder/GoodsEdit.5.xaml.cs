@@ -435,7 +435,7 @@ namespace seltalor.GoodsFolder {
 
                 for (intOwner = 0; intOwner < mlstSpecSource[intIndex].colInitial.Count; intOwner++)
                 {
-                    strSQL = "insert into goods_initial(owner_id,goods_id,warehouse_id,initial_qty,initial_qty_small_unit,initial_unit_cost,initial_amount) values(@owner_id,@goods_id,@warehouse_id,@initial_qty,@initial_qty_small_unit,@initial_unit_cost,@initial_amount)";
+                    strSQL = "insert into goods_initial(owner_id,goods_id,warehouse_id,initial_qty,initial_qty_small_unit,initial_unit_cost,initial_amount,location) values(@owner_id,@goods_id,@warehouse_id,@initial_qty,@initial_qty_small_unit,@initial_unit_cost,@initial_amount,(select location from goods_location where goods_id=@goods_id and warehouse_id=@warehouse_id limit 1))";
                     mCmd = new MySqlCommand();
                     mCmd.Connection = MyClass.MysqlClass.Connection;
                     mCmd.Transaction = transaction;

@@ -418,6 +418,12 @@ namespace seltalor.GoodsFolder
                 DataTable dtb = new DataTable();
                 bool flag=false;
                 string rulePriceSetId = null;
+                // The "All" row (id 0) sums the stock of every warehouse.
+                if (cboWarehouse.SelectedValue != null && int.Parse(cboWarehouse.SelectedValue.ToString()) != 0)
+                {
+                    flag = true;
+                    rulePriceSetId = cboWarehouse.SelectedValue.ToString();
+                }
 
                 if (cboRowsOfEachPage.SelectedItem == null)
                 {

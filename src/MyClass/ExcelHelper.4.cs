@@ -175,16 +175,16 @@ namespace seltalor.MyClass
                             strCategoryID = null;
                         }
                         #endregion
-                        #region 验证(若没有输入discount, 默认为0) discount 为数字
-                        // An empty cell defaults to "0". A cell holding an empty string is not
-                        // null, so it is still checked by IsDecimal below.
+                        #region 验证(若没有输入discount, 默认为100) discount 为数字
+                        // An empty cell defaults to "100", full price, as for a new customer. A cell holding an
+                        // empty string is not null, so it is still checked by IsDecimal below.
                         if (objRange.Cells[intRow, 4].Value2 != null)
                         {
                             strDiscount = objRange.Cells[intRow, 4].Value2.ToString();
                         }
                         else
                         {
-                            strDiscount = "0";
+                            strDiscount = "100";
                         }
 
                         if (!PblFunction.IsDecimal(strDiscount))

@@ -139,7 +139,7 @@ namespace seltalor.Funds
                                 " income.description like @keywords)";
                 }
 
-                if (cboCategory.SelectedValue != null)
+                if (cboCategory.SelectedValue != null && cboCategory.SelectedValue.ToString().Length > 0)
                 {
                     strWhere = strWhere + " and money_io.income_expense_category_id=@category_id";
                 }
@@ -166,7 +166,7 @@ namespace seltalor.Funds
 
                 MySqlCommand cmd = new MySqlCommand(strSql, MysqlClass.Connection);
                 if (strKeywords.Length > 0) { cmd.Parameters.AddWithValue("@keywords", "%" + strKeywords + "%"); }
-                if (cboCategory.SelectedValue != null) { cmd.Parameters.AddWithValue("@category_id", cboCategory.SelectedValue.ToString()); }
+                if (cboCategory.SelectedValue != null && cboCategory.SelectedValue.ToString().Length > 0) { cmd.Parameters.AddWithValue("@category_id", cboCategory.SelectedValue.ToString()); }
 
                 MySqlDataAdapter dap = new MySqlDataAdapter(cmd);
                 dap.Fill(mDataSet, "Query");

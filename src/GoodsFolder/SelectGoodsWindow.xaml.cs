@@ -419,7 +419,7 @@ namespace seltalor.GoodsFolder
                 bool flag=false;
                 string rulePriceSetId = null;
                 // The "All" row (id 0) sums the stock of every warehouse.
-                if (cboWarehouse.SelectedValue != null && int.Parse(cboWarehouse.SelectedValue.ToString()) != 0)
+                if (cboWarehouse.SelectedValue != null && cboWarehouse.SelectedValue.ToString().Length > 0 && cboWarehouse.SelectedValue.ToString() != "0")
                 {
                     flag = true;
                     rulePriceSetId = cboWarehouse.SelectedValue.ToString();

@@ -1870,7 +1870,7 @@ namespace seltalor.Warehouse
                 strWarehouseIDOut = cboWarehouseFrom.SelectedValue.ToString();
                 strWarehouseNameOut = cboWarehouseFrom.Text.ToString();
 
-                if (cboWarehouseTo.SelectedValue == null)
+                if (cboWarehouseTo.SelectedValue == null || cboWarehouseTo.SelectedValue.ToString().Length <= 0)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30288"));
                     return;
@@ -2163,14 +2163,14 @@ namespace seltalor.Warehouse
                     return false;
                 }
 
-                if (cboWarehouseFrom.SelectedValue == null)
+                if (cboWarehouseFrom.SelectedValue == null || cboWarehouseFrom.SelectedValue.ToString().Length <= 0)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30287"));
                     return false;
                 }
                 strWarehouseIDFrom = cboWarehouseFrom.SelectedValue.ToString();
 
-                if (cboWarehouseTo.SelectedValue == null)
+                if (cboWarehouseTo.SelectedValue == null || cboWarehouseTo.SelectedValue.ToString().Length <= 0)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30288"));
                     return false;
@@ -2184,12 +2184,12 @@ namespace seltalor.Warehouse
                     return false;
                 }
 
-                if (cboHandleByFrom.SelectedValue != null)
+                if (cboHandleByFrom.SelectedValue != null && cboHandleByFrom.SelectedValue.ToString().Length > 0)
                 {
                     strHandledByOut = cboHandleByFrom.SelectedValue.ToString();
                 }
 
-                if (cboHandleByTo.SelectedValue != null)
+                if (cboHandleByTo.SelectedValue != null && cboHandleByTo.SelectedValue.ToString().Length > 0)
                 {
                     strHandledByIn = cboHandleByTo.SelectedValue.ToString();
                 }

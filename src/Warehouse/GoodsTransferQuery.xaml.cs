@@ -216,13 +216,13 @@ namespace seltalor.Warehouse
                     strWhere = strWhere + " and goods_transfer.warehouse_id_from=" + cboWarehouseFrom.SelectedValue.ToString();
                 }
 
-                if (cboWarehouseTo.SelectedValue != null)
+                if (cboWarehouseTo.SelectedValue != null && cboWarehouseTo.SelectedValue.ToString().Length > 0)
                 {
                     strWhere = strWhere + " and goods_transfer.warehouse_id_to=" + cboWarehouseTo.SelectedValue.ToString();
                 }
 
 
-                if (cboHandleBy.SelectedValue != null)
+                if (cboHandleBy.SelectedValue != null && cboHandleBy.SelectedValue.ToString().Length > 0)
                 {
                     strWhere = strWhere + " and (goods_transfer.handled_by_id_from=" + cboHandleBy.SelectedValue.ToString() + " or goods_transfer.handled_by_id_to=" + cboHandleBy.SelectedValue.ToString() + ")";
                 }

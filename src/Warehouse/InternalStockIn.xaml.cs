@@ -1835,7 +1835,7 @@ namespace seltalor.Warehouse
                     return false;
                 }
 
-                if (this.cboHandledBy.SelectedValue == null)
+                if (this.cboHandledBy.SelectedValue == null || this.cboHandledBy.SelectedValue.ToString().Length <= 0)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30295"));
                     return false;

@@ -1760,7 +1760,7 @@ namespace seltalor.Warehouse
                     return false;
                 }
 
-                if (cboHandledBy.SelectedValue == null)
+                if (cboHandledBy.SelectedValue == null || cboHandledBy.SelectedValue.ToString().Length <= 0)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30305"));
                     return false;

@@ -1585,7 +1585,7 @@ namespace seltalor.Warehouse
                         }
                         break;
                 }
-                if (cboWarehouse.SelectedValue == null)
+                if (cboWarehouse.SelectedValue == null || cboWarehouse.SelectedValue.ToString().Length <= 0)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30052"));
                     return;
@@ -1808,7 +1808,7 @@ namespace seltalor.Warehouse
                     return false;
                 }
 
-                if (cboWarehouse.SelectedValue == null)
+                if (cboWarehouse.SelectedValue == null || cboWarehouse.SelectedValue.ToString().Length <= 0)
                 {
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30052"));
                     return false;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -306,8 +307,8 @@ namespace seltalor.MyClass
                         if (strReceiver != null || strContactPerson != null || strAddress != null || strCity != null
                             || strState != null || strCountry != null)
                         {
-                            if (SaveCustomerSupplierAddr(objTrans, strCustomerID, strContactPerson, null, null,
-                                null, null, strAddress, null) <= 0)
+                            if (SaveCustomerSupplierAddr(objTrans, strCustomerID, strContactPerson ?? strReceiver, null, null,
+                                null, null, string.Join(" ", new string[] { strAddress, strCity, strState, strPostalCode, strCountry }.Where(s => s != null)), null) <= 0)
                             {
                                 return false;
                             }

@@ -52,6 +52,7 @@ namespace seltalor.Purchase
         {
             AddressClasss addr = new AddressClasss();
             addr.IsNewAdded = true;
+            addr.IsVisibleDeleteBtn = true;
             mcolAddr.Add(addr); 
         }
 
@@ -253,13 +254,13 @@ namespace seltalor.Purchase
                 System.Windows.Controls.Image img = sender as System.Windows.Controls.Image;
                 string strAddrID = (img.Tag).ToString();
                 // New rows are never assigned an AddrID here, so their Tag holds the type's
-                // default value.
+                // default value; a new row is matched by the clicked icon's row instead.
                 if (strAddrID.Length <= 0) return;
-                // Matches on AddrID, so the first row with that id is the one acted on.
+                // Saved rows match on AddrID.
                 int i, intAddrID=int.Parse(strAddrID);
                 for (i = 0; i < mcolAddr.Count; i++)
                 {
-                    if (mcolAddr[i].AddrID == intAddrID)
+                    if (mcolAddr[i].IsNewAdded ? mcolAddr[i] == img.DataContext : mcolAddr[i].AddrID == intAddrID)
                     {
                         if(mcolAddr[i].IsNewAdded)
                         {

@@ -302,7 +302,8 @@ namespace seltalor.Sale
                 MyClass.MysqlClass.CloseCnn();
                 for (i = 0; i < mcolAddr.Count; i++)
                 {
-                    if (mcolAddr[i].AddrID == intID)
+                    // A new row is the one whose icon was clicked; saved rows match by id.
+                    if (mcolAddr[i].IsNewAdded ? mcolAddr[i] == (sender as Image).DataContext : mcolAddr[i].AddrID == intID)
                     {
                         // A row that was never saved has no database record, so after confirmation
                         // it is only removed from the list.

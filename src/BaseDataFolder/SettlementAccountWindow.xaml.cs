@@ -275,8 +275,13 @@ namespace seltalor.BaseDataFolder
                 {
                     return;
                 }
-                // Opens the editor with no right check and no reserved check, so a double-click
-                // reaches accounts whose edit icon is hidden.
+                DataRowView drvSelected = grd.SelectedItem as DataRowView;
+                if ((drvSelected == null) || (Convert.ToInt32(drvSelected.Row["has_right_edit"]) != 1))
+                {
+                    return;
+                }
+                // Opens the editor only when the row's edit flag is set, the same flag that
+                // governs the edit icon.
                 ShowEdit(mstrID);
 
 

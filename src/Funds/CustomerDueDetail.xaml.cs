@@ -123,7 +123,7 @@ namespace seltalor.Funds
                 // SUM returns NULL when no rows match; the empty-or-null check that follows turns
                 // that into zero.
                 strSql = "select sum(due_added) as total from money_io ";
-                strSql += " where customer_supplier_id=" + strCustomerSupplierID+" and is_valid=1";
+                strSql += " where owner_id=" + Var.gstrOwnerID + " and customer_supplier_id=" + strCustomerSupplierID+" and is_valid=1";
                 // Voucher dates strictly before strDateFrom make up the opening balance, and
                 // RefreshData selects voucher_date >= strDateFrom for the listed rows, so each
                 // movement is counted exactly once. When strDateFrom is null, every valid movement
@@ -521,8 +521,8 @@ namespace seltalor.Funds
                 // shows a message and adds nothing, so mcolIO[mcolIO.Count-1] in the loop throws
                 // as soon as the first voucher is processed.
                 LoadInitialData(mstrCustomerID, strDateFrom);
-                // This query filters on owner_id, but the opening-balance sum in LoadInitialData
-                // does not, so the two are built from different row sets.
+                // This query and the opening-balance sum in LoadInitialData both filter on
+                // owner_id, so the two are built from the same row sets.
                 strSql = "select money_io.* , DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d') as voucher_date_new  from  money_io  where money_io.owner_id=" + Var.gstrOwnerID + " and money_io.is_valid=1  and money_io.customer_supplier_id=" + mstrCustomerID;
                 if (dateFrom.SelectedDate.HasValue)
                     strSql += " and voucher_date>=" + PblFunction.SngQuote(strDateFrom);

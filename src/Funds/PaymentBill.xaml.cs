@@ -914,6 +914,9 @@ namespace seltalor.Funds
                             // The queued deletions are now in the database, so they must not be
                             // sent again.
                             mcolSARemove.Clear();
+                            // Reload so rows just inserted carry their row_id and are updated, not
+                            // inserted, on the next save.
+                            LoadDetail(gstrID);
                         }
                         if (cboSupplier.SelectedValue != null)
                         {

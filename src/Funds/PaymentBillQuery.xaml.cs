@@ -839,6 +839,8 @@ namespace seltalor.Funds
                     intCurPageNo = mintTotalPageNo;
                 }
 
+                mintCurPageNo = intCurPageNo;
+
                 txtCurPageNo.Text = intCurPageNo.ToString() + " / " + mintTotalPageNo.ToString();  //  显示当前页／总页数
 
 

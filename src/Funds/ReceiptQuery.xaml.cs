@@ -30,8 +30,8 @@ namespace seltalor.Funds
         /// </summary>
         private static DataSet mDataSet = null;
         /// <summary>
-        /// This stays 1-based. ShowDataOfCurPage pulls the page passed to it back into the range
-        /// 1..mintTotalPageNo, but it does not write that value back here.
+        /// This is 1-based (0 only when there are no records). ShowDataOfCurPage pulls the page
+        /// passed to it back into the range 1..mintTotalPageNo and writes that value back here.
         /// </summary>
         private static int mintCurPageNo = 1;
         private static int mintTotalPageNo = 0;
@@ -348,7 +348,6 @@ namespace seltalor.Funds
         private void btnLastPage_Click(object sender, RoutedEventArgs e)
         {
             // With no records mintTotalPageNo is 0, and ShowDataOfCurPage pulls this up to page 1.
-            // mintCurPageNo itself stays at 0.
             mintCurPageNo = mintTotalPageNo;
             ShowDataOfCurPage(mintCurPageNo);
         }
@@ -703,6 +702,8 @@ namespace seltalor.Funds
                 {
                     intCurPageNo = mintTotalPageNo;
                 }
+
+                mintCurPageNo = intCurPageNo;
 
                 //Show current page number
                 txtCurPageNo.Text = intCurPageNo.ToString() + " / " + mintTotalPageNo.ToString();

@@ -213,9 +213,9 @@ namespace seltalor.Funds
                             ac.ExpenseShow = Math.Abs(d2).ToString();
                             break;
                     }
-                    // strVoucherName is declared outside the loop and never reset. Types 11, 22,
-                    // 23 and any unlisted type leave it unchanged, so such a row takes the
-                    // previous row's type text, or null if it is the first row.
+                    // strVoucherName is declared outside the loop and reset for each row. Types 11,
+                    // 22, 23 and any unlisted type leave it null.
+                    strVoucherName = null;
                     switch (intVoucherType)
                     {
                         case 25:

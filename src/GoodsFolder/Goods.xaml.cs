@@ -195,6 +195,7 @@ namespace seltalor.GoodsFolder
                 { btnImportGoods.Visibility = Visibility.Collapsed; }
 
                 
+                // No export handler exists for this button, so it stays hidden for everyone.
                 if ( MyClass.Var.gUser.IsAdmin == 1 || MyClass.Var.gUser.GoodsExport == 1)
                 { btnExportGoods.Visibility = Visibility.Collapsed; }
                 else
@@ -660,10 +661,10 @@ namespace seltalor.GoodsFolder
                 mintTotalPageNo = intTotalRows / intRows;
                 if ((intTotalRows % intRows) > 0) { mintTotalPageNo++; }
 
-                // Only the local page number is clamped, so mintCurPageNo itself can stay out of
-                // range.
+                // The page number is clamped and stored back, so mintCurPageNo stays in range.
                 if (intCurPageNo < 1) { intCurPageNo = 1; }
                 else if (intCurPageNo > mintTotalPageNo) { intCurPageNo = mintTotalPageNo; }
+                mintCurPageNo = intCurPageNo;
 
                 txtCurPageNo.Text = intCurPageNo.ToString() + " / " + mintTotalPageNo.ToString();
 

@@ -306,7 +306,8 @@ namespace seltalor.GoodsFolder
 
         /// <summary>
         /// This rebuilds the spec type checkboxes for the current owner. With blnNeedKeepOldCheck
-        /// set, each type's checked state is carried over by ID. ColumnNo is not carried over.
+        /// set, each type's checked state is carried over by ID; ColumnNo is set again by
+        /// chkSpecType_Checked from the slot that still holds the type.
         /// </summary>
         private void LoadSpecTypeFromDB(bool blnNeedKeepOldCheck = false)
         {
@@ -340,6 +341,12 @@ namespace seltalor.GoodsFolder
                         objCheckBox.FontSize = 15;
                         objCheckBox.Margin = new Thickness(10, 0, 0, 0);
 
+                        SpecTypeClass objData = new SpecTypeClass();
+                        objData.SpecTypeID = r["spec_type_id"].ToString();
+                        objData.SpecTypeName = r["spec_type_name"].ToString();
+
+                        mlstSpecType.Add(objData);
+
                         if (blnNeedKeepOldCheck)
                         {
                             // Types that are new since the last load fall back to unchecked,
@@ -355,14 +362,9 @@ namespace seltalor.GoodsFolder
 
                         spSpecType.Children.Add(objCheckBox);
 
-                        SpecTypeClass objData = new SpecTypeClass();
-                        objData.SpecTypeID = r["spec_type_id"].ToString();
-                        objData.SpecTypeName = r["spec_type_name"].ToString();
                         // The stored state is read back from the box after Checked has fired. It
                         // reflects the result after the three-type limit may have reset the box.
                         objData.IsChecked = objCheckBox.IsChecked.Value;
-
-                        mlstSpecType.Add(objData);
                     }
                 }
 
@@ -381,10 +383,15 @@ namespace seltalor.GoodsFolder
                 DataTable dt = new DataTable();
                 dt = MyClass.MysqlClass.GetDataTable("select * from goods_spec where spec_type_id='" + MySqlHelper.EscapeString(strSpecTypeID) + "'  order by spec_id");
 
-                // The boxes are cleared, but entries already in mlstSpec for this type are not.
-                // Reloading the same type appends duplicates, and ExistSpec and
-                // UpdateDataCheckSpec act only on the first match.
+                // The boxes are cleared, and entries already in mlstSpec for this type are
+                // removed, so reloading the same type does not append duplicates.
                 wpCheckBoxGroup.Children.Clear();
+
+                for (int i = mlstSpec.Count - 1; i >= 0; i--)
+                {
+                    if (string.Compare(mlstSpec[i].SpecTypeID, strSpecTypeID) == 0)
+                        mlstSpec.RemoveAt(i);
+                }
 
                 if (dt.Rows.Count > 0)
                 {
@@ -523,10 +530,10 @@ namespace seltalor.GoodsFolder
 
                 grdSpecs.Visibility = Visibility.Visible;
 
-                // The first slot matches only while visible, but slots 2 and 3 match only while
-                // collapsed. So a slot is reused as is when it has been hidden and its tag still
-                // holds this spec type. Its loaded spec boxes are then kept rather than reloaded.
-                if (spSepc1.Visibility == Visibility.Visible && spSepc1.Tag != null && String.Compare(spSepc1.Tag.ToString(), curCheckBox.Tag.ToString()) == 0)
+                // A slot whose tag holds this spec type is reused as is, whether it is still shown
+                // (the types were reloaded) or was hidden by an uncheck. Its loaded spec boxes are
+                // then kept rather than reloaded.
+                if (spSepc1.Tag != null && String.Compare(spSepc1.Tag.ToString(), curCheckBox.Tag.ToString()) == 0)
                 {
                     objStackPanel = spSepc1;
 
@@ -534,7 +541,7 @@ namespace seltalor.GoodsFolder
                     grdSpecs.Columns[1].Header = txtSepcTitle1.Text;
                     intColumnNo = 1;
                 }
-                else if (spSepc2.Visibility != Visibility.Visible && spSepc2.Tag != null && String.Compare(spSepc2.Tag.ToString(), curCheckBox.Tag.ToString()) == 0)
+                else if (spSepc2.Tag != null && String.Compare(spSepc2.Tag.ToString(), curCheckBox.Tag.ToString()) == 0)
                 {
                     objStackPanel = spSepc2;
 
@@ -542,7 +549,7 @@ namespace seltalor.GoodsFolder
                     grdSpecs.Columns[2].Header = txtSepcTitle2.Text;
                     intColumnNo = 2;
                 }
-                else if (spSepc3.Visibility != Visibility.Visible && spSepc3.Tag != null && String.Compare(spSepc3.Tag.ToString(), curCheckBox.Tag.ToString()) == 0)
+                else if (spSepc3.Tag != null && String.Compare(spSepc3.Tag.ToString(), curCheckBox.Tag.ToString()) == 0)
                 {
                     objStackPanel = spSepc3;
                     grdSpecs.Columns[3].Visibility = System.Windows.Visibility.Visible;

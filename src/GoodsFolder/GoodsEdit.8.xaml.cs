@@ -71,10 +71,11 @@ namespace seltalor.GoodsFolder
 
                     mstrCurCategoryID = msdrGoodsInfo["category_id"].ToString();
                     mstrCurCategoryName = msdrGoodsInfo["category_name"].ToString();
-                    // int.Parse throws on DBNull, because its ToString is empty; a goods row whose
-                    // category_id has no match in goods_category ends up in the catch and the
-                    // remaining fields stay unfilled.
-                    mintCurCategoryLevel = int.Parse(msdrGoodsInfo["category_level"].ToString());
+                    // A goods row whose category_id has no match in goods_category returns DBNull
+                    // for the level; it is not parsed but taken as -1 (no category path, rather
+                    // than the level left in the shared static), so the remaining fields are still
+                    // filled.
+                    mintCurCategoryLevel = (msdrGoodsInfo["category_level"] is DBNull) ? -1 : int.Parse(msdrGoodsInfo["category_level"].ToString());
 
                     // Prices, spec, code and barcode are read only for single-spec goods. For
                     // multi-spec goods only the group id is kept, and those price boxes keep their

@@ -39,7 +39,7 @@ namespace seltalor.GoodsFolder
         /// <summary>
         /// One specification type. Setters raise PropertyChanged only when a handler is attached.
         /// </summary>
-        public class SpecTypeClass
+        public class SpecTypeClass : System.ComponentModel.INotifyPropertyChanged
         {
             public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
             private string mstrSpecTypeID;
@@ -61,7 +61,7 @@ namespace seltalor.GoodsFolder
                 {
                     mstrSpecTypeNmae = value;
                     if (PropertyChanged != null)
-                        PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("SpecTypeNmae"));
+                        PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("SpecTypeName"));
                 }
             }
             /// <summary>

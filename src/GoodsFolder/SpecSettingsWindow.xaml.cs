@@ -299,11 +299,18 @@ namespace seltalor.GoodsFolder
             try
             {
 
+                mblnNeedRefreshSpecType = false;
+
                 string strID = (sender as MaterialDesignThemes.Wpf.PackIcon).Tag.ToString();
                 SpecTypeEditWindow win = new SpecTypeEditWindow();
                 win.Owner=Window.GetWindow(this); 
                 win.PassParameters(2, strID, null);                
                 win.ShowDialog();
+
+                if (mblnNeedRefreshSpecType)
+                {
+                    LoadSpecTypeFromDB();
+                }
             }
             catch (Exception ex)
             {

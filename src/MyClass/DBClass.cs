@@ -116,6 +116,9 @@ namespace seltalor.MyClass
             {
                 // The transaction is committed only when every step reported success. Any step
                 // returning false, or an exception after the transaction began, rolls it back.
+                // A rollback cannot undo CREATE or ALTER (MySQL commits them at once), so the
+                // table steps check for the finished table, not its existence, and a rerun
+                // completes a table that an earlier failed run left without its key.
                 if (blnCommit)
                 {
                     if (blnTrue)
@@ -143,7 +146,7 @@ namespace seltalor.MyClass
                 if (intVersionNo < 2)
                 {
                     //新增goods_transfer表
-                    if (MysqlClass.ExistedData("show tables like 'goods_transfer'") == false)
+                    if (MysqlClass.ExistedData("select column_name from information_schema.columns where table_schema=database() and table_name='goods_transfer' and column_name='row_id' and extra like '%auto_increment%'") == false)
                     {
                         // The table is created without a key, then the primary key is added, then
                         // row_id is made AUTO_INCREMENT. The key has to come first because MySQL
@@ -166,13 +169,13 @@ namespace seltalor.MyClass
                                                    "modified_datetime datetime DEFAULT NULL" +
                                                    ") ENGINE = InnoDB AUTO_INCREMENT = 1 DEFAULT CHARSET = utf8 COMMENT = '调拨单' ") < 0)
                             return false;
-                        if (MysqlClass.ExecuteSQL("ALTER TABLE goods_transfer ADD PRIMARY KEY(row_id)") < 0)
+                        if (MysqlClass.ExistedData("select index_name from information_schema.statistics where table_schema=database() and table_name='goods_transfer' and index_name='PRIMARY'") == false && MysqlClass.ExecuteSQL("ALTER TABLE goods_transfer ADD PRIMARY KEY(row_id)") < 0)
                             return false;
                         if (MysqlClass.ExecuteSQL("ALTER TABLE goods_transfer MODIFY row_id int(11) NOT NULL AUTO_INCREMENT,AUTO_INCREMENT = 1") < 0)
                             return false;
                     }
                     //新增stock_count表
-                    if (MysqlClass.ExistedData("show tables like 'stock_count'") == false)
+                    if (MysqlClass.ExistedData("select column_name from information_schema.columns where table_schema=database() and table_name='stock_count' and column_name='row_id' and extra like '%auto_increment%'") == false)
                     {
                         if (MysqlClass.ExecuteSQL("CREATE TABLE IF NOT EXISTS stock_count (" +
                                                    "row_id int(11) NOT NULL," +
@@ -190,7 +193,7 @@ namespace seltalor.MyClass
                                                    "modified_datetime datetime DEFAULT NULL" +
                                                    ") ENGINE = InnoDB AUTO_INCREMENT = 1 DEFAULT CHARSET = utf8 COMMENT = '盘点单' ") < 0)
                             return false;
-                        if (MysqlClass.ExecuteSQL("ALTER TABLE stock_count ADD PRIMARY KEY(row_id)") < 0)
+                        if (MysqlClass.ExistedData("select index_name from information_schema.statistics where table_schema=database() and table_name='stock_count' and index_name='PRIMARY'") == false && MysqlClass.ExecuteSQL("ALTER TABLE stock_count ADD PRIMARY KEY(row_id)") < 0)
                             return false;
                         if (MysqlClass.ExecuteSQL("ALTER TABLE stock_count MODIFY row_id int(11) NOT NULL AUTO_INCREMENT,AUTO_INCREMENT = 1") < 0)
                             return false;
@@ -265,7 +268,7 @@ namespace seltalor.MyClass
             catch (Exception ex)
             {
                 // The message is shown and false is returned, which makes the caller roll back the
-                // whole transaction.
+                // transaction's row changes.
                 MessageBox.Show(ex.Message);
             }
             return blnTrue;
@@ -396,7 +399,7 @@ namespace seltalor.MyClass
                 if (intVersionNo < 6)
                 {
                     //新增internal_stockin表
-                    if (MysqlClass.ExistedData("show tables like 'internal_stockin'") == false)
+                    if (MysqlClass.ExistedData("select column_name from information_schema.columns where table_schema=database() and table_name='internal_stockin' and column_name='row_id' and extra like '%auto_increment%'") == false)
                     {
                         if (MysqlClass.ExecuteSQL("CREATE TABLE IF NOT EXISTS internal_stockin(" +
                                                    "row_id int(11) NOT NULL COMMENT '公司部门入库单id'," +
@@ -413,13 +416,13 @@ namespace seltalor.MyClass
                                                    "modified_datetime datetime DEFAULT NULL" +
                                                    ") ENGINE = InnoDB DEFAULT CHARSET = utf8") < 0)
                             return false;
-                        if (MysqlClass.ExecuteSQL("ALTER TABLE internal_stockin ADD PRIMARY KEY(row_id)") < 0)
+                        if (MysqlClass.ExistedData("select index_name from information_schema.statistics where table_schema=database() and table_name='internal_stockin' and index_name='PRIMARY'") == false && MysqlClass.ExecuteSQL("ALTER TABLE internal_stockin ADD PRIMARY KEY(row_id)") < 0)
                             return false;
                         if (MysqlClass.ExecuteSQL("ALTER TABLE internal_stockin MODIFY row_id int(11) NOT NULL AUTO_INCREMENT,AUTO_INCREMENT = 1") < 0)
                             return false;
                     }
                     //新增internal_stockout表
-                    if (MysqlClass.ExistedData("show tables like 'internal_stockout'") == false)
+                    if (MysqlClass.ExistedData("select column_name from information_schema.columns where table_schema=database() and table_name='internal_stockout' and column_name='row_id' and extra like '%auto_increment%'") == false)
                     {
                         if (MysqlClass.ExecuteSQL("CREATE TABLE IF NOT EXISTS internal_stockout(" +
                                                    "row_id int(11) NOT NULL COMMENT '公司领用出库单id'," +
@@ -436,7 +439,7 @@ namespace seltalor.MyClass
                                                    "modified_datetime datetime DEFAULT NULL" +
                                                    ") ENGINE = InnoDB DEFAULT CHARSET = utf8") < 0)
                             return false;
-                        if (MysqlClass.ExecuteSQL("ALTER TABLE internal_stockout ADD PRIMARY KEY(row_id)") < 0)
+                        if (MysqlClass.ExistedData("select index_name from information_schema.statistics where table_schema=database() and table_name='internal_stockout' and index_name='PRIMARY'") == false && MysqlClass.ExecuteSQL("ALTER TABLE internal_stockout ADD PRIMARY KEY(row_id)") < 0)
                             return false;
                         if (MysqlClass.ExecuteSQL("ALTER TABLE internal_stockout MODIFY row_id int(11) NOT NULL AUTO_INCREMENT,AUTO_INCREMENT = 1") < 0)
                             return false;
@@ -754,7 +757,7 @@ namespace seltalor.MyClass
                             return false;
                     }
 
-                    if (MysqlClass.ExistedData("show tables like 'sq'") == false)
+                    if (MysqlClass.ExistedData("select column_name from information_schema.columns where table_schema=database() and table_name='sq' and column_name='sqid' and extra like '%auto_increment%'") == false)
                     {
                         // sqid is created without a key and then made the primary key and
                         // AUTO_INCREMENT, in that order, as for the other tables.
@@ -785,13 +788,13 @@ namespace seltalor.MyClass
                                                        "approved_datetime datetime DEFAULT NULL " +
                                                        ") ENGINE = InnoDB DEFAULT CHARSET = utf8 COMMENT = '报价单'") < 0)
                             return false;
-                        if (MysqlClass.ExecuteSQL("ALTER TABLE sq ADD PRIMARY KEY(sqid)") < 0)
+                        if (MysqlClass.ExistedData("select index_name from information_schema.statistics where table_schema=database() and table_name='sq' and index_name='PRIMARY'") == false && MysqlClass.ExecuteSQL("ALTER TABLE sq ADD PRIMARY KEY(sqid)") < 0)
                             return false;
                         if (MysqlClass.ExecuteSQL("ALTER TABLE sq MODIFY sqid int(11) NOT NULL AUTO_INCREMENT,AUTO_INCREMENT = 1") < 0)
                             return false;
                     }
 
-                    if (MysqlClass.ExistedData("show tables like 'sq_detail'") == false)
+                    if (MysqlClass.ExistedData("select column_name from information_schema.columns where table_schema=database() and table_name='sq_detail' and column_name='row_id' and extra like '%auto_increment%'") == false)
                     {
                         if (MysqlClass.ExecuteSQL("CREATE TABLE IF NOT EXISTS sq_detail ( " +
                                                        "row_id int(11) NOT NULL, " +
@@ -810,41 +813,41 @@ namespace seltalor.MyClass
                                                        "   length decimal(16, 6) DEFAULT NULL" +
                                                        ") ENGINE = InnoDB DEFAULT CHARSET = utf8 COMMENT = '报价单详情'") < 0)
                             return false;
-                        if (MysqlClass.ExecuteSQL("ALTER TABLE sq_detail ADD PRIMARY KEY(row_id)") < 0)
+                        if (MysqlClass.ExistedData("select index_name from information_schema.statistics where table_schema=database() and table_name='sq_detail' and index_name='PRIMARY'") == false && MysqlClass.ExecuteSQL("ALTER TABLE sq_detail ADD PRIMARY KEY(row_id)") < 0)
                             return false;
                         if (MysqlClass.ExecuteSQL("ALTER TABLE sq_detail MODIFY row_id int(11) NOT NULL AUTO_INCREMENT,AUTO_INCREMENT = 1") < 0)
                             return false;
                     }
 
-                    if (MysqlClass.ExistedData("show tables like 'invoice_type'") == false)
+                    if (MysqlClass.ExistedData("select index_name from information_schema.statistics where table_schema=database() and table_name='invoice_type' and index_name='PRIMARY'") == false)
                     {
                         // id is not AUTO_INCREMENT here, so the seed rows carry explicit ids 1 and
-                        // 2. The primary key is added after the insert. Seeding happens only when
-                        // the table is created, so a rerun does not insert duplicates.
+                        // 2. The primary key is added after the insert. Seeding happens only while
+                        // the table is empty, so a rerun does not insert duplicates.
                         if (MysqlClass.ExecuteSQL("CREATE TABLE IF NOT EXISTS invoice_type(" +
                                                "  owner_id int(11) NOT NULL DEFAULT '-1'," +
                                                " id int(11) NOT NULL," +
                                                " note varchar(30) NOT NULL " +
                                                ") ENGINE = InnoDB AUTO_INCREMENT = 4 DEFAULT CHARSET = utf8 ") < 0)
                             return false;
-                        if (MysqlClass.ExecuteSQL("INSERT INTO invoice_type (owner_id, id, note) VALUES" +
+                        if (MysqlClass.ExistedData("select id from invoice_type") == false && MysqlClass.ExecuteSQL("INSERT INTO invoice_type (owner_id, id, note) VALUES" +
                                                 "(-1, 1, '普通发票')," +
                                                 "(-1, 2, '专用发票')") < 0)
                             return false;
                         if (MysqlClass.ExecuteSQL("ALTER TABLE invoice_type ADD PRIMARY KEY(id)") < 0)
                             return false;
                     }
-                    if (MysqlClass.ExistedData("show tables like 'delivery_type'") == false)
+                    if (MysqlClass.ExistedData("select index_name from information_schema.statistics where table_schema=database() and table_name='delivery_type' and index_name='PRIMARY'") == false)
                     {
                         // This is the same pattern as invoice_type: explicit ids 1 to 3, inserted
-                        // only on creation, with the primary key added afterwards.
+                        // only while the table is empty, with the primary key added afterwards.
                         if (MysqlClass.ExecuteSQL("CREATE TABLE IF NOT EXISTS delivery_type(" +
                                                "  owner_id int(11) NOT NULL DEFAULT '-1'," +
                                                " id int(11) NOT NULL," +
                                                " note varchar(30) NOT NULL " +
                                                ") ENGINE = InnoDB AUTO_INCREMENT = 4 DEFAULT CHARSET = utf8 ") < 0)
                             return false;
-                        if (MysqlClass.ExecuteSQL("INSERT INTO delivery_type (owner_id, id, note) VALUES" +
+                        if (MysqlClass.ExistedData("select id from delivery_type") == false && MysqlClass.ExecuteSQL("INSERT INTO delivery_type (owner_id, id, note) VALUES" +
                                                 "(-1, 1, '发货')," +
                                                 "(-1, 2, '送货')," +
                                                 "(-1, 3, '提货')") < 0)
@@ -852,7 +855,7 @@ namespace seltalor.MyClass
                         if (MysqlClass.ExecuteSQL("ALTER TABLE delivery_type ADD PRIMARY KEY(id)") < 0)
                             return false;
                     }
-                    if (MysqlClass.ExistedData("show tables like 'sq_status'") == false)
+                    if (MysqlClass.ExistedData("select index_name from information_schema.statistics where table_schema=database() and table_name='sq_status' and index_name='PRIMARY'") == false)
                     {
                         if (MysqlClass.ExecuteSQL("CREATE TABLE IF NOT EXISTS sq_status (" +
                                                     "  owner_id int(11) NOT NULL DEFAULT '-1'," +
@@ -863,7 +866,7 @@ namespace seltalor.MyClass
                             return false;
                         // The status ids are 0, 1 and 10, not consecutive. status_id 0 matches the
                         // DEFAULT '0' of sq.status_id, so a new quotation starts with that status.
-                        if (MysqlClass.ExecuteSQL("INSERT INTO sq_status (owner_id, status_id, status_name, Color) VALUES " +
+                        if (MysqlClass.ExistedData("select status_id from sq_status") == false && MysqlClass.ExecuteSQL("INSERT INTO sq_status (owner_id, status_id, status_name, Color) VALUES " +
                                                     " (-1, 0, '报价中', 'Black')," +
                                                     " (-1, 1, '已成交', 'Green')," +
                                                     " (-1, 10, '已取消', 'Red')") < 0)
@@ -909,7 +912,7 @@ namespace seltalor.MyClass
                             return false;
                     }
 
-                    if (MysqlClass.ExistedData("show tables like 'po_detail_merge'") == false)
+                    if (MysqlClass.ExistedData("select column_name from information_schema.columns where table_schema=database() and table_name='po_detail_merge' and column_name='row_id' and extra like '%auto_increment%'") == false)
                     {
                         if (MysqlClass.ExecuteSQL("CREATE TABLE IF NOT EXISTS po_detail_merge (" +
                                                "  row_id int(11) NOT NULL," +
@@ -928,7 +931,7 @@ namespace seltalor.MyClass
                                                "  length decimal(16, 6) DEFAULT NULL " +
                                                "  ) ENGINE = InnoDB AUTO_INCREMENT = 1 DEFAULT CHARSET = utf8 ") < 0)
                             return false;
-                        if (MysqlClass.ExecuteSQL("ALTER TABLE po_detail_merge ADD PRIMARY KEY(row_id)") < 0)
+                        if (MysqlClass.ExistedData("select index_name from information_schema.statistics where table_schema=database() and table_name='po_detail_merge' and index_name='PRIMARY'") == false && MysqlClass.ExecuteSQL("ALTER TABLE po_detail_merge ADD PRIMARY KEY(row_id)") < 0)
                             return false;
                         if (MysqlClass.ExecuteSQL("ALTER TABLE po_detail_merge MODIFY row_id int(11) NOT NULL AUTO_INCREMENT,AUTO_INCREMENT = 1") < 0)
                             return false;

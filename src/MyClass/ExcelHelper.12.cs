@@ -242,7 +242,7 @@ namespace seltalor.MyClass
                     KillProcess(excel);
             }
 
-            return true;
+            return bSucceeded;
         }
     }
 }

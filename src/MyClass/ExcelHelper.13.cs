@@ -16,8 +16,8 @@ namespace seltalor.MyClass
 
         /// <summary>
         /// Fills a copy of the inventory_report template with one row per item and opens it in
-        /// Excel. Returns false only when the save dialog yields no file; once a file is chosen it
-        /// returns true even when an exception was shown to the user.
+        /// Excel. Returns false when the save dialog yields no file or when an exception was shown
+        /// to the user.
         /// </summary>
         public static bool ExportInventoryReport(ObservableCollection<ExpandoObject> mExpandoItems, string strDate, ObservableCollection<WarehouseClass> mcolWarehouses)
         {
@@ -191,6 +191,7 @@ namespace seltalor.MyClass
                         // loop below only reacts to text already present in each cell.
                         worksheet.Cells[DataStartRow, objColName].Value = "[warehouse_id" + mcolWarehouses[i].WarehouseID + "]";
                     }
+                    TotalColumns = Math.Max(TotalColumns, mcolWarehouses.Count + 17);
                 }
                 #endregion 
 
@@ -426,7 +427,7 @@ namespace seltalor.MyClass
 
             }
 
-            return true;
+            return excelScreen;
         }
     }
 }

@@ -177,8 +177,8 @@ namespace seltalor.MyClass {
                 }
                 #endregion
             }
-            // This returns true even when an exception was caught and shown.
-            return true;
+            // This returns false when an exception was caught and shown.
+            return successS;
         }
         #endregion
         #endregion

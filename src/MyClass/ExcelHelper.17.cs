@@ -200,6 +200,7 @@ namespace seltalor.MyClass
             catch (Exception e)
             {
                 System.Windows.MessageBox.Show(e.Message);
+                return false;
             }
             finally
             {

@@ -219,7 +219,7 @@ namespace seltalor.MyClass
                     KillProcess(objApp);
                 }
             }
-            return true;
+            return blnIsProceeded;
         }
         #endregion
 

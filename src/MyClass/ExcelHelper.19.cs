@@ -282,7 +282,7 @@ namespace seltalor.MyClass
                 }
             }
 
-            return true;
+            return successflag;
         }
     }
 }

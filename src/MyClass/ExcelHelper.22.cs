@@ -245,7 +245,7 @@ namespace seltalor.MyClass
             }
             catch (System.Exception ex)
             {
-                // The error is shown here and swallowed, so the caller still receives true after a
+                // The error is shown here and swallowed, so the caller receives false after a
                 // failure.
                 MessageBox.Show(ex.Message);
             }
@@ -276,7 +276,7 @@ namespace seltalor.MyClass
                     }
                 }
             }
-            return true;
+            return blnSuccess;
         }
     }
 }

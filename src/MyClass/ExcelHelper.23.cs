@@ -426,11 +426,18 @@ namespace seltalor.MyClass
 
 
 
-                    // The amount in words is always built from total_amount, even for users
-                    // without cost rights, and even though the printed amount may be the
-                    // discounted one. decimal.Parse uses the current culture.
-                    decimal dInWords = Math.Round(decimal.Parse(reader["total_amount_new"].ToString()), Var.gSysParas.AmountDecimalPlaces);
-                    RepalceAllStrOnExcel(sheet, FIELD_AMOUNT_IN_WORDS, PblFunction.AmountInWords(dInWords), false);
+                    // For users with cost rights the amount in words is built from total_amount,
+                    // even though the printed amount may be the discounted one; other users get a
+                    // blank. decimal.Parse uses the current culture.
+                    if (Var.gUser.ViewCost == 1 || Var.gUser.IsAdmin == 1)
+                    {
+                        decimal dInWords = Math.Round(decimal.Parse(reader["total_amount_new"].ToString()), Var.gSysParas.AmountDecimalPlaces);
+                        RepalceAllStrOnExcel(sheet, FIELD_AMOUNT_IN_WORDS, PblFunction.AmountInWords(dInWords), false);
+                    }
+                    else
+                    {
+                        RepalceAllStrOnExcel(sheet, FIELD_AMOUNT_IN_WORDS, "", false);
+                    }
 
                     // created by
                     RepalceAllStrOnExcel(sheet, FIELD_CREATED_BY, reader["name_created_by"].ToString().Trim(), false);
@@ -560,9 +567,9 @@ namespace seltalor.MyClass
                 }
 
 
-                // Preview keeps the Excel instance alive. Otherwise the sheet's COM reference is
-                // released before the Excel process is ended.
-                if (!blnIsPreview)
+                // Preview keeps a visible Excel instance alive. Otherwise the sheet's COM reference
+                // is released before the Excel process is ended.
+                if (!blnIsPreview || (app != null && !app.Visible))
                 {
                     // kill this process of excel
                     if (sheet != null)

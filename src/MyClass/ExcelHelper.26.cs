@@ -354,7 +354,7 @@ namespace seltalor.MyClass
                 #endregion
             }
 
-            return true;
+            return false;
         }
        
     }

@@ -262,9 +262,10 @@ namespace seltalor.MyClass
                     if (blnSucceed)
                     {
                         objTran.Commit();
-                        // frmSupplierImportWindow stays null if no import window is open, even
-                        // though the loop above checks for null.
-                        frmSupplierImportWindow.ShowProgressBar(100);
+                        // frmSupplierImportWindow stays null if no import window is open, so it
+                        // is checked for null here as in the loop above.
+                        if (frmSupplierImportWindow != null)
+                            frmSupplierImportWindow.ShowProgressBar(100);
                         System.Windows.MessageBox.Show(PblFunction.ReadTextFromLanguage("30109").Replace("?", intCounter.ToString()));
                     }
                     else

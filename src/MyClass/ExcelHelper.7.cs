@@ -421,9 +421,9 @@ namespace seltalor.MyClass
                         rdr.Close();
                     rdr = null;
                 }
-                // Excel is released only for direct printing. For preview and save-as, the Excel
-                // instance and its objects are left open for the user.
-                if (intPrintType != 3 && intPrintType != 2)
+                // Excel is released for direct printing, or when it was never made visible. For
+                // preview and save-as, a visible Excel instance and its objects are left open for the user.
+                if ((intPrintType != 3 && intPrintType != 2) || (excel != null && !excel.Visible))
                 {
                     if (xlWorksheet != null)
                     {

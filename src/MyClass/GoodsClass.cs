@@ -852,7 +852,7 @@ namespace seltalor.MyClass
                     GrossProfitClass clsTmp = new GrossProfitClass();
                     clsTmp.VoucherDate = rdm["voucher_date"].ToString();
                     clsTmp.VoucherTypeID = rdm["voucher_type_id"].ToString();
-                    clsTmp.Qty = Math.Round(decimal.Parse(rdm["qty"].ToString()), Var.gSysParas.QtyDecimalPlaces).ToString();
+                    clsTmp.Qty = Math.Round(decimal.Parse(rdm["qty_small_unit"].ToString()), Var.gSysParas.QtyDecimalPlaces).ToString();
                     clsTmp.UnitCost =null;
                     clsTmp.Amount = null;
                     intRowCount = int.Parse(clsTmp.VoucherTypeID);
@@ -861,7 +861,7 @@ namespace seltalor.MyClass
                         clsTmp.UnitCost = Math.Round(decimal.Parse(rdm["price_after_discount"].ToString()), Var.gSysParas.UnitCostDecimalPlaces).ToString();
                         clsTmp.Amount = Math.Round(decimal.Parse(rdm["amount"].ToString()), Var.gSysParas.AmountDecimalPlaces).ToString();
                     }
-                    //先用什么单位都没有关系，计算完单位成本后再转
+                    //数量一律用小单位（qty_small_unit），计算完单位成本后再转
                     clsTmp.UnitID = rdm["unit_id"].ToString();
                     clsTmp.IsSmallUnit = int.Parse(rdm["is_small_unit"].ToString());
                     clsList.Add(clsTmp);
@@ -917,6 +917,10 @@ namespace seltalor.MyClass
                         decTotalQty += decQty;
                         decRowAmount = decimal.Parse(clsList[i].Amount);
                         decTotalAmount += decRowAmount;
+                        if (decTotalQty != decimal.Zero && decTotalAmount != decimal.Zero)
+                        {
+                            decUnitCost = Math.Round(decTotalAmount / decTotalQty, Var.gSysParas.UnitCostDecimalPlaces);
+                        }
 
                     }
                 }
@@ -941,6 +945,17 @@ namespace seltalor.MyClass
                     if (strTmp != null && strTmp.Length > 0)
                     {
                         decUnitCost = Math.Round(decimal.Parse(strTmp), Var.gSysParas.PriceDecimalPlaces);
+                    }
+                }
+                else if (!blnIsUsingSmallUnit)
+                {
+                    strSQL = "select unit_conversion_rate from goods where goods_id=@goods_id and enabled_double_units=1";
+                    cmd = new MySqlCommand(strSQL, MysqlClass.Connection);
+                    cmd.Parameters.AddWithValue("@goods_id", strGoodsID);
+                    strTmp = GetScalarText(cmd);
+                    if (strTmp != null && strTmp.Length > 0)
+                    {
+                        decUnitCost = Math.Round(decUnitCost * decimal.Parse(strTmp), Var.gSysParas.UnitCostDecimalPlaces);
                     }
                 }
             }

@@ -13,6 +13,7 @@ namespace seltalor.MyClass
     [Serializable]
     public class InitialClass : INotifyPropertyChanged, ICloneable
     {
+        [field: NonSerialized]
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
         private string mstrInitialQty;  //初期数量

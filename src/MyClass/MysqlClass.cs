@@ -88,7 +88,18 @@ namespace seltalor.MyClass
                     string strPswEncrpySave = EncryptClass.DESEncrypt(strPSW, "YOUR_KEY", "YOUR_IV_");
                     ini.WriteString("mysql", "PSW", strPswEncrpySave);
                 }
-                else strPSW = EncryptClass.DESDecrypt(strPSW, "YOUR_KEY", "YOUR_IV_");
+                else
+                {
+                    try
+                    {
+                        strPSW = EncryptClass.DESDecrypt(strPSW, "YOUR_KEY", "YOUR_IV_");
+                    }
+                    catch
+                    {
+                        string strPswEncrpySave = EncryptClass.DESEncrypt(strPSW, "YOUR_KEY", "YOUR_IV_");
+                        ini.WriteString("mysql", "PSW", strPswEncrpySave);
+                    }
+                }
                 Password = strPSW;
                 DBName = ini.ReadString("mysql", "DbName", "").Trim();
             }
@@ -332,12 +343,14 @@ namespace seltalor.MyClass
         public static bool RestoreDBFromSQL(string strSqlFilePath, string strDBName, MySqlConnection cnn)
         {
             bool blnSuccess = false;
+            bool blnCreated = false;
             try
             {
                 if (ExistsDB(strDBName, cnn) == false)  //如果数据库不存在，则创建
                 {
                     MySqlCommand cmd = new MySqlCommand("CREATE DATABASE IF NOT EXISTS seltalor DEFAULT CHARACTER SET utf8   DEFAULT COLLATE utf8_general_ci", cnn);
                     if (cmd.ExecuteNonQuery() <= 0) return false;
+                    blnCreated = true;
                     cmd = new MySqlCommand("use seltalor", cnn);
                     if (cmd.ExecuteNonQuery() < 0) return false;
                 }
@@ -350,7 +363,7 @@ namespace seltalor.MyClass
             }
             finally
             {
-                if (blnSuccess == false)  //如果失败，则删除该数据库
+                if (blnSuccess == false && blnCreated)  //如果失败，则删除本次新建的数据库
                 {
                     MySqlCommand cmd = new MySqlCommand("DROP DATABASE  seltalor", cnn);
                     cmd.ExecuteNonQuery();

@@ -442,9 +442,9 @@ namespace seltalor.MyClass
                 {
                     // Rewinds first, because decoding has already moved the position to the end.
                     oStreamTemp.Position = 0;
-                    // Disposing the BinaryReader also closes the underlying stream. The image's
-                    // StreamSource cannot be read again after this.
-                    using (BinaryReader binaryReader = new BinaryReader(oStreamTemp))
+                    // The BinaryReader leaves the underlying stream open, so the image's
+                    // StreamSource can be read again later.
+                    using (BinaryReader binaryReader = new BinaryReader(oStreamTemp, System.Text.Encoding.UTF8, true))
                     {
                         strResult = binaryReader.ReadBytes((Int32)oStreamTemp.Length);
                     }

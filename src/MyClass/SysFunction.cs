@@ -287,13 +287,13 @@ namespace seltalor.MyClass
         {
             try
             {
-                Var.NeedRefreshCustomer_SO = true;
-                Var.NeedRefreshCustomer_SB = true;
-                Var.NeedRefreshCustomer_CustomerStatement = true;
-                Var.NeedRefreshCustomer_CustomerDue = true;
-                Var.NeedRefreshCustomer_GrossProfit = true;
-                Var.NeedRefreshCustomer_Receipt = true;
-                Var.NeedRefreshCustomer_ExclusivePrice = true;
+                Var.NeedRefreshCustomer_SO = blnNeedRefresh;
+                Var.NeedRefreshCustomer_SB = blnNeedRefresh;
+                Var.NeedRefreshCustomer_CustomerStatement = blnNeedRefresh;
+                Var.NeedRefreshCustomer_CustomerDue = blnNeedRefresh;
+                Var.NeedRefreshCustomer_GrossProfit = blnNeedRefresh;
+                Var.NeedRefreshCustomer_Receipt = blnNeedRefresh;
+                Var.NeedRefreshCustomer_ExclusivePrice = blnNeedRefresh;
             }
             catch (Exception ex)
             {

@@ -374,8 +374,7 @@ namespace seltalor.Purchase
 
         /// <summary>
         /// Reads the lines of one order in entry order with absolute quantities, rounded to
-        /// QtyDecimalPlaces. Errors are shown here and not rethrown, so the caller gets the lines
-        /// read up to that point.
+        /// QtyDecimalPlaces. Errors are shown here and not rethrown, and the caller then gets null.
         /// </summary>
         private ObservableCollection<GoodsChoseClass> LoadPODetailForSO(string strPOID, Boolean blnNeedCloseCnn = true)
         {
@@ -455,6 +454,7 @@ namespace seltalor.Purchase
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                oclDetail = null;
             }
             finally
             {
@@ -534,6 +534,10 @@ namespace seltalor.Purchase
                         // order is deleted, and they are passed on to be returned to the sales
                         // order.
                         oclDetail = LoadPODetailForSO(strPOID);
+                        if (oclDetail == null)
+                        {
+                            return;
+                        }
                     }
 
                     if (DeleteClass.DeletePO(strPOID, intIsFromSO, oclDetail))
@@ -960,6 +964,7 @@ namespace seltalor.Purchase
                     intCurPageNo = 1;
                 else if (intCurPageNo > mintTotalPageNo)
                     intCurPageNo = mintTotalPageNo;
+                mintCurPageNo = intCurPageNo;
 
                 txtCurPageNo.Text = intCurPageNo.ToString() + " / " + mintTotalPageNo.ToString();
 

@@ -26,6 +26,13 @@ namespace seltalor.Purchase
         /// Serial counter for header rows. It is reset to 0 at the start of each search.
         /// </summary>
         private int mintSN;
+        /// <summary>
+        /// Supplier and date range of the rows now in the list, used by export.
+        /// </summary>
+        private string mstrShownSupplierID;
+        private string mstrShownSupplierName;
+        private string mstrShownFromDate;
+        private string mstrShownToDate;
 
         public SupplierStatement()
         {
@@ -203,12 +210,11 @@ namespace seltalor.Purchase
                 
                 string strSupplierID;
                 
-                string strCustomerName = this.cboSupplier.Text;
-                // The selection is read without a null check, so export relies on a supplier being
-                // chosen. The rows only exist after a search that required one.
-                strSupplierID = this.cboSupplier.SelectedValue.ToString();
-                string strFromDate = PblFunction.FormatDate(dateFrom.SelectedDate.Value);
-                string strToDate = PblFunction.FormatDate(dateTo.SelectedDate.Value);
+                string strCustomerName = mstrShownSupplierName;
+                // The supplier and dates are those of the search that built the rows.
+                strSupplierID = mstrShownSupplierID;
+                string strFromDate = mstrShownFromDate;
+                string strToDate = mstrShownToDate;
                 ExcelHelper.ExportSupplierStatement(this.mcolStatement, strSupplierID, strCustomerName, strFromDate, strToDate);
 
                 
@@ -547,6 +553,10 @@ namespace seltalor.Purchase
                 {
                     mcolStatement.Clear();
                 }
+                mstrShownSupplierID = strSupplierID;
+                mstrShownSupplierName = this.cboSupplier.Text;
+                mstrShownFromDate = strVoucherDate;
+                mstrShownToDate = strVoucherDateTo;
 
 
                 strSQL = "select money_io.* ,DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d') as voucher_date_new " +

@@ -584,6 +584,7 @@ namespace seltalor.Sale
                     // below goes negative until clamped.
                     if (intCurPageNo > mintTotalPageNo) intCurPageNo = mintTotalPageNo;
                 }
+                mintCurPageNo = intCurPageNo;
                 txtCurPageNo.Text = intCurPageNo.ToString() + " / " + mintTotalPageNo.ToString();
 
                 if (mintTotalPageNo <= 1)

@@ -292,6 +292,7 @@ namespace seltalor.Sale
                 {
                     intCurPageNo = mintTotalPageNo;
                 }
+                mintCurPageNo = intCurPageNo;
 
                 txtCurPageNo.Text = Convert.ToString(intCurPageNo);
 
@@ -554,7 +555,7 @@ namespace seltalor.Sale
                     MessageBox.Show(PblFunction.ReadTextFromLanguage("30034"));
                     return;
                 }
-                string strCustomerID = cboCustomer.SelectedValue.ToString();
+                string strCustomerID = mstrCustomerID;
                 Save(strCustomerID);
             }
             catch (Exception ex)

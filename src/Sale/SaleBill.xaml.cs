@@ -1088,6 +1088,7 @@ namespace seltalor.Sale
 				this.txtTotalQty.Text = "0";
 				this.txtTotalAmount.Text = "0";
 				this.txtTotalAmountAfterDiscount.Text = "0";
+				this.txtDiscountRateWhole.Text = "100.00";
 				this.txtThisCollection.Text = "0";
 				this.cboSettlementAccount.SelectedIndex = -1;
 				this.txtDesc.Text = "";
@@ -1158,8 +1159,8 @@ namespace seltalor.Sale
 
 		/// <summary>
 		/// Recomputes the rows, quantity and totals from the lines, then applies the whole-bill
-		/// discount. The rate is divided by 100 and rounded to 2 places, so 95.5 % gives 0.96 and
-		/// 200.00 becomes 192.00. The collected amount is reset to the full total or to 0,
+		/// discount. The rate is divided by 100, so 95.5 % gives 0.955 and 200.00 becomes 191.00.
+		/// The collected amount is reset to the full total or to 0,
 		/// according to the setting, which overwrites any amount the user typed.
 		/// </summary>
 		private void UpdateTotalQtyAmount()
@@ -1184,7 +1185,7 @@ namespace seltalor.Sale
 					this.txtDiscountRateWhole.Text = "100.00";
 				}
 				
-				decDiscount = System.Math.Round((decimal.Parse(this.txtDiscountRateWhole.Text) / 100),2);
+				decDiscount = decimal.Parse(this.txtDiscountRateWhole.Text) / 100;
 				
 				decTotalAmountAfterDis = decTotalAmount * decDiscount;
 				this.txtTotalAmountAfterDiscount.Text = System.Math.Round(decTotalAmountAfterDis, Var.gSysParas.AmountDecimalPlaces).ToString();
@@ -1551,7 +1552,7 @@ namespace seltalor.Sale
 
 		/// <summary>
 		/// Typing the whole-bill rate recalculates the discounted total, for example 200.00 × 0.90
-		/// = 180.00. The collected amount is reset to 0 each time.
+		/// = 180.00. The collected amount is reset to 0, or to that total for the walk-in customer.
 		/// </summary>
 		private void txtDiscountRateWhole_TextChanged(object sender, TextChangedEventArgs e)
 		{
@@ -1566,13 +1567,14 @@ namespace seltalor.Sale
 				if(strValue.Length <= 0) {
 					return;
 				}
-				decDiscountRate = System.Math.Round((decimal.Parse(strValue) / 100),2);
+				decDiscountRate = decimal.Parse(strValue) / 100;
 
 				decTotalAmount = decimal.Parse(this.txtTotalAmount.Text);
 				this.txtTotalAmountAfterDiscount.Text = System.Math.Round(decTotalAmount * decDiscountRate, Var.gSysParas.AmountDecimalPlaces).ToString();
 				if(this.txtThisCollection != null) {
 					this.txtThisCollection.Text = "0";
 				}
+				this.HandleReservedCustomer(this.cboCustomer.SelectedValue == null ? null : this.cboCustomer.SelectedValue.ToString());
 			}
 			catch(Exception ex) {
 				MessageBox.Show(ex.Message);
@@ -3266,7 +3268,9 @@ namespace seltalor.Sale
 						}
 						string strGoodsID = this.mcolGoodsChose[i].GoodsID;
 						decimal decQTY = decimal.Parse(this.mcolGoodsChose[i].QTY);
-						decimal decInventory = decimal.Parse(GoodsClass.GetInventory(strGoodsID, this.mcolGoodsChose[i].UnsingSmallUnit, false, false, strWarehouseID, false));
+						// In modify mode a saved line's own stock_io row is left out of the stock.
+						decimal decInventory = decimal.Parse(GoodsClass.GetInventory(strGoodsID, this.mcolGoodsChose[i].UnsingSmallUnit, false, false, strWarehouseID, false
+							, null, (this.mintOPType == 2 && this.mcolGoodsChose[i].IsNewAdded == false) ? this.mcolGoodsChose[i].DetailID : null));
 
 						if(decQTY > decimal.Zero && decQTY > decInventory) {//decreases inventory shouldn't greate the inventory
 							if (blnShowMsg) {
@@ -3413,7 +3417,9 @@ namespace seltalor.Sale
 				}
 
 				if (this.mstrOrderID != null && this.mstrOrderID.Length > 0) {
-					blnWillCommitAndClear = DeleteClass.UpdateSalesShippedQty(objMyTran, this.mstrOrderID);
+					if (DeleteClass.UpdateSalesShippedQty(objMyTran, this.mstrOrderID) == false) {
+						return false;
+					}
 				}
 
 				//if selling, update exclusive price

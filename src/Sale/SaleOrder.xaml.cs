@@ -707,6 +707,7 @@ namespace seltalor.Sale
       txtTotalAmount.Text = "";
 
       txtTotalAmountAfterDiscount.Text = "";
+      txtDiscountRateWhole.Text = "100.00";
       txtDiposit.Text = "";
       txtDesc.Text = "";
       mintSN = 0;
@@ -749,7 +750,7 @@ namespace seltalor.Sale
         if(txtDiscountRateWhole.Text.Length <= 0) {
           txtDiscountRateWhole.Text = "100.00";
         }
-        decDiscountRateWholeOrder = Math.Round(decimal.Parse(txtDiscountRateWhole.Text) / 100, 2);
+        decDiscountRateWholeOrder = decimal.Parse(txtDiscountRateWhole.Text) / 100;
         decTotalAmountAfterDiscount = decTotalAmount * decDiscountRateWholeOrder;
         txtTotalAmountAfterDiscount.Text = Math.Round(decTotalAmountAfterDiscount, Var.gSysParas.AmountDecimalPlaces).ToString();
 
@@ -1200,7 +1201,7 @@ namespace seltalor.Sale
       //查找商品的位置
       for (i = 0; i < mcolGoodsChose.Count; i++) {
         if (mcolGoodsChose[i].SN.Equals(strSN)) {
-          if(mintOPType == 2) {
+          if(mintOPType == 2 && mcolGoodsChose[i].DetailID != null) {
             mcolGoodsRemove.Add(mcolGoodsChose[i]);
           }
           mcolGoodsChose.RemoveAt(i);
@@ -1841,7 +1842,7 @@ namespace seltalor.Sale
         {
           return;
         }
-        decDiscountRateWholeOrder = Math.Round(decimal.Parse(strRate) / 100, 2);
+        decDiscountRateWholeOrder = decimal.Parse(strRate) / 100;
         decTotalAmount = decimal.Parse(txtTotalAmount.Text);
         txtTotalAmountAfterDiscount.Text = Math.Round(decTotalAmount * decDiscountRateWholeOrder, Var.gSysParas.AmountDecimalPlaces).ToString();
       }

@@ -873,8 +873,7 @@ namespace seltalor.Sale
                     mintTotalPageNo = mintTotalPageNo + 1;
                 }
 
-                // The clamp applies only to the local copy. mintCurPageNo itself is left
-                // unchanged.
+                // The clamped page number is stored back in mintCurPageNo.
                 if (intCurPageNo < 1)
                 {
                     intCurPageNo = 1;
@@ -883,6 +882,7 @@ namespace seltalor.Sale
                 {
                     intCurPageNo = mintTotalPageNo;
                 }
+                mintCurPageNo = intCurPageNo;
 
                 txtCurPageNo.Text = intCurPageNo.ToString() + " / " + mintTotalPageNo.ToString();
 

@@ -678,6 +678,7 @@ namespace seltalor.Sale
                 {
                     intCurPageNo = mintTotalPageNo;
                 }
+                mintCurPageNo = intCurPageNo;
 
                 txtCurPageNo.Text = intCurPageNo.ToString() + " / " + mintTotalPageNo.ToString();
 

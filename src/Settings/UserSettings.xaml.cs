@@ -576,6 +576,7 @@ namespace seltalor.Settings
                 {
                     intCurPageNo = mintTotalPageNo;
                 }
+                mintCurPageNo = intCurPageNo;
 
                 //顯示頁數
                 txtCurPageNo.Text = intCurPageNo.ToString() + " / " + mintTotalPageNo.ToString();

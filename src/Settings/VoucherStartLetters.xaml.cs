@@ -99,10 +99,9 @@ namespace seltalor.Settings
             {
                 for (I = 0; I < mcolStartLetters.Count; I++)
                 {
-                    // Comparison is exact and case-sensitive, while the save uppercases every
-                    // prefix, so "so" and "SO" both pass this check yet are stored as the same
-                    // value.
-                    if (mcolStartLetters[I].Equals(strStartLetters))
+                    // Comparison ignores case, since the save uppercases every prefix, so "so"
+                    // and "SO" count as the same value.
+                    if (mcolStartLetters[I].ToUpper().Equals(strStartLetters.ToUpper()))
                     {
                         Find = true;
                         break;

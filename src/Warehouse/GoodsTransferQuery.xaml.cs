@@ -762,6 +762,8 @@ namespace seltalor.Warehouse
                     intCurPageNo = mintTotalPageNo;
                 }
 
+                mintCurPageNo = intCurPageNo;
+
                 this.txtCurPageNo.Text = intCurPageNo.ToString() + " / " + mintTotalPageNo.ToString();
 
                 //[首页][上页][下页][末页]

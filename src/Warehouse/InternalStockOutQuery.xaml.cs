@@ -689,8 +689,8 @@ namespace seltalor.Warehouse
                     mintTotalPageNo++;
                 }
 
-                // The clamp applies only to this local copy. mintCurPageNo keeps the value that
-                // was passed in. With zero records the page is clamped to 0.
+                // The clamped page is stored back in mintCurPageNo. With zero records the page is
+                // clamped to 0.
                 if (intCurPageNo < 1)
                 {
                     intCurPageNo = 1;
@@ -699,6 +699,8 @@ namespace seltalor.Warehouse
                 {
                     intCurPageNo = mintTotalPageNo;
                 }
+
+                mintCurPageNo = intCurPageNo;
 
                 //---Show current Page at Text
                 txtCurPageNo.Text = intCurPageNo.ToString() + " / " + mintTotalPageNo.ToString();

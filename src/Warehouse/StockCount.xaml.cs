@@ -967,8 +967,10 @@ namespace seltalor.Warehouse
                             mcolGoodsChose[i].UnitName = strSmallUnitName;
                             mcolGoodsChose[i].UnsingSmallUnit = true;
                         }
-                        UpdateTotalQty();
                         UpdateInventory(true, strGoodsID);
+                        UpdateQty(true, strGoodsID);
+                        UpdateCost(true, strGoodsID);
+                        UpdateTotalQty();
                         break;
                     }
                 }

@@ -653,6 +653,7 @@ namespace seltalor.Warehouse
                     intCurPageNo = mintTotalPageNo;
                 }
 
+                mintCurPageNo = intCurPageNo;
                 txtCurPageNo.Text = intCurPageNo.ToString() + " / " + mintTotalPageNo.ToString();
 
                 if (mintTotalPageNo <= 1)

@@ -298,6 +298,11 @@ namespace seltalor.Warehouse
                     return;
                 }
 
+                if (!HasRightModify(mstrWarehouseID))
+                {
+                    return;
+                }
+
                 ShowEdit(mstrWarehouseID);
             }
             catch (Exception ex)

@@ -717,6 +717,8 @@ namespace seltalor.Funds
                     }
                 }
 
+                mintCurPageNo = intCurPageNo;
+
                 this.txtCurPageNo.Text = intCurPageNo.ToString() + " / " + mintTotalPageNo.ToString();
 
 

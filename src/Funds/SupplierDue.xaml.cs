@@ -97,8 +97,8 @@ namespace seltalor.Funds
 
         private void btnPrevPage_Click(object sender, RoutedEventArgs e)
         {
-            // Below page 1 the number is only reset, without a redraw. This happens when it was
-            // set to 0 by Last on an empty list.
+            // Below page 1 the number is only reset, without a redraw. This happens when a search
+            // found nothing and ShowCurPage stored page 0.
             if (this.mintCurPageNo > 1)
             {
                 this.mintCurPageNo--;
@@ -461,6 +461,7 @@ namespace seltalor.Funds
                 {
                     intCurPageNo = this.mintTotalPageNo;
                 }
+                this.mintCurPageNo = intCurPageNo;
                 this.txtCurPageNo.Text = intCurPageNo.ToString() + " / " + this.mintTotalPageNo.ToString();
                 if (this.mintTotalPageNo <= 1)
                 {

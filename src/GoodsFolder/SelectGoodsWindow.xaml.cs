@@ -454,6 +454,7 @@ namespace seltalor.GoodsFolder
                 {
                     intCurPageNo = mintTotalPageNo;
                 }
+                mintCurPageNo = intCurPageNo;
 
                 txtCurPageNo.Text = intCurPageNo.ToString() + " / " + mintTotalPageNo.ToString();
 

@@ -825,7 +825,8 @@ namespace seltalor.Funds
 
                         // After a committed add, the form resets to one blank row for the next
                         // entry. After a committed modify, the queued deletions have been applied
-                        // and the queue is cleared.
+                        // and the queue is cleared; the rows are reloaded so rows just inserted
+                        // carry their row_id and are updated, not inserted, on the next save.
                         if (mintOPType == Mode.OPType.ADD)
                         {
                             ClearData();
@@ -833,6 +834,7 @@ namespace seltalor.Funds
                         else if (mintOPType == Mode.OPType.MODIFY)
                         {
                             mcolRemove.Clear();
+                            LoadDetail(mstrVoucherID);
                         }
 
                         // Flags the other-expense query tab so that it reloads and shows this

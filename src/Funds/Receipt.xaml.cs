@@ -825,11 +825,15 @@ namespace seltalor.Funds
                         transaction.Commit();
                         // After a successful add, the form is reset to a single empty row for the
                         // next receipt. After an edit, the pending delete list is cleared so the
-                        // same rows are not deleted again.
+                        // same rows are not deleted again, and the rows are reloaded so rows just
+                        // inserted carry their row_id and are not inserted again.
                         if (gintOPType == Mode.OPType.ADD)
                             ClearData();
                         else if (gintOPType == Mode.OPType.MODIFY)
+                        {
                             this.mcolSARemove.Clear();
+                            LoadDetail(gstrID);
+                        }
 
                         if (this.cboCustomer.SelectedValue != null)
                         {

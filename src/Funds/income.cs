@@ -766,6 +766,9 @@ namespace seltalor.Funds
                         else if (mintOPType == Mode.OPType.MODIFY)
                         {
                             mcolRemove.Clear();
+                            // Reload so rows just inserted carry their row_id and are updated, not
+                            // inserted, on the next save.
+                            LoadDetail(mstrVoucherID);
                         }
                         // This flags the income query tab to reload its results.
                         MyClass.Var.NeedRefreshOtherIncomeQuery = true;

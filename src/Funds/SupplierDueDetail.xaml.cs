@@ -127,7 +127,7 @@ namespace seltalor.Funds
 
                 //取供应商模块登记的所有历史应付余额调整
                 strSql = "select sum(due_added) as total from money_io ";
-                strSql += " where customer_supplier_id=@id and is_valid=1";
+                strSql += " where owner_id=@owner_id and customer_supplier_id=@id and is_valid=1";
                 if (strDateFrom!=null)
                 {
                     // Only vouchers dated strictly before the range start are counted here. The
@@ -174,6 +174,7 @@ namespace seltalor.Funds
         {
             MySqlCommand cmd = new MySqlCommand(strSql, MysqlClass.Connection);
             cmd.Parameters.AddWithValue("@id", strID);
+            cmd.Parameters.AddWithValue("@owner_id", Var.gstrOwnerID);
             return Convert.ToString(cmd.ExecuteScalar());
         }
 
@@ -428,8 +429,8 @@ namespace seltalor.Funds
 
                 string strSql = "select money_io.* , DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d') as voucher_date_new  from ";
                 strSql += " money_io ";
-                // This filter applies only to the listed vouchers. The opening balance in
-                // LoadInitialData does not filter by owner_id.
+                // The opening balance in LoadInitialData filters by owner_id too, so both are
+                // built from the same row sets.
                 strSql += " where money_io.owner_id=@owner_id";//这个单据列表只要是发生在当前机构的 调整机构后 可以看到期初调整记录了
                 strSql += " and money_io.is_valid=1 ";
                 strSql += " and money_io.customer_supplier_id=@supplier_id";

@@ -250,8 +250,8 @@ namespace seltalor.MyClass
             }
             catch (System.Exception ex)
             {
-                // Errors are shown to the user instead of being rethrown; the method still returns
-                // true.
+                // Errors are shown to the user instead of being rethrown; the method returns
+                // false.
                 MessageBox.Show(ex.Message);
 
             }
@@ -280,9 +280,8 @@ namespace seltalor.MyClass
                     }
                 }
             }
-            // Returns true after a failure as well; false comes only from the cancelled save
-            // dialog.
-            return true;
+            // Returns false after a failure as well as after the cancelled save dialog.
+            return bCatch;
         }
     }
 }

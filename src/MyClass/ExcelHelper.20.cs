@@ -260,9 +260,9 @@ namespace seltalor.MyClass
                 #endregion
             }
 
-            // True is returned even when an exception was caught and shown; only a cancelled save
-            // dialog returns false.
-            return true;
+            // False is returned when an exception was caught and shown, or the save dialog was
+            // cancelled.
+            return bCancel;
         }
     }
 }

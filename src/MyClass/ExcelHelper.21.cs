@@ -10,8 +10,8 @@ namespace seltalor.MyClass
     partial class ExcelHelper
     {
         /// <summary>
-        /// Returns false only when the save dialog is cancelled. Otherwise it returns true,
-        /// including after an error that has been shown in a message box.
+        /// Returns false when the save dialog is cancelled or after an error that has been shown
+        /// in a message box. Otherwise it returns true.
         /// </summary>
         public static bool ExportSalesBillQuery(DataSet ds, String strDateFrom, String strDateTo, String strTotalAmount)
         {
@@ -244,7 +244,7 @@ namespace seltalor.MyClass
                     }
                 }
             }
-            return true;
+            return false;
         }
     }
 }

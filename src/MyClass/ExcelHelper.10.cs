@@ -458,9 +458,9 @@ namespace seltalor.MyClass
 
 
 
-                // In preview mode the worksheet is not released and Excel is not closed, so the
-                // visible preview window stays open for the user.
-                if (!blnIsPreview)
+                // In preview mode a visible Excel is not released or closed, so the preview window
+                // stays open for the user; one never made visible is closed.
+                if (!blnIsPreview || (objApp != null && !objApp.Visible))
                 {
                     if (objWorksheet != null)
                     {

@@ -385,9 +385,9 @@ namespace seltalor.MyClass
                     }
                     rsData = null;
                 }
-                // In preview Excel is left running and open for the user. Otherwise the sheet is
-                // released and the Excel process is ended, even after an error.
-                if (blnIsPreview == false)
+                // In preview a visible Excel is left running and open for the user. Otherwise the
+                // sheet is released and the Excel process is ended, even after an error.
+                if (blnIsPreview == false || (excelApp != null && !excelApp.Visible))
                 {
                     if (workSheet != null)
                     {

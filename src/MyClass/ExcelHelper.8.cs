@@ -472,9 +472,9 @@ namespace seltalor.MyClass
                     readerSoDetail = null;
                 }
 
-                // The Excel process is ended only after printing. In preview mode it belongs to
-                // the user.
-                if (blnIsPreview == false)
+                // The Excel process is ended after printing, or when it was never made visible. In
+                // preview mode a visible Excel belongs to the user.
+                if (blnIsPreview == false || (excel != null && !excel.Visible))
                 {
                     if (wordSheet != null)
                     {

@@ -244,9 +244,9 @@ namespace seltalor.MyClass
             {
                 // Closes a reader left open when an exception broke out of one of the steps above.
                 if (mySqlDataReader != null) { if (!mySqlDataReader.IsClosed) { mySqlDataReader.Close(); } mySqlDataReader = null; } 
-                // Excel is only shut down after a direct print. Preview and open leave it running
-                // because the user is still working in it.
-                if (intPrintType == 1)//direct print
+                // Excel is shut down after a direct print, or when it was never made visible.
+                // Preview and open leave a visible Excel running because the user is still working in it.
+                if (intPrintType == 1 || (myExcel != null && !myExcel.Visible))//direct print
                 {
                     if (sheet != null)
                     {

@@ -380,10 +380,17 @@ namespace seltalor.MyClass
                     }
 
                     // The value is rounded again to the amount precision before it is turned into
-                    // words.
-                    decimal decAmountIW = Math.Round(decimal.Parse(objRs["total_amount_new"].ToString()), Var.gSysParas.AmountDecimalPlaces);
+                    // words. Users without cost rights get a blank.
+                    if (Var.gUser.ViewCost == 1 || Var.gUser.IsAdmin == 1)
+                    {
+                        decimal decAmountIW = Math.Round(decimal.Parse(objRs["total_amount_new"].ToString()), Var.gSysParas.AmountDecimalPlaces);
 
-                    RepalceAllStrOnExcel(objSheet, FIELD_AMOUNT_IN_WORDS, PblFunction.AmountInWords(decAmountIW), false);
+                        RepalceAllStrOnExcel(objSheet, FIELD_AMOUNT_IN_WORDS, PblFunction.AmountInWords(decAmountIW), false);
+                    }
+                    else
+                    {
+                        RepalceAllStrOnExcel(objSheet, FIELD_AMOUNT_IN_WORDS, "", false);
+                    }
                     RepalceAllStrOnExcel(objSheet, FIELD_CREATED_BY, objRs["name_created_by"].ToString().Trim(), false);
                     RepalceAllStrOnExcel(objSheet, FIELD_DESC, objRs["description"].ToString().Trim(), false);
                 }
@@ -476,9 +483,9 @@ namespace seltalor.MyClass
                 }
 
 
-                // For preview and open, Excel stays running and visible, and the user closes it.
+                // For preview and open, a visible Excel stays running, and the user closes it.
                 // In every other case the sheet is released and the Excel process ends.
-                if (intPrintType == 3 || intPrintType == 2)
+                if ((intPrintType == 3 || intPrintType == 2) && objApp != null && objApp.Visible)
                 {
 
                 }

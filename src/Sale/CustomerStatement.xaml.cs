@@ -17,6 +17,7 @@ namespace seltalor.Sale
         private ObservableCollection<CustomerClass> mcolCustomers = new ObservableCollection<CustomerClass>();
 
         private int mintSN = 0;
+        private string mstrShownCustomerID, mstrShownCustomerName, mstrShownDateFrom, mstrShownDateTo;
 
         public CustomerStatement()
         {
@@ -200,10 +201,10 @@ namespace seltalor.Sale
                     Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
 
                     string strCustomerID = string.Empty;
-                    string strCustomerName = this.cboCustomer.Text;
-                    strCustomerID = this.cboCustomer.SelectedValue.ToString();
-                    string strDateFrom = PblFunction.FormatDate(this.dateFrom.SelectedDate.Value);
-                    string strDateTo = PblFunction.FormatDate(this.dateTo.SelectedDate.Value);
+                    string strCustomerName = this.mstrShownCustomerName;
+                    strCustomerID = this.mstrShownCustomerID;
+                    string strDateFrom = this.mstrShownDateFrom;
+                    string strDateTo = this.mstrShownDateTo;
 
                     ExcelHelper.ExportCustomerStatement(this.mcolStatement, strCustomerID, strCustomerName, strDateFrom, strDateTo);
 
@@ -512,6 +513,10 @@ namespace seltalor.Sale
                 {
                     this.mcolStatement.Clear();
                 }
+                this.mstrShownCustomerID = strCustomerID;
+                this.mstrShownCustomerName = this.cboCustomer.Text;
+                this.mstrShownDateFrom = strDateFrom;
+                this.mstrShownDateTo = strDateTo;
                 strSQL = "select * ,DATE_FORMAT(voucher_date,'%Y-%m-%d') as voucher_date_new  " +
                          "from  money_io " +
                          "  where owner_id=" + Var.gstrOwnerID + " and customer_supplier_id=" + strCustomerID + " and is_valid=1  " +

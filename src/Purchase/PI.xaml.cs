@@ -1261,10 +1261,9 @@ namespace seltalor.Purchase
                     txtDiscountRateWhole.Text = "100.00";
                 }
 
-                // The percentage becomes a factor rounded to 2 places. Example: "90" gives 0.90,
-                // and a total of 1000 becomes 900. Finer rates lose precision; "95.5" turns into
-                // 0.96 under default banker's rounding.
-                decDiscountRate = Math.Round(decimal.Parse(txtDiscountRateWhole.Text) / 100, 2);
+                // The percentage becomes a factor. Example: "90" gives 0.90, and a total of 1000
+                // becomes 900; "95.5" gives 0.955.
+                decDiscountRate = decimal.Parse(txtDiscountRateWhole.Text) / 100;
                 decTotalAmountAfterDisRateWhole = decTotalAmount * decDiscountRate;
 
                 txtTotalAmountAfterDiscount.Text = Math.Round(decTotalAmountAfterDisRateWhole, MyClass.Var.gSysParas.AmountDecimalPlaces).ToString();
@@ -1653,7 +1652,7 @@ namespace seltalor.Purchase
 
                 
 
-                decDiscountRate = Math.Round(decimal.Parse(strDiscountRate) / 100, 2);
+                decDiscountRate = decimal.Parse(strDiscountRate) / 100;
                 decTotalAmount = decimal.Parse(txtTotalAmount.Text);
 
                 txtTotalAmountAfterDiscount.Text = Math.Round(decTotalAmount * decDiscountRate, MyClass.Var.gSysParas.AmountDecimalPlaces).ToString();
@@ -1821,9 +1820,9 @@ namespace seltalor.Purchase
         }
 
         /// <summary>
-        /// Removes the row with this SN. In edit mode the row is also queued in mcolGoodsRemove, so
-        /// SavePIDetail deletes its stock_io record. Rows added in this session would be queued as
-        /// well.
+        /// Removes the row with this SN. In edit mode a saved row is also queued in mcolGoodsRemove,
+        /// so SavePIDetail deletes its stock_io record. Rows added in this session have no record
+        /// and are not queued.
         /// </summary>
         private void imgRemove_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
@@ -1836,7 +1835,7 @@ namespace seltalor.Purchase
                 {
                     if (mcolGoodsChose[i].SN.Equals(strSN))
                     {
-                        if (mintOPType == Mode.OPType.MODIFY)
+                        if (mintOPType == Mode.OPType.MODIFY && mcolGoodsChose[i].DetailID != null)
                         {
                             mcolGoodsRemove.Add(mcolGoodsChose[i]);
                         }
@@ -3433,7 +3432,10 @@ namespace seltalor.Purchase
                 // received quantities are refreshed inside the same transaction.
                 if (mstrPOID != null && mstrPOID.Length > 0)
                 {
-                    MyClass.PurchaseClass.UpdateRecQty(transaction, mstrPOID);
+                    if (MyClass.PurchaseClass.UpdateRecQty(transaction, mstrPOID) == false)
+                    {
+                        return false;
+                    }
                 }
 
                 blnSuccess = true;

@@ -889,6 +889,7 @@ namespace seltalor.Purchase
                 txtTotalQty.Text = "0";
                 txtTotalAmount.Text = "0";
                 txtTotalAmountAfterDiscount.Text = "0";
+                txtDiscountRateWhole.Text = "100.00";
                 txtDeposit.Text = "0";
                 txtDesc.Text = "";
                 mintSN = 0;
@@ -921,7 +922,7 @@ namespace seltalor.Purchase
                     txtDiscountRateWhole.Text = "100.00";
                 }
 
-                decimal decDiscountRate = Math.Round(decimal.Parse(txtDiscountRateWhole.Text) / 100, 2);
+                decimal decDiscountRate = decimal.Parse(txtDiscountRateWhole.Text) / 100;
                 decimal decTotalAmountAfterDiscount = decTotalAmount * decDiscountRate;
                 txtTotalAmountAfterDiscount.Text = Math.Round(decTotalAmountAfterDiscount, Var.gSysParas.AmountDecimalPlaces).ToString();
             }
@@ -2701,7 +2702,7 @@ namespace seltalor.Purchase
                 }
 
                 decDiscountRateWhole= decimal.Parse(strDiscountRateWhole);
-                decRate = Math.Round(decDiscountRateWhole / 100, 2);
+                decRate = decDiscountRateWhole / 100;
                 decTotalAmount = decimal.Parse(txtTotalAmount.Text);
                 txtTotalAmountAfterDiscount.Text = Math.Round(decTotalAmount * decRate, Var.gSysParas.AmountDecimalPlaces).ToString();
             }

@@ -1335,7 +1335,7 @@ namespace seltalor.Sale
                     {
                         // Only in edit mode does a removed row have a stored detail row to delete
                         // on save; rows added in this session, or in add mode, are simply dropped.
-                        if (mintOPType == (Mode.OPType.MODIFY))
+                        if (mintOPType == (Mode.OPType.MODIFY) && this.mcolGoodsChose[i].DetailID != null)
                         {
                             this.mcolGoodsRemove.Add(this.mcolGoodsChose[i]);
                         }

@@ -262,19 +262,18 @@ namespace seltalor.GoodsFolder
                 return;
             }
             string strSelectedCategoryID = MyClass.PblFunction.SeparateStr(mstrSelectedIDLevelIssys, 0, '-');
-            string strSelectedCategoryImmutable = MyClass.PblFunction.SeparateStr(mstrSelectedIDLevelIssys, 1, '-');
-            string strSelectedCategoryLevel = MyClass.PblFunction.SeparateStr(mstrSelectedIDLevelIssys, 2, '-');
+            string strSelectedCategoryLevel = MyClass.PblFunction.SeparateStr(mstrSelectedIDLevelIssys, 1, '-');
+            string strSelectedCategoryImmutable = MyClass.PblFunction.SeparateStr(mstrSelectedIDLevelIssys, 2, '-');
 
-            // In the edit and delete handlers, field 1 is read as the immutable flag and field 2
-            // as the level. A value of 0 blocks the action.
-            if (int.Parse(strSelectedCategoryImmutable) == 0)
+            // Field 1 is the level and field 2 the system flag. Level 0, [All], cannot be renamed.
+            if (int.Parse(strSelectedCategoryLevel) == 0)
             {
                 MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30036"));
                 return;
             }
 
-            // Level-1 categories cannot be renamed.
-            if (int.Parse(strSelectedCategoryLevel) == 1)
+            // System categories cannot be renamed.
+            if (int.Parse(strSelectedCategoryImmutable) == 1)
             {
                 MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30045"));
                 return;
@@ -329,17 +328,17 @@ namespace seltalor.GoodsFolder
                 }
 
                 string strSelectedCategoryID = MyClass.PblFunction.SeparateStr(mstrSelectedIDLevelIssys, 0, '-');
-                string strSelectedCategoryImmutable = MyClass.PblFunction.SeparateStr(mstrSelectedIDLevelIssys, 1, '-');
-                string strSelectedCategoryLevel = MyClass.PblFunction.SeparateStr(mstrSelectedIDLevelIssys, 2, '-');
-                int intSelectedCategoryImmutable = int.Parse(strSelectedCategoryImmutable);
+                string strSelectedCategoryLevel = MyClass.PblFunction.SeparateStr(mstrSelectedIDLevelIssys, 1, '-');
+                string strSelectedCategoryImmutable = MyClass.PblFunction.SeparateStr(mstrSelectedIDLevelIssys, 2, '-');
+                int intSelectedCategoryLevel = int.Parse(strSelectedCategoryLevel);
 
-                if (intSelectedCategoryImmutable == 0)
+                if (intSelectedCategoryLevel == 0)
                 {
                     MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30037"));
                     return;
                 }
 
-                if (int.Parse(strSelectedCategoryLevel) == 1)
+                if (int.Parse(strSelectedCategoryImmutable) == 1)
                 {
                     MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30046"));
                     return;
@@ -348,7 +347,7 @@ namespace seltalor.GoodsFolder
                 // The result is pasted straight after "in", so it must already be a parenthesised
                 // ID list. It covers the selected category together with its descendants, so the
                 // goods check and the delete both apply to the whole subtree.
-                string strAllCategoryID = MyClass.GoodsClass.GetAllCategoryID(strSelectedCategoryID, intSelectedCategoryImmutable);
+                string strAllCategoryID = MyClass.GoodsClass.GetAllCategoryID(strSelectedCategoryID, intSelectedCategoryLevel);
 
                 // Deletion stops if even one goods row still points at any category in the
                 // subtree. "limit 0,1" means only one row needs to be found.

@@ -51,7 +51,7 @@ namespace seltalor.MyClass
             string strTemplateFile;
             string strSaveAsFilename;
 
-            bool bCatch = false;
+            bool blnSuccess = false;
 
             try
             {
@@ -246,7 +246,7 @@ namespace seltalor.MyClass
 
                 // Set only when every step succeeded, so the finally block keeps this Excel
                 // instance running and visible to the user.
-                bCatch = true;
+                blnSuccess = true;
             }
             catch (System.Exception ex)
             {
@@ -272,7 +272,7 @@ namespace seltalor.MyClass
                 }
 
                 // On failure the Excel process is ended so no hidden instance stays in memory.
-                if (bCatch == false)
+                if (blnSuccess == false)
                 {
                     if (excelApp != null)
                     {
@@ -281,7 +281,7 @@ namespace seltalor.MyClass
                 }
             }
             // Returns false after a failure as well as after the cancelled save dialog.
-            return bCatch;
+            return blnSuccess;
         }
     }
 }

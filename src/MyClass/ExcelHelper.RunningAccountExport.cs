@@ -31,7 +31,7 @@ namespace seltalor.MyClass
             bool bNeedDeleteRow = false;
             string strValue, strFile, strFileExcelTemplate, strRange;
             string filePath;
-            bool bCancel = false;
+            bool blnSuccess = false;
 
             try
             {
@@ -227,7 +227,7 @@ namespace seltalor.MyClass
                 // Set only after Excel has been shown to the user, so the finally block leaves
                 // that instance running; on any earlier failure the Excel process is killed
                 // instead.
-                bCancel = true;
+                blnSuccess = true;
             }
 
             catch (Exception e)
@@ -253,7 +253,7 @@ namespace seltalor.MyClass
                     objWkSheet = null;
                 }
 
-                if (bCancel == false && objExcelApp != null)
+                if (blnSuccess == false && objExcelApp != null)
                 {
                     ExcelHelper.KillProcess(objExcelApp);
                 }
@@ -262,7 +262,7 @@ namespace seltalor.MyClass
 
             // False is returned when an exception was caught and shown, or the save dialog was
             // cancelled.
-            return bCancel;
+            return blnSuccess;
         }
     }
 }

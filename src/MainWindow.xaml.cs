@@ -554,7 +554,7 @@ namespace seltalor
                             case Mode.OPType.ADD:
                                 strHeaderText = PblFunction.ReadTextFromLanguage("10466");
                                 break;
-                            case Mode.OPType.ADD_FROM:
+                            case Mode.OPType.VIEW:
                                 strHeaderText = PblFunction.ReadTextFromLanguage("10467");
                                 break;
                             case Mode.OPType.MODIFY:
@@ -605,7 +605,7 @@ namespace seltalor
                             case Mode.OPType.ADD:
                                 strHeaderText = PblFunction.ReadTextFromLanguage("10469");
                                 break;
-                            case Mode.OPType.ADD_FROM:
+                            case Mode.OPType.VIEW:
                                 strHeaderText = PblFunction.ReadTextFromLanguage("10470");
                                 break;
                             case Mode.OPType.MODIFY:
@@ -697,7 +697,7 @@ namespace seltalor
                                 case Mode.OPType.ADD:
                                     strHeaderText = PblFunction.ReadTextFromLanguage("10473");
                                     break;
-                                case Mode.OPType.ADD_FROM:
+                                case Mode.OPType.VIEW:
                                     strHeaderText = PblFunction.ReadTextFromLanguage("10474");
                                     break;
                                 case Mode.OPType.MODIFY:
@@ -720,7 +720,7 @@ namespace seltalor
                                 case Mode.OPType.ADD:
                                     strHeaderText = PblFunction.ReadTextFromLanguage("10476");
                                     break;
-                                case Mode.OPType.ADD_FROM:
+                                case Mode.OPType.VIEW:
                                     strHeaderText = PblFunction.ReadTextFromLanguage("10477");
                                     break;
                                 case Mode.OPType.MODIFY:
@@ -1093,7 +1093,7 @@ namespace seltalor
                                 case Mode.OPType.ADD:
                                     strHeaderText = PblFunction.ReadTextFromLanguage("10482");
                                     break;
-                                case Mode.OPType.ADD_FROM:
+                                case Mode.OPType.VIEW:
                                     strHeaderText = PblFunction.ReadTextFromLanguage("10483");
                                     break;
                                 case Mode.OPType.MODIFY:
@@ -1113,7 +1113,7 @@ namespace seltalor
                                 case Mode.OPType.ADD:
                                     strHeaderText = PblFunction.ReadTextFromLanguage("10485");
                                     break;
-                                case Mode.OPType.ADD_FROM:
+                                case Mode.OPType.VIEW:
                                     strHeaderText = PblFunction.ReadTextFromLanguage("10486");
                                     break;
                                 case Mode.OPType.MODIFY:
@@ -1190,7 +1190,7 @@ namespace seltalor
                             case 6:
                                 strHeaderText = PblFunction.ReadTextFromLanguage("10489");//请购新增
                                 break;
-                            case Mode.OPType.ADD_FROM:
+                            case Mode.OPType.VIEW:
                                 strHeaderText = PblFunction.ReadTextFromLanguage("10490");
                                 break;
                             case Mode.OPType.MODIFY:
@@ -1345,7 +1345,7 @@ namespace seltalor
                             case Mode.OPType.ADD:
                                 strHeaderText = PblFunction.ReadTextFromLanguage("10495");
                                 break;
-                            case Mode.OPType.ADD_FROM:
+                            case Mode.OPType.VIEW:
                                 strHeaderText = PblFunction.ReadTextFromLanguage("10496");
                                 break;
                             case Mode.OPType.MODIFY:
@@ -1413,7 +1413,7 @@ namespace seltalor
                             case Mode.OPType.ADD:
                                 strHeaderText = PblFunction.ReadTextFromLanguage("10498");
                                 break;
-                            case Mode.OPType.ADD_FROM:
+                            case Mode.OPType.VIEW:
                                 strHeaderText = PblFunction.ReadTextFromLanguage("10499");
                                 break;
                             case Mode.OPType.MODIFY:
@@ -1478,7 +1478,7 @@ namespace seltalor
                             case Mode.OPType.ADD:
                                 strHeaderText = PblFunction.ReadTextFromLanguage("20705");//费用支出
                                 break;
-                            case Mode.OPType.ADD_FROM:
+                            case Mode.OPType.VIEW:
                                 strHeaderText = PblFunction.ReadTextFromLanguage("10501");
                                 break;
                             case Mode.OPType.MODIFY:
@@ -1542,8 +1542,8 @@ namespace seltalor
                             case Mode.OPType.ADD:
                                 strHeaderText = PblFunction.ReadTextFromLanguage("20704");//其它收入
                                 break;
-                            case Mode.OPType.ADD_FROM:
-                                // Income reuses the same header texts for ADD_FROM and MODIFY as
+                            case Mode.OPType.VIEW:
+                                // Income reuses the same header texts for VIEW and MODIFY as
                                 // Expense does.
                                 strHeaderText = PblFunction.ReadTextFromLanguage("10501");
                                 break;
@@ -1642,7 +1642,7 @@ namespace seltalor
                         // An unknown or ADD type is turned into ADD here rather than rejected.
                         // This way the screen always opens.
                         switch (gintOPType) {
-                            case Mode.OPType.ADD_FROM:
+                            case Mode.OPType.VIEW:
                                 strHeaderText = PblFunction.ReadTextFromLanguage("10503");
                                 break;
                             case Mode.OPType.MODIFY:
@@ -1707,14 +1707,14 @@ namespace seltalor
                             }
                         }
                         switch (gintOPType) {
-                            case Mode.OPType.ADD_FROM:
+                            case Mode.OPType.VIEW:
                                 strHeaderText = PblFunction.ReadTextFromLanguage("10506");
                                 break;
                             case Mode.OPType.MODIFY:
                                 strHeaderText = PblFunction.ReadTextFromLanguage("10507");
                                 break;
                             default:
-                                // Same rule as for internal stock-in: anything other than ADD_FROM
+                                // Same rule as for internal stock-in: anything other than VIEW
                                 // or MODIFY opens as ADD.
                                 gintOPType = Mode.OPType.ADD;
                                 strHeaderText = PblFunction.ReadTextFromLanguage("10508");
@@ -1772,7 +1772,7 @@ namespace seltalor
                             }
                         }
                         switch (gintOPType) {
-                            case Mode.OPType.ADD_FROM:
+                            case Mode.OPType.VIEW:
                                 strHeaderText = PblFunction.ReadTextFromLanguage("10509");
                                 break;
                             case Mode.OPType.MODIFY:
@@ -1839,7 +1839,7 @@ namespace seltalor
                             }
                         }
                         switch (gintOPType) {
-                            case Mode.OPType.ADD_FROM:
+                            case Mode.OPType.VIEW:
                                 strHeaderText = PblFunction.ReadTextFromLanguage("10512");
                                 break;
                             case Mode.OPType.MODIFY:

@@ -14,7 +14,7 @@ namespace seltalor
         {
             public const int ADD = 1;
             public const int MODIFY = 2;
-            public const int ADD_FROM = 3;
+            public const int VIEW = 3;
             public const int FROM_ORDER = 5;
         }
 

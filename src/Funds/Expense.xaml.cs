@@ -165,7 +165,7 @@ namespace seltalor.Funds
                     dcTemp.Remark = drMain["remark"].ToString();
                     // In view mode every loaded row is read-only, because the grid cells bind
                     // IsEnabled.
-                    dcTemp.IsEnabled = (mintOPType == Mode.OPType.ADD_FROM) ? false : true;
+                    dcTemp.IsEnabled = (mintOPType == Mode.OPType.VIEW) ? false : true;
                     dcTemp.IsNewAdded = false;
 
                     mcol.Add(dcTemp);
@@ -414,7 +414,7 @@ namespace seltalor.Funds
                     mintSN = 0;
                     AddNewRow();
                 }
-                else if (mintOPType == Mode.OPType.MODIFY || mintOPType == Mode.OPType.ADD_FROM)
+                else if (mintOPType == Mode.OPType.MODIFY || mintOPType == Mode.OPType.VIEW)
                 {
                     mstrVoucherID = strVoucherID;
 
@@ -438,7 +438,7 @@ namespace seltalor.Funds
         {
             try
             {
-                if (mintOPType == Mode.OPType.ADD_FROM)
+                if (mintOPType == Mode.OPType.VIEW)
                 {
                     btnSave.Visibility = Visibility.Hidden;
                 }
@@ -911,7 +911,7 @@ namespace seltalor.Funds
 
                 if (mblnNeedToSave)
                 {
-                    if (mintOPType != Mode.OPType.ADD_FROM)
+                    if (mintOPType != Mode.OPType.VIEW)
                     {
                         if (!Save())
                         {

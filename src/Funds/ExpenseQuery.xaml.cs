@@ -229,7 +229,7 @@ namespace seltalor.Funds
             try
             {
                 string strID = (sender as Image).Tag.ToString();
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_EXPENSE, Mode.OPType.ADD_FROM, strID);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_EXPENSE, Mode.OPType.VIEW, strID);
 
             }
             catch (Exception ex)
@@ -412,7 +412,7 @@ namespace seltalor.Funds
                 }
                 else
                 {
-                    wd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_EXPENSE, Mode.OPType.ADD_FROM, mstrRowID);
+                    wd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_EXPENSE, Mode.OPType.VIEW, mstrRowID);
                 }
 
 

@@ -210,7 +210,7 @@ namespace seltalor.Funds
             {
                 string strID = (sender as Image).Tag.ToString();
                 MainWindow win = (MainWindow)Window.GetWindow(this);
-                win.OpenTab(sender, e, 260, Mode.OPType.ADD_FROM, strID);
+                win.OpenTab(sender, e, 260, Mode.OPType.VIEW, strID);
             }
             catch (Exception ex)
             {
@@ -389,7 +389,7 @@ namespace seltalor.Funds
                 }
                 else
                 {
-                    win.OpenTab(sender, e, 260, Mode.OPType.ADD_FROM, mstrRowID);
+                    win.OpenTab(sender, e, 260, Mode.OPType.VIEW, mstrRowID);
                 }
             }
             catch (Exception ex)

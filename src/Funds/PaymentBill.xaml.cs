@@ -164,7 +164,7 @@ namespace seltalor.Funds
                     // as the display.
                     sAccount.AmountPaid = Math.Round(decimal.Parse(read["paid"].ToString()), Var.gSysParas.AmountDecimalPlaces).ToString();
                     // View mode locks every loaded row. Edit mode leaves them editable.
-                    sAccount.IsEnabled = (gintOPType != Mode.OPType.ADD_FROM);
+                    sAccount.IsEnabled = (gintOPType != Mode.OPType.VIEW);
                     
                     // Loaded rows are updated by row_id on save, not inserted again.
                     sAccount.IsNewAdded = false;
@@ -500,7 +500,7 @@ namespace seltalor.Funds
                     AddNewRow();
                     
                 }
-                else if (gintOPType == Mode.OPType.MODIFY || gintOPType == Mode.OPType.ADD_FROM)
+                else if (gintOPType == Mode.OPType.MODIFY || gintOPType == Mode.OPType.VIEW)
                 {
                     gstrID = strVoucherID;
                     txtVoucherNo.Visibility = Visibility.Visible; ;
@@ -523,7 +523,7 @@ namespace seltalor.Funds
         {
             try
             {
-                if (gintOPType == Mode.OPType.ADD_FROM)//查看
+                if (gintOPType == Mode.OPType.VIEW)//查看
                 {
                     btnSave.Visibility = Visibility.Hidden;
                 }
@@ -985,7 +985,7 @@ namespace seltalor.Funds
 
                 if (mblnNeedToSave)
                 {                    
-                    if (gintOPType != Mode.OPType.ADD_FROM)
+                    if (gintOPType != Mode.OPType.VIEW)
                     {
                         if (Save() == false)
                         {

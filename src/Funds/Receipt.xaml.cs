@@ -138,7 +138,7 @@ namespace seltalor.Funds
                     // Math.Round uses banker's rounding by default.
                     imp.AmountPaid = Math.Round(decimal.Parse(cmdReader["paid"].ToString()), Var.gSysParas.AmountDecimalPlaces).ToString();
                     // In view mode every row is read-only, including its add and remove icons.
-                    imp.IsEnabled = (gintOPType == Mode.OPType.ADD_FROM) ? false : true;
+                    imp.IsEnabled = (gintOPType == Mode.OPType.VIEW) ? false : true;
                     imp.IsNewAdded = false;
                     mcolSA.Add(imp);
                 }
@@ -418,7 +418,7 @@ namespace seltalor.Funds
                     // delete the last row.
                     AddNewRow();
                 }
-                else if (gintOPType == Mode.OPType.MODIFY || gintOPType == Mode.OPType.ADD_FROM)
+                else if (gintOPType == Mode.OPType.MODIFY || gintOPType == Mode.OPType.VIEW)
                 {
                     gstrID = strVoucherID;
                     this.txtVoucherNo.Visibility = Visibility.Visible;
@@ -444,7 +444,7 @@ namespace seltalor.Funds
         {
             try
             {
-                if (gintOPType == Mode.OPType.ADD_FROM)
+                if (gintOPType == Mode.OPType.VIEW)
                 {
                     this.btnSave.Visibility = Visibility.Collapsed;
                 }
@@ -915,7 +915,7 @@ namespace seltalor.Funds
                 // here.
                 if (mblnNeedToSave)
                 {
-                    if (gintOPType != Mode.OPType.ADD_FROM && !Save())
+                    if (gintOPType != Mode.OPType.VIEW && !Save())
                         return;
                 }
                 else

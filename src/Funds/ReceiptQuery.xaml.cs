@@ -273,7 +273,7 @@ namespace seltalor.Funds
 
                 // 250 is the form code passed to OpenTab. View, edit, delete and add all use it,
                 // and only the open state differs.
-                mw.OpenTab(sender, e, 250, Mode.OPType.ADD_FROM, strID);
+                mw.OpenTab(sender, e, 250, Mode.OPType.VIEW, strID);
 
             }
             catch (Exception ex)
@@ -498,7 +498,7 @@ namespace seltalor.Funds
                 }
                 else
                 {
-                    mw.OpenTab(sender, e, 250, Mode.OPType.ADD_FROM, mstrRowID);
+                    mw.OpenTab(sender, e, 250, Mode.OPType.VIEW, mstrRowID);
                 }
 
 

@@ -163,7 +163,7 @@ namespace seltalor.Funds
                     mcs.Remark = myData["remark"].ToString();
                     // In Query mode every loaded row is disabled, so its combo boxes, text boxes
                     // and images cannot be used.
-                    mcs.IsEnabled = !(Funds.Income.mintOPType == Mode.OPType.ADD_FROM);
+                    mcs.IsEnabled = !(Funds.Income.mintOPType == Mode.OPType.VIEW);
                     mcs.IsNewAdded = false;
 
                     mcol.Add(mcs);
@@ -395,7 +395,7 @@ namespace seltalor.Funds
                     AddNewRow();
                 }
                 //修改、查看
-                else if (mintOPType == Mode.OPType.MODIFY || mintOPType == Mode.OPType.ADD_FROM)
+                else if (mintOPType == Mode.OPType.MODIFY || mintOPType == Mode.OPType.VIEW)
                 {
                     mstrVoucherID = strVoucherID;
                     txtVoucherNo.Visibility = Visibility.Visible;
@@ -420,7 +420,7 @@ namespace seltalor.Funds
             try
             {
                 //查看
-                if (mintOPType == Mode.OPType.ADD_FROM)
+                if (mintOPType == Mode.OPType.VIEW)
                 {
                     btnSave.Visibility = Visibility.Hidden;
                 }
@@ -839,7 +839,7 @@ namespace seltalor.Funds
                 if (mblnNeedToSave == true)
                 {
                     //如果保存失败，则不进行打印操作
-                    if (mintOPType != Mode.OPType.ADD_FROM && Save() == false)
+                    if (mintOPType != Mode.OPType.VIEW && Save() == false)
                     {
                         return;
                     }

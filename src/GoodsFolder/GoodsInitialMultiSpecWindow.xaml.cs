@@ -102,7 +102,7 @@ namespace seltalor.GoodsFolder
                 grdInitial.ItemsSource = mlstInitial;
 
                 //查看时不可修改
-                if (mintOPType == Mode.OPType.ADD_FROM)
+                if (mintOPType == Mode.OPType.VIEW)
                 {
                     grdInitial.IsReadOnly = true;
                     grdInitial.IsEnabled = false;

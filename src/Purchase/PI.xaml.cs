@@ -484,7 +484,7 @@ namespace seltalor.Purchase
 
                     mcClass.Remark = Reader["remark"].ToString();
 
-                    if (mintOPType == Mode.OPType.ADD_FROM)
+                    if (mintOPType == Mode.OPType.VIEW)
                     {
                         mcClass.IsEnabled = false;
                     }
@@ -646,7 +646,7 @@ namespace seltalor.Purchase
 
                     mcClass.Remark = Reader["remark"].ToString();
 
-                    if (mintOPType == Mode.OPType.ADD_FROM)
+                    if (mintOPType == Mode.OPType.VIEW)
                     {
                         mcClass.IsEnabled = false;
                     }
@@ -1894,7 +1894,7 @@ namespace seltalor.Purchase
                         break;
 
                     case Mode.OPType.MODIFY:
-                    case Mode.OPType.ADD_FROM:
+                    case Mode.OPType.VIEW:
                         spSaleVoucherNo.Visibility = Visibility.Visible;
                         spOrderVoucherNo.Visibility = Visibility.Collapsed;
                         break;
@@ -1966,7 +1966,7 @@ namespace seltalor.Purchase
                     txtSA.Visibility = Visibility.Hidden;
                     cboSettlementAccount.Visibility = Visibility.Hidden;
                 }
-                else if (mintOPType == Mode.OPType.MODIFY || mintOPType == Mode.OPType.ADD_FROM)
+                else if (mintOPType == Mode.OPType.MODIFY || mintOPType == Mode.OPType.VIEW)
                 {
                     MyClass.MysqlClass.CloseCnn();
 

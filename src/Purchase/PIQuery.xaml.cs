@@ -228,7 +228,7 @@ namespace seltalor.Purchase
 
         private void imgView_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            OpenPI(sender, e, (sender as Image).Tag.ToString(), Mode.OPType.ADD_FROM);
+            OpenPI(sender, e, (sender as Image).Tag.ToString(), Mode.OPType.VIEW);
         }
 
         private void imgEdit_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -294,7 +294,7 @@ namespace seltalor.Purchase
                 }
                 else
                 {
-                    OpenPI(sender, e, mstrPIID, Mode.OPType.ADD_FROM);
+                    OpenPI(sender, e, mstrPIID, Mode.OPType.VIEW);
                 }
             }
             catch (Exception ex)

@@ -1345,7 +1345,7 @@ namespace seltalor.Purchase
                             break;
                         }
                     case Mode.OPType.MODIFY:
-                    case Mode.OPType.ADD_FROM:
+                    case Mode.OPType.VIEW:
                         {
                             spVoucherNo.Visibility = System.Windows.Visibility.Visible;
                             break;
@@ -1384,7 +1384,7 @@ namespace seltalor.Purchase
                     UpdateTotalQtyAmount();
                     mstrOldFlagForNeedSave = GetFlagForNeedSave();
                 }
-                else if (mintOPType == Mode.OPType.MODIFY || mintOPType == Mode.OPType.ADD_FROM)
+                else if (mintOPType == Mode.OPType.MODIFY || mintOPType == Mode.OPType.VIEW)
                 {
                     MysqlClass.CloseCnn();
                     mstrPOID = strPOID;

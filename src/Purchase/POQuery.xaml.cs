@@ -351,7 +351,7 @@ namespace seltalor.Purchase
             {
                 string strPOID = (sender as Image).Tag.ToString();
                 MainWindow OpenNewTab = (MainWindow)Window.GetWindow(this);
-                OpenNewTab.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_PO, Mode.OPType.ADD_FROM, strPOID);
+                OpenNewTab.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_PO, Mode.OPType.VIEW, strPOID);
             }
             catch (Exception ex)
             {
@@ -752,7 +752,7 @@ namespace seltalor.Purchase
                 }
                 else
                 {
-                    OpenNewTab.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_PO, Mode.OPType.ADD_FROM, mstrPOID);
+                    OpenNewTab.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_PO, Mode.OPType.VIEW, mstrPOID);
                 }
             }
             catch (Exception ex)

@@ -403,7 +403,7 @@ namespace seltalor.Sale
 
                 CustomerSetupWindow w = new CustomerSetupWindow();
                 w.Owner = Window.GetWindow(this);
-                w.ReceiveData(Mode.OPType.ADD_FROM, intCustomerID);
+                w.ReceiveData(Mode.OPType.VIEW, intCustomerID);
                 w.ShowDialog();
 
                 if (mblnNeedRefreshData)

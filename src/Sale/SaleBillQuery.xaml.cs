@@ -225,7 +225,7 @@ namespace seltalor.Sale
 
         private void imgView_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            OpenBill(sender, e, (sender as Image).Tag.ToString(), Mode.OPType.ADD_FROM);
+            OpenBill(sender, e, (sender as Image).Tag.ToString(), Mode.OPType.VIEW);
         }
 
         private void imgEdit_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -276,7 +276,7 @@ namespace seltalor.Sale
             }
             else
             {
-                OpenBill(sender, e, mstrSBID, Mode.OPType.ADD_FROM);
+                OpenBill(sender, e, mstrSBID, Mode.OPType.VIEW);
             }
         }
 

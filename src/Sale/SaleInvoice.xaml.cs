@@ -156,7 +156,7 @@ namespace seltalor.Sale
                     intMsgID = Mode.HandlerMsgID.MSG_OPEN_TAB_SBR;
                 }
                 MainWindow wnd = (MainWindow)Window.GetWindow(this);
-                wnd.OpenTab(sender, e, intMsgID, Mode.OPType.ADD_FROM, dr["sbid"].ToString());
+                wnd.OpenTab(sender, e, intMsgID, Mode.OPType.VIEW, dr["sbid"].ToString());
             }
             catch (Exception ex)
             {

@@ -343,7 +343,7 @@ namespace seltalor.Sale
                 string strOrderID = (sender as Image).Tag.ToString();
 
                 MainWindow wnd = (MainWindow)Window.GetWindow(this);
-                wnd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_SO, Mode.OPType.ADD_FROM, strOrderID);
+                wnd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_SO, Mode.OPType.VIEW, strOrderID);
             }
             catch (Exception ex)
             {
@@ -660,7 +660,7 @@ namespace seltalor.Sale
                 }
                 else
                 {
-                    wnd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_SO, Mode.OPType.ADD_FROM, mstrSOID);
+                    wnd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_SO, Mode.OPType.VIEW, mstrSOID);
                  }
 
 

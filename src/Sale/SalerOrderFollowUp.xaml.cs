@@ -167,7 +167,7 @@ namespace seltalor.Sale
                 }
                 string strOrderID = ((DataRowView)grd.SelectedItem)["soid"].ToString();
                 MainWindow wnd = (MainWindow)Window.GetWindow(this);
-                wnd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_SO, Mode.OPType.ADD_FROM, strOrderID);
+                wnd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_SO, Mode.OPType.VIEW, strOrderID);
             }
             catch (Exception ex)
             {

@@ -336,7 +336,7 @@ namespace seltalor.Sale
 
                     // In view mode all row inputs, the delete icon and the unit switch are
                     // disabled.
-                    goodsChoseClass.IsEnabled = !(mintOPType == (Mode.OPType.ADD_FROM));
+                    goodsChoseClass.IsEnabled = !(mintOPType == (Mode.OPType.VIEW));
                     goodsChoseClass.IsNewAdded = false;
 
                     if (goodsChoseClass.EnabledDoubleUnits == true && goodsChoseClass.IsEnabled == true)
@@ -1371,7 +1371,7 @@ namespace seltalor.Sale
                     spVoucherNo.Visibility = Visibility.Collapsed;
                     cboStatus.Visibility = Visibility.Collapsed;
                 }
-                else if (mintOPType == (Mode.OPType.MODIFY) || mintOPType == (Mode.OPType.ADD_FROM))
+                else if (mintOPType == (Mode.OPType.MODIFY) || mintOPType == (Mode.OPType.VIEW))
                 {
                     mstrCurQuotationID = strID;
                     spVoucherNo.Visibility = Visibility.Visible;

@@ -160,7 +160,7 @@ namespace seltalor.Warehouse
             if ((Var.gUser.GoodsTransferAdd == 1
                         || Var.gUser.GoodsTransferEdit == 1
                         || Var.gUser.IsAdmin == 1)
-                        && intOPType != Mode.OPType.ADD_FROM
+                        && intOPType != Mode.OPType.VIEW
                         )
             {
                 return true;
@@ -390,7 +390,7 @@ namespace seltalor.Warehouse
 
                     // In view (check) mode rows cannot be edited, and the remove and unit switch
                     // icons are hidden.
-                    gc.IsEnabled = (mintOPType != Mode.OPType.ADD_FROM);
+                    gc.IsEnabled = (mintOPType != Mode.OPType.VIEW);
 
                     // Loaded rows are not new, so SaveDetail updates them instead of inserting
                     // them.
@@ -1145,7 +1145,7 @@ namespace seltalor.Warehouse
                         spSaleVoucherNo.Visibility = Visibility.Collapsed;
                         break;
                     case Mode.OPType.MODIFY:
-                    case Mode.OPType.ADD_FROM:
+                    case Mode.OPType.VIEW:
                         spSaleVoucherNo.Visibility = Visibility.Visible;
                         break;
                     default:
@@ -1179,7 +1179,7 @@ namespace seltalor.Warehouse
                     case Mode.OPType.ADD:
                         break;
                     case Mode.OPType.MODIFY:
-                    case Mode.OPType.ADD_FROM:
+                    case Mode.OPType.VIEW:
                         MysqlClass.CloseCnn();
                         mstrID = strID;
                         // Passes false so the loaders do not close the connection first; the

@@ -300,7 +300,7 @@ namespace seltalor.Warehouse
                 strID = ((Image)sender).Tag.ToString();
 
                 ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_GOODSTRANS,
-                    Mode.OPType.ADD_FROM, strID);
+                    Mode.OPType.VIEW, strID);
 
             }
 
@@ -552,7 +552,7 @@ namespace seltalor.Warehouse
                 else
                 {
                     mWindow.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_GOODSTRANS,
-                        Mode.OPType.ADD_FROM, mstrRowID);
+                        Mode.OPType.VIEW, mstrRowID);
                 }
                
             }

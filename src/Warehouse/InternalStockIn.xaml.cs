@@ -342,7 +342,7 @@ namespace seltalor.Warehouse
 
                     // In view mode every row is read-only. The remove icon, warehouse combo, qty
                     // box and unit switch all bind to IsEnabled.
-                    if (gintOPType == Mode.OPType.ADD_FROM)
+                    if (gintOPType == Mode.OPType.VIEW)
                     {
                         model.IsEnabled = false;
                     }
@@ -1047,7 +1047,7 @@ namespace seltalor.Warehouse
                         this.spVoucherNo.Visibility = Visibility.Collapsed;
                         break;
                     case Mode.OPType.MODIFY:
-                    case Mode.OPType.ADD_FROM:
+                    case Mode.OPType.VIEW:
                         this.spVoucherNo.Visibility = Visibility.Visible;
                         break;
                 }
@@ -1076,7 +1076,7 @@ namespace seltalor.Warehouse
                 SysFunction.SetSaveButtonContent(this.btnSave, intOPType);
 
 
-                if (gintOPType == Mode.OPType.MODIFY || gintOPType == Mode.OPType.ADD_FROM)
+                if (gintOPType == Mode.OPType.MODIFY || gintOPType == Mode.OPType.VIEW)
                 {
                     MysqlClass.CloseCnn();
                     gstrID = strID;

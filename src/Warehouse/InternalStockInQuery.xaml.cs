@@ -250,7 +250,7 @@ namespace seltalor.Warehouse
             {
                 string strID = ((Image)(sender)).Tag.ToString();
                 MainWindow mwd = (MainWindow)Window.GetWindow(this);
-                mwd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, (int)Mode.OPType.ADD_FROM, strID);
+                mwd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, (int)Mode.OPType.VIEW, strID);
             }
             catch (Exception Err)
             {
@@ -459,7 +459,7 @@ namespace seltalor.Warehouse
                 }
                 else
                 {
-                    mwd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, (int)Mode.OPType.ADD_FROM, mstrRowID);
+                    mwd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, (int)Mode.OPType.VIEW, mstrRowID);
                 }
 
             }

@@ -117,7 +117,7 @@ namespace seltalor.Warehouse
 
         private bool CanAddEdit(int intOPType)
         {
-            if ((Var.gUser.InternalStockOutAdd == 1 || Var.gUser.InternalStockOutEdit == 1 || Var.gUser.IsAdmin == 1) && intOPType != (int)Mode.OPType.ADD_FROM)
+            if ((Var.gUser.InternalStockOutAdd == 1 || Var.gUser.InternalStockOutEdit == 1 || Var.gUser.IsAdmin == 1) && intOPType != (int)Mode.OPType.VIEW)
             {
                 return true;
             }
@@ -327,7 +327,7 @@ namespace seltalor.Warehouse
                     goodsChoseClass.IsEnabled = true;
                     // In Show mode every loaded row is disabled, which also hides the switch-unit
                     // icon below.
-                    if (gintOPType == (int)Mode.OPType.ADD_FROM)
+                    if (gintOPType == (int)Mode.OPType.VIEW)
                     {
                         goodsChoseClass.IsEnabled = false;
                     }
@@ -1030,7 +1030,7 @@ namespace seltalor.Warehouse
                         spVoucherNo.Visibility = System.Windows.Visibility.Collapsed;
                         break;
                     case (int)Mode.OPType.MODIFY:
-                    case (int)Mode.OPType.ADD_FROM:
+                    case (int)Mode.OPType.VIEW:
                         spVoucherNo.Visibility = System.Windows.Visibility.Visible;
                         break;
                 }
@@ -1059,7 +1059,7 @@ namespace seltalor.Warehouse
                     case (int)Mode.OPType.ADD:
                         break;
                     case (int)Mode.OPType.MODIFY:
-                    case (int)Mode.OPType.ADD_FROM:
+                    case (int)Mode.OPType.VIEW:
                         MysqlClass.CloseCnn();
                         gstrID = strID;
 

@@ -270,7 +270,7 @@ namespace seltalor.Warehouse
                 string strRowID = (sender as Image).Tag.ToString();
 
                 seltalor.MainWindow mw = (seltalor.MainWindow)Window.GetWindow(this);
-                mw.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKOUTINTERNAL, (int)Mode.OPType.ADD_FROM, strRowID);
+                mw.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKOUTINTERNAL, (int)Mode.OPType.VIEW, strRowID);
             }
             catch (Exception ex)
             {
@@ -516,7 +516,7 @@ namespace seltalor.Warehouse
                 }
                 else
                 {
-                    mw.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKOUTINTERNAL, (int)Mode.OPType.ADD_FROM, mstrRowID);
+                    mw.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKOUTINTERNAL, (int)Mode.OPType.VIEW, mstrRowID);
 
                 }
             }

@@ -720,7 +720,7 @@ namespace seltalor.Warehouse
         {
             try
             {
-                if (mintOPType == (int)Mode.OPType.ADD_FROM)
+                if (mintOPType == (int)Mode.OPType.VIEW)
                 {
                     return;
                 }
@@ -810,7 +810,7 @@ namespace seltalor.Warehouse
             string strDetailID = null;
             try
             {
-                if (mintOPType == (int)Mode.OPType.ADD_FROM)
+                if (mintOPType == (int)Mode.OPType.VIEW)
                 {
                     return;
                 }
@@ -870,7 +870,7 @@ namespace seltalor.Warehouse
             string strDatetime = null;
             try
             {
-                if (mintOPType == (int)Mode.OPType.ADD_FROM)
+                if (mintOPType == (int)Mode.OPType.VIEW)
                 {
                     return;
                 }
@@ -1060,7 +1060,7 @@ namespace seltalor.Warehouse
                         spSaleVoucherNo.Visibility = Visibility.Collapsed;      //单据编号,新增时不可见
                         break;
                     case (int)Mode.OPType.MODIFY:      //Edit
-                    case (int)Mode.OPType.ADD_FROM:      //View
+                    case (int)Mode.OPType.VIEW:      //View
                         spSaleVoucherNo.Visibility = Visibility.Visible;      //单据编号,编辑或查看时可见
                         break;
                 }
@@ -1089,7 +1089,7 @@ namespace seltalor.Warehouse
                     case (int)Mode.OPType.ADD:       //新增
                         break;
                     case (int)Mode.OPType.MODIFY:      //Edit
-                    case (int)Mode.OPType.ADD_FROM:      //View
+                    case (int)Mode.OPType.VIEW:      //View
                         MysqlClass.CloseCnn();//此处加上这句话，已解决，关闭数据库时大概率出现的错误
                         mstrID = strID;
                         LoadBaseInfo(mstrID, false);

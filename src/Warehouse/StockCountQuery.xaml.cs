@@ -260,7 +260,7 @@ namespace seltalor.Warehouse
                 string strVoucherID = ((Image)sender).Tag.ToString();
                 MainWindow childWindow = (MainWindow)Window.GetWindow(this);
                 childWindow.OpenTab(sender, e,
-                    Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKCOUNT, Mode.OPType.ADD_FROM, strVoucherID);
+                    Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKCOUNT, Mode.OPType.VIEW, strVoucherID);
             }
             catch (System.Exception exp)
             {
@@ -486,7 +486,7 @@ namespace seltalor.Warehouse
                 }
                 else
                 {
-                    childWindow.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKCOUNT, Mode.OPType.ADD_FROM, mstrRowID);
+                    childWindow.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKCOUNT, Mode.OPType.VIEW, mstrRowID);
                 }
             }
             catch (System.Exception exp)

@@ -36,11 +36,11 @@ namespace seltalor.BaseDataFolder
         public void PassParameters(int intOPType, string strCurID = null)
         {
             mintOPType = intOPType;
-            if (mintOPType == 1)
+            if (mintOPType == Mode.OPType.ADD)
             {
                 this.Title = PblFunction.ReadTextFromLanguage("30000");
             }
-            else if (mintOPType == 2)
+            else if (mintOPType == Mode.OPType.MODIFY)
             {
                 this.Title = PblFunction.ReadTextFromLanguage("30001");
                 mstrCurID = strCurID;
@@ -115,7 +115,7 @@ namespace seltalor.BaseDataFolder
                 string strName = null;
 
 
-                if (mintOPType == 1)
+                if (mintOPType == Mode.OPType.ADD)
                 {
 
                     // Surrounding spaces are trimmed before both the empty check and the duplicate
@@ -148,7 +148,7 @@ namespace seltalor.BaseDataFolder
 
 
                 }
-                else if (mintOPType == 2)
+                else if (mintOPType == Mode.OPType.MODIFY)
                 {
                     strName = txtName.Text.Trim().ToString();
                     if (strName.Length <= 0)

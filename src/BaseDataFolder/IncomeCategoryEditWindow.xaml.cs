@@ -45,11 +45,11 @@ namespace seltalor.BaseDataFolder
         public void PassParameters(int intOPType, string strCurID = null)
         {
             mintOPType = intOPType;
-            if (mintOPType == 1)
+            if (mintOPType == Mode.OPType.ADD)
             {
                 this.Title = MyClass.PblFunction.ReadTextFromLanguage("30002");//新建收入分类
             }
-            else if (mintOPType == 2)
+            else if (mintOPType == Mode.OPType.MODIFY)
             {
                 this.Title = MyClass.PblFunction.ReadTextFromLanguage("30003");//修改收入分类
                 this.mstrCurID = strCurID;
@@ -102,7 +102,7 @@ namespace seltalor.BaseDataFolder
 
                 // In add mode the window stays open after a successful save and the box is
                 // cleared, so several categories can be entered in a row.
-                if (this.mintOPType == 1)
+                if (this.mintOPType == Mode.OPType.ADD)
                 {
                     strName = txtName.Text.Trim().ToString();
                     if (strName.Length <= 0)
@@ -131,7 +131,7 @@ namespace seltalor.BaseDataFolder
                         txtName.Text = "";
                     }
                 }
-                else if (this.mintOPType == 2)
+                else if (this.mintOPType == Mode.OPType.MODIFY)
                 {
                     strName = txtName.Text.Trim().ToString();
                     if (strName.Length <= 0)

@@ -48,11 +48,11 @@ namespace seltalor.BaseDataFolder
             // writes nothing.
             mintOPType = intOPType;
 
-            if (mintOPType == 1)
+            if (mintOPType == Mode.OPType.ADD)
             {
                 Title = MyClass.PblFunction.ReadTextFromLanguage("30331");
             }
-            else if (mintOPType == 2)
+            else if (mintOPType == Mode.OPType.MODIFY)
             {
                 Title = MyClass.PblFunction.ReadTextFromLanguage("30332");
                 // In rename mode the current name is loaded so the duplicate check can skip an
@@ -88,7 +88,7 @@ namespace seltalor.BaseDataFolder
                 }
 
                 #region insert
-                if (mintOPType==1)
+                if (mintOPType==Mode.OPType.ADD)
                 {
                     // Duplicate names are checked only within the current owner; other owners may
                     // use the same name.
@@ -114,7 +114,7 @@ namespace seltalor.BaseDataFolder
                 }
                 #endregion
                 #region update
-                else if (mintOPType==2)
+                else if (mintOPType==Mode.OPType.MODIFY)
                 {
                     // Keeping the same name skips the duplicate lookup, since that name would
                     // match the row being renamed.

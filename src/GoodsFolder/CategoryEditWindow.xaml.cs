@@ -44,7 +44,7 @@ namespace seltalor.GoodsFolder
             mintOPType = intOPType;
             
             // 新增
-            if (mintOPType == 1)
+            if (mintOPType == Mode.OPType.ADD)
             {
                 Title = PblFunction.ReadTextFromLanguage("21008");
                 spParent.Visibility = Visibility.Visible;
@@ -62,7 +62,7 @@ namespace seltalor.GoodsFolder
 
             }
             // 编辑分类
-            else if (mintOPType == 2)
+            else if (mintOPType == Mode.OPType.MODIFY)
             {
                 Title = PblFunction.ReadTextFromLanguage("21009");
                 spParent.Visibility = Visibility.Collapsed;
@@ -89,7 +89,7 @@ namespace seltalor.GoodsFolder
             {
                 string strCategoryName = null;
 
-                if (mintOPType == 1)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     strCategoryName = txtSubCategoryName.Text.Trim().ToString();
                     if (strCategoryName.Length <= 0)
@@ -147,7 +147,7 @@ namespace seltalor.GoodsFolder
                         Var.NeedRefreshCategory_GoodsCategory = true;
                     }
                 }
-                else if (mintOPType == 2)
+                else if (mintOPType == Mode.OPType.MODIFY)
                 {
                     strCategoryName = txtCurCategoryName.Text.Trim().ToString();
                     if (strCategoryName.Length <= 0)

@@ -263,7 +263,7 @@ namespace seltalor.GoodsFolder
                         {
                             // In operation type 3 the picture can be seen but not removed, so the
                             // remove button is hidden. Every other type lets the user remove it.
-                            if (mintOPType != 3)
+                            if (mintOPType != Mode.OPType.VIEW)
                             {
                                 imgRemovePic.Visibility = Visibility.Visible;  //删除图片
                             }

@@ -36,7 +36,7 @@ namespace seltalor.GoodsFolder
             {
                 if (blnNeedCloseCnn) MysqlClass.CloseCnn(); //有需求邊連邊更新, 先關掉原來的連線
                 //複製也是一種修改
-                if (mintOPType == 3)
+                if (mintOPType == Mode.OPType.VIEW)
                 {
                     intCanEdit = 0;
                 }
@@ -107,7 +107,7 @@ namespace seltalor.GoodsFolder
                     {
                         pSpecSource.bytesPicSmall = (byte[])(dtrRecord["small_pic_new"]);
                         //複製是一種新增
-                        if (mintOPType!=3)
+                        if (mintOPType!=Mode.OPType.VIEW)
                             pSpecSource.ExistedPic = 1;
 
 
@@ -115,7 +115,7 @@ namespace seltalor.GoodsFolder
                     else
                     {
                         //複製是一種新增
-                        if (mintOPType!=3)
+                        if (mintOPType!=Mode.OPType.VIEW)
                             SetEmptyPic(mintOPType, pSpecSource);
                     }
 
@@ -506,7 +506,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 //複製是一種新增
-                if (mintOPType != 2) return true;
+                if (mintOPType != Mode.OPType.MODIFY) return true;
 
                 //比較新舊規格，看哪個舊規格組合不再需要了，就直接刪除
                 for (intIndexOld = 0; intIndexOld < mlstSpecSourceOldData.Count; intIndexOld++)

@@ -32,7 +32,7 @@ namespace seltalor.GoodsFolder
 
                 // In mode 2 this runs before generating, so the rows it removes are not there for
                 // ExistedSpecOnDatagrid to match.
-                if (mintOPType == 2)
+                if (mintOPType == Mode.OPType.MODIFY)
                 {
                     this.RemoveSpecForEdit();
                 }
@@ -78,7 +78,7 @@ namespace seltalor.GoodsFolder
                     }
 
                     //生成组合
-                    if (mintOPType == 1)
+                    if (mintOPType == Mode.OPType.ADD)
                     {
                         // In mode 1 the rows are rebuilt from scratch, so pressing the button
                         // twice does not double them. In mode 2 existing rows are kept and only
@@ -131,14 +131,14 @@ namespace seltalor.GoodsFolder
                                 return;
                             }
 
-                            if (mintOPType == 2)
+                            if (mintOPType == Mode.OPType.MODIFY)
                             {
                                 // In edit mode a combination already shown in the grid is skipped,
                                 // so its codes and data are kept and not regenerated.
                                 blnSpecExisted = ExistedSpecOnDatagrid(oSpecSource.SpecID1, oSpecSource.SpecID2, oSpecSource.SpecID3);
                             }
 
-                            if (mintOPType == 1 || (mintOPType == 2 && blnSpecExisted == false))
+                            if (mintOPType == Mode.OPType.ADD || (mintOPType == Mode.OPType.MODIFY && blnSpecExisted == false))
                             {
                                 if (chkAutoGenBarcode.IsChecked == true)
                                 {
@@ -149,7 +149,7 @@ namespace seltalor.GoodsFolder
 
                                 if (chkAutoGenGoodsCode.IsChecked == true)
                                 {
-                                    if (mintOPType == 1)
+                                    if (mintOPType == Mode.OPType.ADD)
                                     {
                                         // In mode 1 the suffix is the row's 1-based position. For
                                         // example, with 2 existing rows the next code is the base
@@ -158,7 +158,7 @@ namespace seltalor.GoodsFolder
                                         strGoodsCode = GoodsClass.GetNewGoodsCode();
                                         oSpecSource.GoodsCode = strGoodsCode + "-" + (mlstSpecSource.Count + 1).ToString();
                                     }
-                                    else if (mintOPType == 2)
+                                    else if (mintOPType == Mode.OPType.MODIFY)
                                     {
                                         // In edit mode the code comes from GetNewGoodsCodeForEdit,
                                         // not from the base-plus-position pattern used in mode 1.
@@ -205,7 +205,7 @@ namespace seltalor.GoodsFolder
                     BackupInitialDataMultiSpec();
 
                     //先清空，防止第二次重新生成
-                    if (mintOPType == 1)
+                    if (mintOPType == Mode.OPType.ADD)
                     {
                         mlstSpecSource.Clear();
                     }
@@ -285,7 +285,7 @@ namespace seltalor.GoodsFolder
                                     // Unlike the other branches, mode 1 resets the flag explicitly
                                     // here. The mode check on the next line makes the result the
                                     // same either way.
-                                    if (mintOPType == 2)
+                                    if (mintOPType == Mode.OPType.MODIFY)
                                     {
                                         blnSpecExisted = ExistedSpecOnDatagrid(oSpecSource.SpecID1, oSpecSource.SpecID2, oSpecSource.SpecID3);
                                     }
@@ -294,7 +294,7 @@ namespace seltalor.GoodsFolder
                                         blnSpecExisted = false;
                                     }
 
-                                    if (mintOPType == 1 || (mintOPType == 2 && blnSpecExisted == false))
+                                    if (mintOPType == Mode.OPType.ADD || (mintOPType == Mode.OPType.MODIFY && blnSpecExisted == false))
                                     {
                                         if (chkAutoGenBarcode.IsChecked == true)
                                         {
@@ -303,12 +303,12 @@ namespace seltalor.GoodsFolder
 
                                         if (chkAutoGenGoodsCode.IsChecked == true)
                                         {
-                                            if (mintOPType == 1)
+                                            if (mintOPType == Mode.OPType.ADD)
                                             {
                                                 strGoodsCode = GoodsClass.GetNewGoodsCode();
                                                 oSpecSource.GoodsCode = strGoodsCode + "-" + (mlstSpecSource.Count + 1).ToString();
                                             }
-                                            else if (mintOPType == 2)
+                                            else if (mintOPType == Mode.OPType.MODIFY)
                                             {
                                                 oSpecSource.GoodsCode = GetNewGoodsCodeForEdit();
                                             }
@@ -343,7 +343,7 @@ namespace seltalor.GoodsFolder
                     BackupInitialDataMultiSpec();
 
                     //先清空，防止第二次重新生成
-                    if (mintOPType == 1)
+                    if (mintOPType == Mode.OPType.ADD)
                     {
                         mlstSpecSource.Clear();
                     }
@@ -447,12 +447,12 @@ namespace seltalor.GoodsFolder
                                                 return;
                                             }
 
-                                            if (mintOPType == 2)
+                                            if (mintOPType == Mode.OPType.MODIFY)
                                             {
                                                 blnSpecExisted = ExistedSpecOnDatagrid(oSpecSource.SpecID1, oSpecSource.SpecID2, oSpecSource.SpecID3);
                                             }
 
-                                            if (mintOPType == 1 || (mintOPType == 2 && blnSpecExisted == false))
+                                            if (mintOPType == Mode.OPType.ADD || (mintOPType == Mode.OPType.MODIFY && blnSpecExisted == false))
                                             {
                                                 if (chkAutoGenBarcode.IsChecked == true)
                                                 {
@@ -461,12 +461,12 @@ namespace seltalor.GoodsFolder
 
                                                 if (chkAutoGenGoodsCode.IsChecked == true)
                                                 {
-                                                    if (mintOPType == 1)
+                                                    if (mintOPType == Mode.OPType.ADD)
                                                     {
                                                         strGoodsCode = GoodsClass.GetNewGoodsCode();
                                                         oSpecSource.GoodsCode = strGoodsCode + "-" + (mlstSpecSource.Count + 1).ToString();
                                                     }
-                                                    else if (mintOPType == 2)
+                                                    else if (mintOPType == Mode.OPType.MODIFY)
                                                     {
                                                         oSpecSource.GoodsCode = GetNewGoodsCodeForEdit();
                                                     }
@@ -930,7 +930,7 @@ namespace seltalor.GoodsFolder
             // it.
             if (Var.gUser.GoodsEdit == 1 || Var.gUser.GoodsAdd == 1 || Var.gUser.IsAdmin == 1)
             {
-                if (mintOPType != 3)
+                if (mintOPType != Mode.OPType.VIEW)
                 {
                     CategoryWindow oCategoryWindow = new CategoryWindow();
                     oCategoryWindow.Owner = (MainWindow)Window.GetWindow(this);

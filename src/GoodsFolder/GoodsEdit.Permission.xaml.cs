@@ -28,7 +28,7 @@ namespace seltalor.GoodsFolder
             {
                 #region 商品本身权限
                 //如果是商品编辑或增加，且不是查询窗口则开启保存按钮
-                if ((Var.gUser.GoodsEdit == 1 || Var.gUser.GoodsAdd == 1 || Var.gUser.IsAdmin == 1) && this.mintOPType != 3)
+                if ((Var.gUser.GoodsEdit == 1 || Var.gUser.GoodsAdd == 1 || Var.gUser.IsAdmin == 1) && this.mintOPType != Mode.OPType.VIEW)
                 {
                     this.btnSave.Visibility = Visibility.Visible;
                     this.btnAddSpecType.Visibility = Visibility.Visible;
@@ -153,7 +153,7 @@ namespace seltalor.GoodsFolder
 
                 // The "same price" boxes only show outside the view-only window. They do not
                 // depend on edit rights.
-                if (this.mintOPType != 3)
+                if (this.mintOPType != Mode.OPType.VIEW)
                 {
                     this.chkPurchasePriceSame.Visibility = Visibility.Visible;
                     this.chkRetailPriceSame.Visibility = Visibility.Visible;
@@ -183,7 +183,7 @@ namespace seltalor.GoodsFolder
                     // visibility. If two-unit pricing is off, the column stays collapsed from the
                     // earlier step.
                     this.grdSpecs.Columns[17].Header = Var.gSysParas.UDFPriceLevelName1 + "(大单位)";
-                    if (this.mintOPType != 3)
+                    if (this.mintOPType != Mode.OPType.VIEW)
                     {
                         this.chkUDFPrice1Same.Visibility = Visibility.Visible;
                     }
@@ -213,7 +213,7 @@ namespace seltalor.GoodsFolder
                     this.grdSpecs.Columns[10].Visibility = Visibility.Visible;
                     this.grdSpecs.Columns[10].Header = Var.gSysParas.UDFPriceLevelName2;
                     this.grdSpecs.Columns[18].Header = Var.gSysParas.UDFPriceLevelName2 + "(大单位)";
-                    if (this.mintOPType != 3)
+                    if (this.mintOPType != Mode.OPType.VIEW)
                     {
                         this.chkUDFPrice2Same.Visibility = Visibility.Visible;
                     }
@@ -241,7 +241,7 @@ namespace seltalor.GoodsFolder
                     this.grdSpecs.Columns[11].Header = Var.gSysParas.UDFPriceLevelName3;
 
                     this.grdSpecs.Columns[19].Header = Var.gSysParas.UDFPriceLevelName3 + "(大单位)";
-                    if (this.mintOPType != 3)
+                    if (this.mintOPType != Mode.OPType.VIEW)
                     {
                         this.chkUDFPrice3Same.Visibility = Visibility.Visible;
                     }
@@ -269,7 +269,7 @@ namespace seltalor.GoodsFolder
                     this.grdSpecs.Columns[12].Header = Var.gSysParas.UDFPriceLevelName4;
 
                     this.grdSpecs.Columns[20].Header = Var.gSysParas.UDFPriceLevelName4 + "(大单位)";
-                    if (this.mintOPType != 3)
+                    if (this.mintOPType != Mode.OPType.VIEW)
                     {
                         this.chkUDFPrice4Same.Visibility = Visibility.Visible;
                     }
@@ -298,7 +298,7 @@ namespace seltalor.GoodsFolder
                     this.grdSpecs.Columns[13].Header = Var.gSysParas.UDFPriceLevelName5;
 
                     this.grdSpecs.Columns[21].Header = Var.gSysParas.UDFPriceLevelName5 + "(大单位)";
-                    if (this.mintOPType != 3)
+                    if (this.mintOPType != Mode.OPType.VIEW)
                     {
                         this.chkUDFPrice5Same.Visibility = Visibility.Visible;
                     }
@@ -321,7 +321,7 @@ namespace seltalor.GoodsFolder
                 // This step must stay after the rights block, because that block may have just
                 // enabled these radio buttons. Outside op type 1, a product with more than one
                 // spec row cannot switch between single and multi spec.
-                if ((this.mintOPType != 1) && (this.mlstSpecSource.Count > 1))
+                if ((this.mintOPType != Mode.OPType.ADD) && (this.mlstSpecSource.Count > 1))
                 {
                     this.rdobtnSingleSpec.IsEnabled = false;
                     this.rdobtnMultiSpec.IsEnabled = false;

@@ -52,11 +52,11 @@ namespace seltalor.GoodsFolder {
                     MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30064"));
                     return false;
                 }
-                if (mintOPType == 1)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     mstrCurGroupID = CreateGroupID(strGoodsName, strModel);
                 }
-                else if (mintOPType == 2)
+                else if (mintOPType == Mode.OPType.MODIFY)
                 {
                     if (mstrCurGroupID == null)
                     {
@@ -113,7 +113,7 @@ namespace seltalor.GoodsFolder {
                         MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30065"));
                         return false;
                     }
-                    if (mintOPType == 1)
+                    if (mintOPType == Mode.OPType.ADD)
                     {
                         blnExistData = false;
                         //商品代码不能有相同的
@@ -123,7 +123,7 @@ namespace seltalor.GoodsFolder {
                             return false;
                         }
                     }
-                    else if (mintOPType == 2)
+                    else if (mintOPType == Mode.OPType.MODIFY)
                     {
                         //批量修改时,如果原来没有规格数据,就不能有问题
                         blnExistData = ExistGoodsDataBefore(i);
@@ -527,7 +527,7 @@ namespace seltalor.GoodsFolder {
                         return;
                     }
                     //商品代码不能有相同的
-                    if (mintOPType == 1)
+                    if (mintOPType == Mode.OPType.ADD)
                     {
                         if (MyClass.GoodsClass.ExistGoodsCode(strGoodsCode, false, null))
                         {
@@ -535,7 +535,7 @@ namespace seltalor.GoodsFolder {
                             return;
                         }
                     }
-                    else if (mintOPType == 2)
+                    else if (mintOPType == Mode.OPType.MODIFY)
                     {
                         if (MyClass.GoodsClass.ExistGoodsCode(strGoodsCode, true, mstrCurGoodsID))
                         {
@@ -795,12 +795,12 @@ namespace seltalor.GoodsFolder {
                         }
                         //保存图片
                         //首先获取商品ID
-                        if (mintOPType == 1)
+                        if (mintOPType == Mode.OPType.ADD)
                         {
                             //添加数据
                             strGoodsID = MyClass.GoodsClass.GetGoodsID(strGoodsCode,MyClass.Var.gstrOwnerID);
                         }
-                        else if (mintOPType == 2)
+                        else if (mintOPType == Mode.OPType.MODIFY)
                         {
                             //修改数据时
                             strGoodsID = mstrCurGoodsID;
@@ -861,13 +861,13 @@ namespace seltalor.GoodsFolder {
                         MyClass.Var.NeedRefreshGoods_Goods = true;
                         //参照函数内容,重新设置一下相关条件
                         ResetAfterSave();
-                        if (mintOPType == 1)
+                        if (mintOPType == Mode.OPType.ADD)
                         {
                             //清空编辑区的内容
                             ClearCtrlsAfterSave();
                             MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30014"));
                         }
-                        else if (mintOPType == 2)
+                        else if (mintOPType == Mode.OPType.MODIFY)
                         {
                             MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30014"));
                             ((MainWindow)Window.GetWindow(this)).CloseSpecifyTab(202);

@@ -129,12 +129,12 @@ namespace seltalor.GoodsFolder {
                 string strSQL;
                 string strSQL1 = "insert goods_pic(goods_id,owner_id,small_pic,big_pic) values(@goods_id,@owner_id,@small_pic,@big_pic)";
                 string strSQL2 = "update goods_pic set  small_pic = @small_pic,  big_pic=@big_pic  where goods_id=@goods_id";
-                if (intOPType == 1) {
+                if (intOPType == Mode.OPType.ADD) {
                     strSQL = strSQL1;
                     blnIsAdd = true;
                 }
                 else {
-                    if (intOPType == 2) {
+                    if (intOPType == Mode.OPType.MODIFY) {
                         strSQL = "select goods_id from goods_pic where goods_id=" + strGoodsID;
                         if (seltalor.MyClass.MysqlClass.ExistedData(strSQL)) {
                             strSQL = strSQL2;
@@ -297,7 +297,7 @@ namespace seltalor.GoodsFolder {
                 if (mstrCurCategoryID.Length <= 0) {
                     mstrCurCategoryID = seltalor.MyClass.GoodsClass.GetOtherCategoryID(seltalor.MyClass.Var.gstrOwnerID);
                 }
-                if (mintOPType == 1) {
+                if (mintOPType == Mode.OPType.ADD) {
                     strSQL = "insert goods(goods_name,goods_code,barcode,model,category_id,production_place_id,grade_id,purchase_price,retail_price,wholesale_price,small_unit_id,big_unit_id,unit_conversion_rate,min_stock,max_stock,remark,supplier_id,other,udf1,udf2,udf3,udf4,udf5,is_multi_spec,spec,enabled_double_units,purchase_price_big_unit,retail_price_big_unit,wholesale_price_big_unit,brand_id,udf_price1,udf_price2,udf_price3,udf_price4,udf_price5,udf_price1_big_unit,udf_price2_big_unit,udf_price3_big_unit,udf_price4_big_unit,udf_price5_big_unit,owner_id)" +
                                 "value(@goods_name,@goods_code,@barcode,@model,@category_id,@production_place_id,@grade_id,@purchase_price,@retail_price,@wholesale_price,@small_unit_id,@big_unit_id,@unit_conversion_rate,@min_stock,@max_stock,@remark,@supplier_id,@other,@udf1,@udf2,@udf3,@udf4,@udf5,@is_multi_spec,@spec,@enabled_double_units,@purchase_price_big_unit,@retail_price_big_unit,@wholesale_price_big_unit,@brand_id,@udf_price1,@udf_price2,@udf_price3,@udf_price4,@udf_price5,@udf_price1_big_unit,@udf_price2_big_unit,@udf_price3_big_unit,@udf_price4_big_unit,@udf_price5_big_unit,@owner_id)";
                 }
@@ -389,7 +389,7 @@ namespace seltalor.GoodsFolder {
                 command1.Parameters.AddWithValue("@udf_price4_big_unit", GetParamValue(strUDFPrice4BigUnit));
                 command1.Parameters.AddWithValue("@udf_price5_big_unit", GetParamValue(strUDFPrice5BigUnit));
                 command1.Parameters.AddWithValue("@owner_id", seltalor.MyClass.Var.gstrOwnerID);
-                if (mintOPType != 1) {
+                if (mintOPType != Mode.OPType.ADD) {
                     command1.Parameters.AddWithValue("@goods_id", GetParamValue(mstrCurGoodsID));
                 }
                 if (command1.ExecuteNonQuery() < 0) {

@@ -114,7 +114,7 @@ namespace seltalor.GoodsFolder
                         // The calculate buttons need edit rights or admin rights, and are shown
                         // only when mintOPType is not 3. They are never hidden in this branch, so
                         // an earlier visible state persists.
-                        if ((MyClass.Var.gUser.GoodsEdit == 1 || MyClass.Var.gUser.IsAdmin == 1) && mintOPType != 3)
+                        if ((MyClass.Var.gUser.GoodsEdit == 1 || MyClass.Var.gUser.IsAdmin == 1) && mintOPType != Mode.OPType.VIEW)
                         {
                             btnCaculateSmallUnitPrice.Visibility = Visibility.Visible;
                             btnCaculateBigUnitPrice.Visibility = Visibility.Visible;
@@ -752,7 +752,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 // Only mode 2 prunes rows. In every other mode mlstSpecSource is left alone.
-                if (mintOPType == 2)
+                if (mintOPType == Mode.OPType.MODIFY)
                 {
                     ObservableCollection<MyClass.SpecSourceClass> lstSpecSourceToDelete = new ObservableCollection<MyClass.SpecSourceClass>();
 

@@ -376,7 +376,7 @@ namespace seltalor.GoodsFolder
             {
                 // When mintOPType is 3 the pictures cannot be changed, which matches the remove
                 // icon being hidden in SetVisible.
-                if (mintOPType == 3) { return; }
+                if (mintOPType == Mode.OPType.VIEW) { return; }
 
                 string strImageFile;
 
@@ -462,7 +462,7 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                if (mintOPType == 3) { return; }
+                if (mintOPType == Mode.OPType.VIEW) { return; }
 
                 Image thisImg = (Image)sender;
                 int intCurIndex = int.Parse(thisImg.Tag.ToString());
@@ -500,7 +500,7 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                if (mintOPType == 3) { return; }
+                if (mintOPType == Mode.OPType.VIEW) { return; }
 
                 Image thisImg = (Image)sender;
                 int intCurIndex = int.Parse(thisImg.Tag.ToString());
@@ -666,7 +666,7 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                if (intOPType==3)
+                if (intOPType==Mode.OPType.VIEW)
                 {
                     imgRemovePic.Visibility = System.Windows.Visibility.Collapsed;
                     txtSameUnitCost.Visibility = System.Windows.Visibility.Collapsed;
@@ -701,7 +701,7 @@ namespace seltalor.GoodsFolder
                 SetVisible(intOPType);
                 LoadWarehouse(intOPType, false);
 
-                if (mintOPType == 2 || mintOPType == 3)
+                if (mintOPType == Mode.OPType.MODIFY || mintOPType == Mode.OPType.VIEW)
                 {
                     //编辑或查看
                     mstrCurGoodsID = strGoodsID;

@@ -43,11 +43,11 @@ namespace seltalor.GoodsFolder
             this.mstrCurTypeID = strTypeID;
 
             //新增
-            if (this.mintOPType == 1)
+            if (this.mintOPType == Mode.OPType.ADD)
             {
                 this.Title = PblFunction.ReadTextFromLanguage("10064") + " " + strTypeName;
             }//修改
-            else if (this.mintOPType == 2)
+            else if (this.mintOPType == Mode.OPType.MODIFY)
             {
                 this.mstrCurSpecID = strSpecID;
                 mstrOldstrSpecName = strSpecName;
@@ -76,7 +76,7 @@ namespace seltalor.GoodsFolder
 
                 MysqlClass.CloseCnn();
 
-                if (mintOPType == 1)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     strName = this.txtName.Text.Trim().ToString();
                     if (strName.Length <= 0)
@@ -99,7 +99,7 @@ namespace seltalor.GoodsFolder
                        
                     }
                 }
-                else if (mintOPType == 2)
+                else if (mintOPType == Mode.OPType.MODIFY)
                 {
                     strName = this.txtName.Text.Trim().ToString();
                     if (strName.Length <= 0)

@@ -36,11 +36,11 @@ namespace seltalor.GoodsFolder
         {
             mintOPType = intOPType;
 
-            if (mintOPType == 1)
+            if (mintOPType == Mode.OPType.ADD)
             {
                 this.Title = PblFunction.ReadTextFromLanguage("30006");
             }
-            else if (mintOPType == 2)
+            else if (mintOPType == Mode.OPType.MODIFY)
             {
                 mstrCurID = strID;
                 mstrOldName = strName;
@@ -72,7 +72,7 @@ namespace seltalor.GoodsFolder
                 // closes it again so each save starts and ends without an open connection.
                 MyClass.MysqlClass.CloseCnn();
 
-                if (mintOPType == 1)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     str = txtName.Text.Trim().ToString();
                     if (str.Length <= 0)
@@ -99,7 +99,7 @@ namespace seltalor.GoodsFolder
                         txtName.Text = "";
                     }
                 }
-                else if (mintOPType == 2)
+                else if (mintOPType == Mode.OPType.MODIFY)
                 {
                     str = txtName.Text.Trim().ToString();
                     if (str.Length <= 0)

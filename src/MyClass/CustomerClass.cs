@@ -524,7 +524,7 @@ namespace seltalor.MyClass
                 Command = new MySqlCommand();
                 Command.Connection = MysqlClass.Connection;
 
-                if (intOPType == 1)
+                if (intOPType == Mode.OPType.ADD)
                 {
                     strSql = "insert customer_supplier(owner_id,cs_name,status_id,type,category_id,price_level_id,price_level_for_not_set,discount_rate_percentage" +
                         ",description,initial_due" +

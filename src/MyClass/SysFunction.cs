@@ -464,7 +464,7 @@ namespace seltalor.MyClass
         {
             try
             {
-                if (intOPType == 1)
+                if (intOPType == Mode.OPType.ADD)
                 {
                     obtn.Content = PblFunction.ReadTextFromLanguage("10276");
                 }

@@ -207,7 +207,7 @@ namespace seltalor.MyClass
             try
             {
                 strSql = "select count(*) from warehouse where owner_id=" + SqlNumber(Var.gstrOwnerID);
-                if (intOPType == 1) strSql = strSql + " and is_valid=1 ";
+                if (intOPType == Mode.OPType.ADD) strSql = strSql + " and is_valid=1 ";
 
                 if (int.Parse(MysqlClass.GetOneFieldValue(strSql)) <= 1)
                 {

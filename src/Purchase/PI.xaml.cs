@@ -228,7 +228,7 @@ namespace seltalor.Purchase
         {
             if (MyClass.Var.gUser.PiAdd == 1 || MyClass.Var.gUser.PiEdit == 1 || MyClass.Var.gUser.IsAdmin == 1)
             {
-                if (intOPType != 3)
+                if (intOPType != Mode.OPType.VIEW)
                 {
                     return true;
                 }

@@ -209,7 +209,7 @@ namespace seltalor.Purchase
         {
             if (Var.gUser.PoAdd==1 || Var.gUser.PoEdit == 1 || Var.gUser.IsAdmin == 1)
             {
-                if (intOPType == 3)
+                if (intOPType == Mode.OPType.VIEW)
                 {
                     return false;
                 }
@@ -402,7 +402,7 @@ namespace seltalor.Purchase
                     objGoods.PriceAfterDiscount = objGoods.UnitPrice;
                     objGoods.Amount = Math.Round(decimal.Parse(objGoods.UnitPrice) * decimal.Parse(objGoods.QTY), Var.gSysParas.AmountDecimalPlaces).ToString();
                     objGoods.Remark = colPurchaseAdviser[intIndex].Remark;
-                    objGoods.IsEnabled = (mintOPType == 3 ? false : true);
+                    objGoods.IsEnabled = (mintOPType == Mode.OPType.VIEW ? false : true);
                     objGoods.IsNewAdded = true;
                     if (objGoods.EnabledDoubleUnits && objGoods.IsEnabled)
                     {
@@ -522,7 +522,7 @@ namespace seltalor.Purchase
                     objGoods.PriceAfterDiscount = objGoods.UnitPrice;
                     objGoods.Amount = Math.Round(decimal.Parse(dataReader["amount"].ToString()), Var.gSysParas.AmountDecimalPlaces).ToString();
                     objGoods.Remark = dataReader["remark"].ToString();
-                    objGoods.IsEnabled = (mintOPType == 3 ? false : true);
+                    objGoods.IsEnabled = (mintOPType == Mode.OPType.VIEW ? false : true);
                     objGoods.IsNewAdded = false;
                     if (objGoods.EnabledDoubleUnits && objGoods.IsEnabled)
                     {

@@ -69,13 +69,13 @@ namespace seltalor.Purchase
                 // Cleared first because the static list may still hold rows from an earlier use of
                 // the window.
                 mcolAddr.Clear();
-                if (intOPType == 1)
+                if (intOPType == Mode.OPType.ADD)
                 {
                     // A new supplier starts with one empty contact row to fill in.
                     AddNewRow();
                     strTitle = PblFunction.ReadTextFromLanguage("30306");
                 }
-                else if (intOPType == 2)
+                else if (intOPType == Mode.OPType.MODIFY)
                 {
                     strTitle = PblFunction.ReadTextFromLanguage("30307");
                     mstrSupplierID = strSupplierID;
@@ -84,7 +84,7 @@ namespace seltalor.Purchase
 
                     LoadAddr(strSupplierID);
                 }
-                else if (intOPType == 3)
+                else if (intOPType == Mode.OPType.VIEW)
                 {
                     strTitle = PblFunction.ReadTextFromLanguage("30308");
                     mstrSupplierID = strSupplierID;
@@ -194,7 +194,7 @@ namespace seltalor.Purchase
                     AddressClasss addr = new AddressClasss();
                     addr.IsNewAdded = false;
                     // Delete buttons are hidden in view mode only.
-                    addr.IsVisibleDeleteBtn = !(mintOPType == 3);
+                    addr.IsVisibleDeleteBtn = !(mintOPType == Mode.OPType.VIEW);
                     // AddrID identifies the stored row; the delete button's Tag and the update in
                     // SaveAddr both depend on it.
                     addr.AddrID = int.Parse(msdr["address_id"].ToString());
@@ -312,7 +312,7 @@ namespace seltalor.Purchase
                 MySqlCommand mscmd = new MySqlCommand();
                 mscmd.Parameters.AddWithValue("@cs_name", strSupplierName);
                 mscmd.Parameters.AddWithValue("@owner_id", Var.gstrOwnerID);
-                if (intOPType == 2)
+                if (intOPType == Mode.OPType.MODIFY)
                 {
                     strSQL += " and row_id<>@row_id";
                     mscmd.Parameters.AddWithValue("@row_id", strSupplierID);
@@ -436,7 +436,7 @@ namespace seltalor.Purchase
                         Supplier.Feedback(true);
                         // In add mode the form is cleared for the next entry; in edit mode the
                         // window closes.
-                        if (mintOPType == 1)
+                        if (mintOPType == Mode.OPType.ADD)
                         {
                             ClearCtrlsAfterSave();
                         }
@@ -463,7 +463,7 @@ namespace seltalor.Purchase
             {
                 // A new supplier's id is read back by owner, type and name within the same
                 // transaction, which relies on the duplicate-name check.
-                if (mintOPType == 1)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     strSQL = "select row_id from customer_supplier where owner_id=@owner_id and (type=" + 2.ToString() + " or type=" + 3.ToString() + ") and cs_name=@cs_name";
                     MySqlCommand mscmdID = new MySqlCommand(strSQL, MysqlClass.Connection, transaction);
@@ -477,7 +477,7 @@ namespace seltalor.Purchase
                         return false;
                     }
                 }
-                else if(mintOPType==2)
+                else if(mintOPType==Mode.OPType.MODIFY)
                 {
                     strSupplierID = mstrSupplierID;
                 }
@@ -489,11 +489,11 @@ namespace seltalor.Purchase
                     if ((mcolAddr[i].Contact != null && mcolAddr[i].Contact.Length > 0) || (mcolAddr[i].Mobile != null && mcolAddr[i].Mobile.Length > 0) || (mcolAddr[i].Tel != null && mcolAddr[i].Tel.Length > 0) || (mcolAddr[i].Wechat != null && mcolAddr[i].Wechat.Length > 0) || (mcolAddr[i].Email != null && mcolAddr[i].Email.Length > 0) || (mcolAddr[i].Address != null && mcolAddr[i].Address.Length > 0) || (mcolAddr[i].Remark != null && mcolAddr[i].Remark.Length > 0))
                     {
                         MySqlCommand mscmd = new MySqlCommand();
-                        if (mintOPType == 1)
+                        if (mintOPType == Mode.OPType.ADD)
                         {
                             blnProcessContact = true;
                         }
-                        else if(mintOPType==2)
+                        else if(mintOPType==Mode.OPType.MODIFY)
                         {
                             // When editing, only rows added in this session are inserted; loaded
                             // rows are updated in place.

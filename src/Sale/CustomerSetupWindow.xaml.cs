@@ -60,19 +60,19 @@ namespace seltalor.Sale
                 this.mintOPType = intOPType;
                 // The shared list is cleared before it is filled for this mode.
                 mcolAddr.Clear();
-                if (intOPType == 1)//new
+                if (intOPType == Mode.OPType.ADD)//new
                 {
                     AddNewRow();
                     strTitle = MyClass.PblFunction.ReadTextFromLanguage("30318");
                 }
-                else if (intOPType == 2)
+                else if (intOPType == Mode.OPType.MODIFY)
                 {
                     strTitle = MyClass.PblFunction.ReadTextFromLanguage("30319");
                     this.mstrCustomerID = strCustomerID;
                     LoadCustomerInfo(strCustomerID);
                     LoadAddr(strCustomerID);
                 }
-                else if (intOPType == 3)//view
+                else if (intOPType == Mode.OPType.VIEW)//view
                 {
                     strTitle = MyClass.PblFunction.ReadTextFromLanguage("30320");
                     this.mstrCustomerID = strCustomerID;
@@ -100,7 +100,7 @@ namespace seltalor.Sale
             try
             {
                 // View mode hides both Add and Save, so the form cannot change data from here.
-                if (intOPType == 3)//view
+                if (intOPType == Mode.OPType.VIEW)//view
                 {
                     btnAdd.Visibility = System.Windows.Visibility.Hidden;
                     btnSave.Visibility = btnAdd.Visibility;
@@ -190,7 +190,7 @@ namespace seltalor.Sale
                     MyClass.AddressClasss AddressClasss = new MyClass.AddressClasss();
                     AddressClasss.IsNewAdded = false;
                     // View mode hides the delete button on every loaded row.
-                    AddressClasss.IsVisibleDeleteBtn = mintOPType == 3 ? false : true;
+                    AddressClasss.IsVisibleDeleteBtn = mintOPType == Mode.OPType.VIEW ? false : true;
                     AddressClasss.AddrID = int.Parse(MyDR["address_id"].ToString());
                     AddressClasss.Contact = MyDR["contact"].ToString();
                     AddressClasss.Mobile = MyDR["mobile"].ToString();
@@ -366,7 +366,7 @@ namespace seltalor.Sale
 
                 // When modifying, the customer's own row is excluded, so keeping the same name is
                 // not reported as a duplicate.
-                if (intOPType == 2)//modify
+                if (intOPType == Mode.OPType.MODIFY)//modify
                 {
                     strSql = strSql + " and row_id<>" + strCustomerID;
                 }
@@ -554,7 +554,7 @@ namespace seltalor.Sale
                         Sale.Customer.Feedback(true);
                         // In new mode the window stays open with a cleared form and one blank
                         // address row, ready for the next customer. Edit mode closes the window.
-                        if (mintOPType == 1)
+                        if (mintOPType == Mode.OPType.ADD)
                         {
                             ClearCtrlsAfterSave();
                         }
@@ -584,7 +584,7 @@ namespace seltalor.Sale
             try
             {
 
-                if (mintOPType == 1)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     // In new mode the fresh customer row id is looked up by owner, type and name.
                     // This depends on Save having already rejected duplicate names for this owner.
@@ -596,7 +596,7 @@ namespace seltalor.Sale
                         return false;
                     }
                 }
-                else if (mintOPType == 2)
+                else if (mintOPType == Mode.OPType.MODIFY)
                 {
                     strAddressID = mstrCustomerID;
                 }
@@ -614,13 +614,13 @@ namespace seltalor.Sale
                         )
                     {
                         MySql.Data.MySqlClient.MySqlCommand MyCmd = new MySql.Data.MySqlClient.MySqlCommand();
-                        if (mintOPType == 1)
+                        if (mintOPType == Mode.OPType.ADD)
                         {
                             // In new mode every non-empty row is inserted, whatever its IsNewAdded
                             // flag says.
                             blnNew = true;//因为添加的时候录入的客户地址是新的
                         }
-                        else if (mintOPType == 2)
+                        else if (mintOPType == Mode.OPType.MODIFY)
                         {
                             blnNew = mcolAddr[i].IsNewAdded;
                         }

@@ -36,7 +36,7 @@ namespace seltalor.Sale
 		/// Operation mode: 1 add, 2 modify, 3 view, 5 new bill from a sales order. Mode 5 saves
 		/// through the same insert paths as mode 1.
 		/// </summary>
-		private int mintOPType = 1; //1: add; 2:modify; 3; view; 5:from order
+		private int mintOPType = Mode.OPType.ADD; //1: add; 2:modify; 3; view; 5:from order
 		private bool mblnIsReturn = false;//true is return, false is sale
 		/// <summary>
 		/// Mode and ID passed to the last ReceiveData call, kept apart for sales bills and sales
@@ -141,7 +141,7 @@ namespace seltalor.Sale
 		private bool CanAddEdit(int intOPType)
 		{
 			if(Var.gUser.SbAdd == 1 || Var.gUser.SbEdit == 1 || Var.gUser.IsAdmin == 1) {
-				if(intOPType != 3) {
+				if(intOPType != Mode.OPType.VIEW) {
 					return true;
 				}
 			}
@@ -381,7 +381,7 @@ namespace seltalor.Sale
 					
 					// Lines of a viewed bill are disabled. This also hides their remove and
 					// switch-unit icons.
-					if (this.mintOPType == 3) {
+					if (this.mintOPType == Mode.OPType.VIEW) {
 						aGood.IsEnabled = false;
 					} else {
 						aGood.IsEnabled = true;
@@ -525,7 +525,7 @@ namespace seltalor.Sale
 					aGood.Amount = System.Math.Round(decimal.Parse(aGood.PriceAfterDiscount) * decimal.Parse(aGood.QTY), Var.gSysParas.AmountDecimalPlaces).ToString();
 					aGood.Remark = myDataReader["remark"].ToString();
 					
-					if (this.mintOPType == 3) {
+					if (this.mintOPType == Mode.OPType.VIEW) {
 						aGood.IsEnabled = false;
 					} else {
 						aGood.IsEnabled = true;
@@ -534,7 +534,7 @@ namespace seltalor.Sale
 					aGood.IsNewAdded = true;
 					// Lines taken from an order keep the order's unit, so the switch-unit icon is
 					// hidden in mode 5.
-					if(aGood.EnabledDoubleUnits == true && aGood.IsEnabled == true && this.mintOPType != 5) {//mintOPType == 5, from order
+					if(aGood.EnabledDoubleUnits == true && aGood.IsEnabled == true && this.mintOPType != Mode.OPType.FROM_ORDER) {//mintOPType == Mode.OPType.FROM_ORDER, from order
 						aGood.IsVisibleForSwitchUnitIcon = true;
 					} else {
 						aGood.IsVisibleForSwitchUnitIcon = false;
@@ -1712,7 +1712,7 @@ namespace seltalor.Sale
 				string strSN = PblFunction.SeparateStr(strTag, 0, '-');
 				for(i=0; i<this.mcolGoodsChose.Count; i++) {
 					if(this.mcolGoodsChose[i].SN.Equals(strSN)) {
-						if ( this.mintOPType == 2) {
+						if ( this.mintOPType == Mode.OPType.MODIFY) {
 							this.mcolGoodsRemove.Add(this.mcolGoodsChose[i]);
 						}
 						this.mcolGoodsChose.RemoveAt(i);
@@ -1774,7 +1774,7 @@ namespace seltalor.Sale
 						break;
 					}
 				}
-				if(intOPType == 5) {
+				if(intOPType == Mode.OPType.FROM_ORDER) {
 					this.grd.Columns[11].Visibility = Visibility.Visible;
 					this.grd.Columns[12].Visibility = Visibility.Visible;
 					this.grd.Columns[13].Visibility = Visibility.Visible;
@@ -1817,8 +1817,8 @@ namespace seltalor.Sale
 				
 				SysFunction.SetSaveButtonContent(btnSave, intOPType);
 				
-				if (this.mintOPType != 1) {
-					if (this.mintOPType == 2 || this.mintOPType == 3) {
+				if (this.mintOPType != Mode.OPType.ADD) {
+					if (this.mintOPType == Mode.OPType.MODIFY || this.mintOPType == Mode.OPType.VIEW) {
 						MysqlClass.CloseCnn();
 						
 						this.mstrCurBillID = strID;
@@ -1833,7 +1833,7 @@ namespace seltalor.Sale
 						this.LoadAmount(this.mstrCurBillID, false);
 
 						this.mstrOldFlagForNeedSave = this.GetFlagForNeedSave();
-					} else if (mintOPType == 5) {//from order
+					} else if (mintOPType == Mode.OPType.FROM_ORDER) {//from order
 						MysqlClass.CloseCnn();
 
 						this.mstrOrderID = strID;
@@ -1885,7 +1885,7 @@ namespace seltalor.Sale
 
 				// Add and from-order both insert a header. soid carries the order ID, or null for
 				// a plain bill.
-				if (mintOPType == 1 || this.mintOPType == 5)//add
+				if (mintOPType == Mode.OPType.ADD || this.mintOPType == Mode.OPType.FROM_ORDER)//add
 				{
 					strSQL = "insert sb(owner_id,customer_id,sales_id,voucher_no,voucher_date,description,this_collection"
 						+ ",settlement_account_id,total_qty,total_amount,total_amount_after_discount,discount_rate_for_whole"
@@ -2040,7 +2040,7 @@ namespace seltalor.Sale
 				myCommand = new MySqlCommand();
 				myCommand.Connection = MysqlClass.Connection;
 				
-				if (mintOPType == 1 || this.mintOPType == 5)
+				if (mintOPType == Mode.OPType.ADD || this.mintOPType == Mode.OPType.FROM_ORDER)
 				{
 					strSQL = "insert money_io(owner_id,customer_supplier_id,voucher_type_id,voucher_id,voucher_date"
 						+ ",amount,paid,"
@@ -2139,7 +2139,7 @@ namespace seltalor.Sale
 					intVouTypeID = 3;
 				}
 
-				if (mintOPType == 1 || this.mintOPType == 5)
+				if (mintOPType == Mode.OPType.ADD || this.mintOPType == Mode.OPType.FROM_ORDER)
 				{
 					// The new header is found again by owner, customer and voucher number on the
 					// transaction's connection, so the uncommitted insert is visible.
@@ -2153,7 +2153,7 @@ namespace seltalor.Sale
 						return intRet;
 					}
 				}
-				else if(mintOPType == 2)
+				else if(mintOPType == Mode.OPType.MODIFY)
 				{
 					strBillID = this.mstrCurBillID;
 					//remove
@@ -2179,9 +2179,9 @@ namespace seltalor.Sale
 					// Add and from-order insert every line. Modify inserts only new lines and
 					// updates the others by DetailID.
 					blnNeedToSave = false;
-					if(mintOPType == 1 || this.mintOPType == 5) {
+					if(mintOPType == Mode.OPType.ADD || this.mintOPType == Mode.OPType.FROM_ORDER) {
 						blnNeedToSave = true;
-					} else if(mintOPType == 2) {
+					} else if(mintOPType == Mode.OPType.MODIFY) {
 						if(this.mcolGoodsChose[i].IsNewAdded == true) {
 							blnNeedToSave = true;
 						} else {
@@ -2517,7 +2517,7 @@ namespace seltalor.Sale
 		private void btnThisCollection_Click(object sender, RoutedEventArgs e)
 		{
 			try {
-				if (this.mintOPType == 5) {//因为第一次装载值时，总金额有舍入尾数，这里再舍入一次
+				if (this.mintOPType == Mode.OPType.FROM_ORDER) {//因为第一次装载值时，总金额有舍入尾数，这里再舍入一次
 					decimal decGatherAmt = decimal.Parse(this.txtTotalAmountAfterDiscount.Text);
 
 					this.txtThisCollection.Text =  System.Math.Round(decGatherAmt, Var.gSysParas.AmountDecimalPlaces).ToString();
@@ -3270,7 +3270,7 @@ namespace seltalor.Sale
 						decimal decQTY = decimal.Parse(this.mcolGoodsChose[i].QTY);
 						// In modify mode a saved line's own stock_io row is left out of the stock.
 						decimal decInventory = decimal.Parse(GoodsClass.GetInventory(strGoodsID, this.mcolGoodsChose[i].UnsingSmallUnit, false, false, strWarehouseID, false
-							, null, (this.mintOPType == 2 && this.mcolGoodsChose[i].IsNewAdded == false) ? this.mcolGoodsChose[i].DetailID : null));
+							, null, (this.mintOPType == Mode.OPType.MODIFY && this.mcolGoodsChose[i].IsNewAdded == false) ? this.mcolGoodsChose[i].DetailID : null));
 
 						if(decQTY > decimal.Zero && decQTY > decInventory) {//decreases inventory shouldn't greate the inventory
 							if (blnShowMsg) {
@@ -3377,7 +3377,7 @@ namespace seltalor.Sale
 				blnTransactionCreated = true;
 
 				
-				if (mintOPType == 1||mintOPType == 5) {
+				if (mintOPType == Mode.OPType.ADD||mintOPType == Mode.OPType.FROM_ORDER) {
 					// The voucher number is generated inside the transaction and only for new
 					// bills. Modify mode keeps the existing number.
 					strVoucherNo = SysFunction.GetNewVoucherNo(3, true, this.mblnIsReturn);
@@ -3395,7 +3395,7 @@ namespace seltalor.Sale
 
 				// The new header's ID is read back before the money movement, which needs it as
 				// its voucher ID.
-				if (mintOPType == 1 || mintOPType == 5) {
+				if (mintOPType == Mode.OPType.ADD || mintOPType == Mode.OPType.FROM_ORDER) {
 					strID = this.GetFieldValue("select sbid from sb where voucher_no=@voucher_no"
                                 + " and customer_id=@customer_id and owner_id=@owner_id order by sbid desc"
                                 , new MySqlParameter("@voucher_no", strVoucherNo)
@@ -3453,11 +3453,11 @@ namespace seltalor.Sale
 						MysqlClass.CloseCnn();
 						blnSuccessful = true;
 						//clear
-						if(this.mintOPType == 1||mintOPType == 5) {
+						if(this.mintOPType == Mode.OPType.ADD||mintOPType == Mode.OPType.FROM_ORDER) {
 					        // After a new bill is saved the form clears. After a modify it reloads
 					        // the lines and takes the current hash as the saved state.
 					        this.ClearData();
-				        }  else if (this.mintOPType == 2) {
+				        }  else if (this.mintOPType == Mode.OPType.MODIFY) {
 					        this.mcolGoodsRemove.Clear();
 					        this.LoadBillDetail(this.mstrCurBillID);
 							this.mstrOldFlagForNeedSave = this.mstrNewFlagForNeedSave;
@@ -3473,7 +3473,7 @@ namespace seltalor.Sale
 						}
 						// A bill made from an order closes the order tab, and reopens the query
 						// tab if it is already open.
-						if (mintOPType == 5) {
+						if (mintOPType == Mode.OPType.FROM_ORDER) {
 							MainWindow mdiParent = (MainWindow)System.Windows.Window.GetWindow(this);
 							mdiParent.CloseSpecifyTab(10);
 							if (mdiParent.TabIsOpened(4) != null) {//view is opened

@@ -104,7 +104,7 @@ namespace seltalor.Sale
   }
     private bool CanAddEditSo(int intOPType) {
         if(Var.gUser.SoAdd == 1 || Var.gUser.SoEdit == 1 || Var.gUser.IsAdmin == 1) {
-            if(intOPType != 3) {
+            if(intOPType != Mode.OPType.VIEW) {
                 return true;
             }
         }
@@ -305,7 +305,7 @@ namespace seltalor.Sale
         {
           dw.UDF5 = dr["goods_udf5"].ToString();
         }
-        dw.IsEnabled = decimal.Parse(dw.ShippedQTY) <= 0 && !(mintOPType == 3);
+        dw.IsEnabled = decimal.Parse(dw.ShippedQTY) <= 0 && !(mintOPType == Mode.OPType.VIEW);
         dw.IsNewAdded = false;
         if (dw.EnabledDoubleUnits && dw.IsEnabled)
         {
@@ -1201,7 +1201,7 @@ namespace seltalor.Sale
       //查找商品的位置
       for (i = 0; i < mcolGoodsChose.Count; i++) {
         if (mcolGoodsChose[i].SN.Equals(strSN)) {
-          if(mintOPType == 2 && mcolGoodsChose[i].DetailID != null) {
+          if(mintOPType == Mode.OPType.MODIFY && mcolGoodsChose[i].DetailID != null) {
             mcolGoodsRemove.Add(mcolGoodsChose[i]);
           }
           mcolGoodsChose.RemoveAt(i);
@@ -1258,11 +1258,11 @@ namespace seltalor.Sale
         grd.Columns[GRID_INDEX_WAREHOUSE].Visibility = System.Windows.Visibility.Visible;
       }
 
-      if (mintOPType == 1) {
+      if (mintOPType == Mode.OPType.ADD) {
         spVoucherNo.Visibility = Visibility.Collapsed;
         grd.Columns[GRID_INDEX_SHIPPED_QTY].Visibility = Visibility.Collapsed;
 
-      } else if(mintOPType == 2 || mintOPType == 3) {
+      } else if(mintOPType == Mode.OPType.MODIFY || mintOPType == Mode.OPType.VIEW) {
         grd.Columns[GRID_INDEX_SHIPPED_QTY].Visibility = Visibility.Visible;
         mstrCurOrderID = strOrderID;
         spVoucherNo.Visibility = Visibility.Visible;
@@ -1302,7 +1302,7 @@ namespace seltalor.Sale
       try {
         cmd = new MySqlCommand();
         cmd.Connection = MysqlClass.Connection;
-        if (mintOPType == 1)
+        if (mintOPType == Mode.OPType.ADD)
         {
           strSQL = "insert so(owner_id,customer_id,customer_address_id,sales_id,voucher_no,voucher_date,ship_date,description,deposit,settlement_account_id,total_order_qty,total_amount,total_amount_after_discount,discount_rate_for_whole,created_by)" +
             "value(@owner_id,@customer_id,@customer_address_id,@sales_id,@voucher_no,@voucher_date,@ship_date,@description,@deposit,@settlement_account_id,@total_order_qty,@total_amount,@total_amount_after_discount,@discount_rate_for_whole,@created_by)";
@@ -1400,8 +1400,8 @@ namespace seltalor.Sale
       bool blnResult = false;
       bool blnNewIsAdded = false;
       try {
-        if (mintOPType == 1) {
-        } else if(mintOPType == 2) { //edit
+        if (mintOPType == Mode.OPType.ADD) {
+        } else if(mintOPType == Mode.OPType.MODIFY) { //edit
           for (i = 0; i < mcolGoodsRemove.Count; i++) {
             strSQL = "delete from so_detail where row_id=" + mcolGoodsRemove[i].DetailID;
             if (MysqlClass.ExecuteSQL(strSQL) == -1) {
@@ -1411,9 +1411,9 @@ namespace seltalor.Sale
         }
         for (i = 0; i < mcolGoodsChose.Count; i++) {
           MySqlCommand cmdDetail = new MySqlCommand();
-          if(mintOPType == 1) { //add new order
+          if(mintOPType == Mode.OPType.ADD) { //add new order
             blnNewIsAdded = true;
-          } else if(mintOPType == 2) { //edit 
+          } else if(mintOPType == Mode.OPType.MODIFY) { //edit 
             if(mcolGoodsChose[i].IsNewAdded) {
               blnNewIsAdded = true;
             } else {
@@ -1612,12 +1612,12 @@ namespace seltalor.Sale
         MysqlClass.CloseCnn(); 
         transaction = MysqlClass.Connection.BeginTransaction();
         blnNeedCommitTransaction = true;
-        if (mintOPType == 1) {
+        if (mintOPType == Mode.OPType.ADD) {
           strVoucherNo = SysFunction.GetNewVoucherNo(2,true);
         }
         if (SaveOrder(transaction, strCustomerID, strSalesID, strShipDate, strVoucherDate, strAddrID, strDesc, strDeposit, strAccountID, strVoucherNo) > 0) {
           string strTempOrderID;
-          if (mintOPType == 1)
+          if (mintOPType == Mode.OPType.ADD)
           {
             strTempOrderID = MysqlClass.GetOneFieldValue("select soid from so where owner_id= " + Var.gstrOwnerID + " and customer_id=" + strCustomerID + " and voucher_no=" + PblFunction.SngQuote(strVoucherNo));
             if (strTempOrderID.Length <= 0)
@@ -1656,11 +1656,11 @@ namespace seltalor.Sale
             transaction.Commit();
             Var.NeedRefreshData_CustomerDue = true; // 刷新应付账款
             Var.NeedRefreshSaleOrderQuery = true; // 刷新查询
-            if (mintOPType == 1)
+            if (mintOPType == Mode.OPType.ADD)
             {
               ClearData();
             }
-            else if (mintOPType == 2)
+            else if (mintOPType == Mode.OPType.MODIFY)
             {
               mcolGoodsRemove.Clear();
               LoadOrderDetail(mstrCurOrderID, true);

@@ -91,7 +91,7 @@ namespace seltalor.Sale
             // is 3.
             if (Var.gUser.SqAdd == 1 || Var.gUser.SqEdit == 1 || Var.gUser.IsAdmin == 1)
             {
-                if (intOPType != 3)
+                if (intOPType != Mode.OPType.VIEW)
                 {
                     return true;
                 }

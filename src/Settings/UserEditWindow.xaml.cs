@@ -41,7 +41,7 @@ namespace seltalor.Settings
         {
             mintOPType = intOPType;
 
-            if (mintOPType == 1)
+            if (mintOPType == Mode.OPType.ADD)
             {
                 Title = MyClass.PblFunction.ReadTextFromLanguage("30008");
 
@@ -54,7 +54,7 @@ namespace seltalor.Settings
                 chkOnJob.Visibility = Visibility.Collapsed;
                 chkFobid.Visibility = Visibility.Collapsed;
             }
-            else if (mintOPType == 2)
+            else if (mintOPType == Mode.OPType.MODIFY)
             {
                 Title = MyClass.PblFunction.ReadTextFromLanguage("30009");
  
@@ -175,7 +175,7 @@ namespace seltalor.Settings
                     MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30275")); return;
                 }
                 strPSW = txtPSW.Text.Trim();
-                if (mintOPType == 1 && strPSW.Length <= 0)
+                if (mintOPType == Mode.OPType.ADD && strPSW.Length <= 0)
                 {
                     MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30276")); return;
                 }
@@ -184,7 +184,7 @@ namespace seltalor.Settings
                 //登记新用户 
                 //Register new user
 
-                if (mintOPType == 1)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     MySqlCommand cmdCheck = new MySqlCommand("select count(*) from user where username=@username", MyClass.MysqlClass.Connection);
                     cmdCheck.Parameters.AddWithValue("@username", strUsername);
@@ -212,7 +212,7 @@ namespace seltalor.Settings
                         UserSettings.Feedback(true);
                     }
                 }
-                else if (mintOPType ==2)
+                else if (mintOPType ==Mode.OPType.MODIFY)
                 {
                     MySqlCommand cmdCheck = new MySqlCommand("select count(*) from user where username=@username and user_id!=@user_id", MyClass.MysqlClass.Connection);
                     cmdCheck.Parameters.AddWithValue("@username", strUsername);

@@ -107,7 +107,7 @@ namespace seltalor.Warehouse
             // Users with add, edit or admin rights may edit, except in operation type 3.
             if (Var.gUser.InternalStockInAdd == 1 || Var.gUser.InternalStockInEdit == 1 || Var.gUser.IsAdmin == 1)
             {
-                if (intOPType != 3)
+                if (intOPType != Mode.OPType.VIEW)
                 {
                     return true;
                 }

@@ -152,7 +152,7 @@ namespace seltalor.Warehouse
                 || Var.gUser.StockCountEdit == 1       //修改权限
                 || Var.gUser.IsAdmin == 1)                      //系统管理员账号
             {
-                if (intOPType != 3) //已审核的单据只能查看
+                if (intOPType != Mode.OPType.VIEW) //已审核的单据只能查看
                 {
                     return true;
                 }
@@ -329,7 +329,7 @@ namespace seltalor.Warehouse
                     cart.PriceAfterDiscount = cart.UnitPrice;
                     cart.Amount = Math.Round(decimal.Parse(myData["amount"].ToString()), Var.gSysParas.AmountDecimalPlaces).ToString();
                     cart.Remark = myData["remark"].ToString();
-                    if (mintOPType == 3)
+                    if (mintOPType == Mode.OPType.VIEW)
                     {
                         cart.IsEnabled = false;
                     }
@@ -358,7 +358,7 @@ namespace seltalor.Warehouse
                     myData = null;
                 }
 
-                if (mintOPType == 2)        //编辑单据，需要更新存货
+                if (mintOPType == Mode.OPType.MODIFY)        //编辑单据，需要更新存货
                 {
                     UpdateInventory(false);
                     UpdateQty(false);
@@ -829,7 +829,7 @@ namespace seltalor.Warehouse
                 }
                 for (i = 0; i < mcolGoodsChose.Count; i++)
                 {
-                    strDetailID = mintOPType == 2 ? mcolGoodsChose[i].DetailID : null;
+                    strDetailID = mintOPType == Mode.OPType.MODIFY ? mcolGoodsChose[i].DetailID : null;
                     if (blnSpecifyGoods)
                     {
                         if (mcolGoodsChose[i].GoodsID.Equals(strGoodsID))
@@ -1094,7 +1094,7 @@ namespace seltalor.Warehouse
                         mstrID = strID;
                         LoadBaseInfo(mstrID, false);
                         LoadDetail(mstrID, false);
-                        if (mintOPType == 2)
+                        if (mintOPType == Mode.OPType.MODIFY)
                         {
                             mstrOldFlagForNeedSave = GetFlagForNeedSave();
                         }

@@ -43,14 +43,14 @@ namespace seltalor.Warehouse
             string strCurWarehouseID = null)
         {
             mintOPType = intOPType;
-            if (mintOPType == 1)
+            if (mintOPType == Mode.OPType.ADD)
             {
                 Title = PblFunction.ReadTextFromLanguage("30010"); //添加仓库
                 // A new warehouse has no validity flag to toggle. The insert never writes
                 // is_valid, so the database default applies.
                 chkInvalid.Visibility = Visibility.Hidden;
             }
-            else if (mintOPType == 2)
+            else if (mintOPType == Mode.OPType.MODIFY)
             {
                 Title = PblFunction.ReadTextFromLanguage("30011"); //修改仓库
                 mstrCurWarehouseID = strCurWarehouseID;
@@ -156,7 +156,7 @@ namespace seltalor.Warehouse
                 string strWHAddress = txtAddr.Text.Trim().ToString();
                 string strRemark = txtRemark.Text.Trim().ToString();
 
-                if(mintOPType == 1)
+                if(mintOPType == Mode.OPType.ADD)
                 {
                     strWarehouseName = txtName.Text.Trim().ToString();
                     // The name has already been trimmed, so input made only of whitespace counts
@@ -198,7 +198,7 @@ namespace seltalor.Warehouse
                         txtRemark.Text = "";
                     }
                 }
-                else if(mintOPType == 2)
+                else if(mintOPType == Mode.OPType.MODIFY)
                 {
                     strWarehouseName = txtName.Text.Trim().ToString();
                     if (strWarehouseName.Length <= 0)

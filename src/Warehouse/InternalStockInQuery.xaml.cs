@@ -250,7 +250,7 @@ namespace seltalor.Warehouse
             {
                 string strID = ((Image)(sender)).Tag.ToString();
                 MainWindow mwd = (MainWindow)Window.GetWindow(this);
-                mwd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, (int)Mode.OPType.VIEW, strID);
+                mwd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, Mode.OPType.VIEW, strID);
             }
             catch (Exception Err)
             {
@@ -264,7 +264,7 @@ namespace seltalor.Warehouse
             {
                 string strID = ((Image)(sender)).Tag.ToString();
                 MainWindow mwd = (MainWindow)Window.GetWindow(this);
-                mwd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, (int)Mode.OPType.MODIFY, strID);
+                mwd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, Mode.OPType.MODIFY, strID);
             }
             catch (Exception Err)
             {
@@ -393,7 +393,7 @@ namespace seltalor.Warehouse
             try
             {
                 MainWindow mwd = (MainWindow)Window.GetWindow(this);
-                mwd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, (int)Mode.OPType.ADD);
+                mwd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, Mode.OPType.ADD);
             }
             catch (Exception Err)
             {
@@ -455,11 +455,11 @@ namespace seltalor.Warehouse
                 // double-click; the voucher simply opens read-only instead.
                 if (HasRightModifyVoucher(mstrRowID,false))
                 {
-                    mwd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, (int)Mode.OPType.MODIFY, mstrRowID);
+                    mwd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, Mode.OPType.MODIFY, mstrRowID);
                 }
                 else
                 {
-                    mwd.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, (int)Mode.OPType.VIEW, mstrRowID);
+                    mwd.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKINTERNAL, Mode.OPType.VIEW, mstrRowID);
                 }
 
             }

@@ -117,7 +117,7 @@ namespace seltalor.Warehouse
 
         private bool CanAddEdit(int intOPType)
         {
-            if ((Var.gUser.InternalStockOutAdd == 1 || Var.gUser.InternalStockOutEdit == 1 || Var.gUser.IsAdmin == 1) && intOPType != (int)Mode.OPType.VIEW)
+            if ((Var.gUser.InternalStockOutAdd == 1 || Var.gUser.InternalStockOutEdit == 1 || Var.gUser.IsAdmin == 1) && intOPType != Mode.OPType.VIEW)
             {
                 return true;
             }
@@ -327,7 +327,7 @@ namespace seltalor.Warehouse
                     goodsChoseClass.IsEnabled = true;
                     // In Show mode every loaded row is disabled, which also hides the switch-unit
                     // icon below.
-                    if (gintOPType == (int)Mode.OPType.VIEW)
+                    if (gintOPType == Mode.OPType.VIEW)
                     {
                         goodsChoseClass.IsEnabled = false;
                     }
@@ -978,7 +978,7 @@ namespace seltalor.Warehouse
                     {
                         // Only in Edit mode do removed rows need a database delete. In Add mode
                         // they were never saved.
-                        if (gintOPType == (int)Mode.OPType.MODIFY)
+                        if (gintOPType == Mode.OPType.MODIFY)
                         {
                             mcolGoodsRemove.Add(mcolGoodsChose[i]);
                         }
@@ -1026,11 +1026,11 @@ namespace seltalor.Warehouse
             {
                 switch (intOPType)
                 {
-                    case (int)Mode.OPType.ADD:
+                    case Mode.OPType.ADD:
                         spVoucherNo.Visibility = System.Windows.Visibility.Collapsed;
                         break;
-                    case (int)Mode.OPType.MODIFY:
-                    case (int)Mode.OPType.VIEW:
+                    case Mode.OPType.MODIFY:
+                    case Mode.OPType.VIEW:
                         spVoucherNo.Visibility = System.Windows.Visibility.Visible;
                         break;
                 }
@@ -1056,10 +1056,10 @@ namespace seltalor.Warehouse
 
                 switch (intOPType)
                 {
-                    case (int)Mode.OPType.ADD:
+                    case Mode.OPType.ADD:
                         break;
-                    case (int)Mode.OPType.MODIFY:
-                    case (int)Mode.OPType.VIEW:
+                    case Mode.OPType.MODIFY:
+                    case Mode.OPType.VIEW:
                         MysqlClass.CloseCnn();
                         gstrID = strID;
 
@@ -1067,7 +1067,7 @@ namespace seltalor.Warehouse
                         // still closes it when it finishes.
                         LoadBaseInfo(gstrID, blnNeedCloseCnn: false);
                         LoadDetail(gstrID, false);
-                        if (intOPType == (int)Mode.OPType.MODIFY)
+                        if (intOPType == Mode.OPType.MODIFY)
                         {
                             // The Edit baseline is taken after loading, so NeedSave reports a
                             // change only when the user has edited something.
@@ -1107,7 +1107,7 @@ namespace seltalor.Warehouse
                 command = new MySql.Data.MySqlClient.MySqlCommand();
                 command.Connection = MysqlClass.Connection;
 
-                if (gintOPType == (int)Mode.OPType.ADD)
+                if (gintOPType == Mode.OPType.ADD)
                 {
                     strCmdText = "insert internal_stockout(owner_id,voucher_no,voucher_date,description,total_qty,handled_by,created_by)" +
                         "value(@owner_id,@voucher_no,@voucher_date,@description,@total_qty,@handled_by,@created_by)";
@@ -1206,7 +1206,7 @@ namespace seltalor.Warehouse
             {
                 intVoucherType = 15;
 
-                if (gintOPType == (int)Mode.OPType.ADD)
+                if (gintOPType == Mode.OPType.ADD)
                 {
                     strCmdText = "select row_id from internal_stockout where " +
                         " owner_id= " + Var.gstrOwnerID + " and voucher_no=" +
@@ -1221,7 +1221,7 @@ namespace seltalor.Warehouse
                         return intResult;
                     }
                 }
-                else if (gintOPType == (int)Mode.OPType.MODIFY)
+                else if (gintOPType == Mode.OPType.MODIFY)
                 {
                     strVoucherID = gstrID;
 
@@ -1249,11 +1249,11 @@ namespace seltalor.Warehouse
                     blnIsNewAdd = false;
                     // In Add mode every row is inserted; in Edit mode only rows added since
                     // loading are inserted, and loaded rows are updated by their DetailID.
-                    if (gintOPType == (int)Mode.OPType.ADD)
+                    if (gintOPType == Mode.OPType.ADD)
                     {
                         blnIsNewAdd = true;
                     }
-                    else if (gintOPType == (int)Mode.OPType.MODIFY)
+                    else if (gintOPType == Mode.OPType.MODIFY)
                     {
                         if (mcolGoodsChose[i].IsNewAdded)
                         {
@@ -1568,7 +1568,7 @@ namespace seltalor.Warehouse
                 btnPreview.IsEnabled = true;
                 switch (gintOPType)
                 {
-                    case (int)Mode.OPType.ADD:
+                    case Mode.OPType.ADD:
                         if (Var.gUser.InternalStockOutAdd == 1 || Var.gUser.IsAdmin == 1)
                         {
                             // The cursor is left as Wait so it stays through printing; the finally
@@ -1591,7 +1591,7 @@ namespace seltalor.Warehouse
                             return;
                         }
                         break;
-                    case (int)Mode.OPType.MODIFY:
+                    case Mode.OPType.MODIFY:
                         if (Var.gUser.InternalStockOutEdit == 1 || Var.gUser.IsAdmin == 1)
                         {
                             if (NeedSave())
@@ -1786,7 +1786,7 @@ namespace seltalor.Warehouse
                 transaction = MysqlClass.Connection.BeginTransaction();
                 blnTransactionBegun = true;
 
-                if (gintOPType == (int)Mode.OPType.ADD)
+                if (gintOPType == Mode.OPType.ADD)
                 {
                     strVoucherNo = SysFunction.GetNewVoucherNo(15, true, false);
                 }
@@ -1796,7 +1796,7 @@ namespace seltalor.Warehouse
                     return false;
                 }
 
-                if (gintOPType == (int)Mode.OPType.ADD)
+                if (gintOPType == Mode.OPType.ADD)
                 {
                     strVoucherID = MysqlClass.GetOneFieldValue("select row_id from internal_stockout where voucher_no=" +
                         PblFunction.SngQuote(strVoucherNo) + " order by row_id desc");
@@ -1841,11 +1841,11 @@ namespace seltalor.Warehouse
                         // After an Add the screen is emptied for the next voucher; after an Edit
                         // the removed-row list is cleared and rows are reloaded so newly inserted
                         // lines get their DetailID and IsNewAdded becomes false.
-                        if (gintOPType == (int)Mode.OPType.ADD)
+                        if (gintOPType == Mode.OPType.ADD)
                         {
                             ClearData();
                         }
-                        else if (gintOPType == (int)Mode.OPType.MODIFY)
+                        else if (gintOPType == Mode.OPType.MODIFY)
                         {
                             mcolGoodsRemove.Clear();
                             LoadDetail(gstrID, true);

@@ -270,7 +270,7 @@ namespace seltalor.Warehouse
                 string strRowID = (sender as Image).Tag.ToString();
 
                 seltalor.MainWindow mw = (seltalor.MainWindow)Window.GetWindow(this);
-                mw.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKOUTINTERNAL, (int)Mode.OPType.VIEW, strRowID);
+                mw.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKOUTINTERNAL, Mode.OPType.VIEW, strRowID);
             }
             catch (Exception ex)
             {
@@ -285,7 +285,7 @@ namespace seltalor.Warehouse
             {
                 string strRowID = (sender as Image).Tag.ToString();
                 seltalor.MainWindow mw = (seltalor.MainWindow)Window.GetWindow(this);
-                mw.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKOUTINTERNAL, (int)Mode.OPType.MODIFY, strRowID);
+                mw.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKOUTINTERNAL, Mode.OPType.MODIFY, strRowID);
             }
             catch (Exception ex)
             {
@@ -445,7 +445,7 @@ namespace seltalor.Warehouse
             try
             {
                 seltalor.MainWindow mw = (seltalor.MainWindow)Window.GetWindow(this);
-                mw.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKOUTINTERNAL, (int)Mode.OPType.ADD, null);
+                mw.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKOUTINTERNAL, Mode.OPType.ADD, null);
             }
             catch (Exception ex)
             {
@@ -512,11 +512,11 @@ namespace seltalor.Warehouse
                 // instead of a warning.
                 if (HasRightModifyVoucher(mstrRowID,false))
                 {
-                    mw.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKOUTINTERNAL, (int)Mode.OPType.MODIFY, mstrRowID);
+                    mw.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKOUTINTERNAL, Mode.OPType.MODIFY, mstrRowID);
                 }
                 else
                 {
-                    mw.OpenTab(sender, e, (int)Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKOUTINTERNAL, (int)Mode.OPType.VIEW, mstrRowID);
+                    mw.OpenTab(sender, e, Mode.HandlerMsgID.MSG_OPEN_TAB_STOCKOUTINTERNAL, Mode.OPType.VIEW, mstrRowID);
 
                 }
             }

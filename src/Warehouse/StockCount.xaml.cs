@@ -720,7 +720,7 @@ namespace seltalor.Warehouse
         {
             try
             {
-                if (mintOPType == (int)Mode.OPType.VIEW)
+                if (mintOPType == Mode.OPType.VIEW)
                 {
                     return;
                 }
@@ -810,7 +810,7 @@ namespace seltalor.Warehouse
             string strDetailID = null;
             try
             {
-                if (mintOPType == (int)Mode.OPType.VIEW)
+                if (mintOPType == Mode.OPType.VIEW)
                 {
                     return;
                 }
@@ -870,7 +870,7 @@ namespace seltalor.Warehouse
             string strDatetime = null;
             try
             {
-                if (mintOPType == (int)Mode.OPType.VIEW)
+                if (mintOPType == Mode.OPType.VIEW)
                 {
                     return;
                 }
@@ -1003,7 +1003,7 @@ namespace seltalor.Warehouse
                 {
                     if (mcolGoodsChose[i].SN.Equals(strSN))
                     {
-                        if (mintOPType == (int)Mode.OPType.MODIFY)
+                        if (mintOPType == Mode.OPType.MODIFY)
                         {
                             if (mcolGoodsChose[i].DetailID != null && mcolGoodsChose[i].DetailID.Length > 0)
                             {
@@ -1056,11 +1056,11 @@ namespace seltalor.Warehouse
             {
                 switch (intOPType)
                 {
-                    case (int)Mode.OPType.ADD:       //新增
+                    case Mode.OPType.ADD:       //新增
                         spSaleVoucherNo.Visibility = Visibility.Collapsed;      //单据编号,新增时不可见
                         break;
-                    case (int)Mode.OPType.MODIFY:      //Edit
-                    case (int)Mode.OPType.VIEW:      //View
+                    case Mode.OPType.MODIFY:      //Edit
+                    case Mode.OPType.VIEW:      //View
                         spSaleVoucherNo.Visibility = Visibility.Visible;      //单据编号,编辑或查看时可见
                         break;
                 }
@@ -1086,10 +1086,10 @@ namespace seltalor.Warehouse
                 SysFunction.SetSaveButtonContent(btnSave, intOPType);       //根据操作类型设置保存按钮的内容
                 switch (intOPType)
                 {
-                    case (int)Mode.OPType.ADD:       //新增
+                    case Mode.OPType.ADD:       //新增
                         break;
-                    case (int)Mode.OPType.MODIFY:      //Edit
-                    case (int)Mode.OPType.VIEW:      //View
+                    case Mode.OPType.MODIFY:      //Edit
+                    case Mode.OPType.VIEW:      //View
                         MysqlClass.CloseCnn();//此处加上这句话，已解决，关闭数据库时大概率出现的错误
                         mstrID = strID;
                         LoadBaseInfo(mstrID, false);
@@ -1137,7 +1137,7 @@ namespace seltalor.Warehouse
             {
                 myCom = new MySqlCommand();
                 myCom.Connection = MysqlClass.Connection;
-                if (mintOPType == (int)Mode.OPType.ADD)      //Add
+                if (mintOPType == Mode.OPType.ADD)      //Add
                 {
                     strSQL = "insert stock_count(owner_id" +
                                                         ",warehouse_id" +
@@ -1256,7 +1256,7 @@ namespace seltalor.Warehouse
             try
             {
                 intVoucherTypeID = 31;     //盘点单
-                if (mintOPType == (int)Mode.OPType.MODIFY)
+                if (mintOPType == Mode.OPType.MODIFY)
                 { 
                     for (i = 0; i < mcolGoodsRemove.Count; i++)
                     {
@@ -1271,11 +1271,11 @@ namespace seltalor.Warehouse
                 }
                 for (i = 0; i < mcolGoodsChose.Count; i++)
                 {
-                    if (mintOPType == (int)Mode.OPType.ADD)
+                    if (mintOPType == Mode.OPType.ADD)
                     {
                         blnAdd = true;
                     }
-                    else if (mintOPType == (int)Mode.OPType.MODIFY)
+                    else if (mintOPType == Mode.OPType.MODIFY)
                     {
                         if (mcolGoodsChose[i].IsNewAdded)
                         {
@@ -1558,7 +1558,7 @@ namespace seltalor.Warehouse
                 btnExport.IsEnabled = false;
                 switch (mintOPType)
                 {
-                    case (int)Mode.OPType.ADD:       //新增，新增打印预览前需要保存
+                    case Mode.OPType.ADD:       //新增，新增打印预览前需要保存
 
                         if (Var.gUser.StockCountAdd != 1       //添加权限
                             && Var.gUser.IsAdmin != 1)                      //系统管理员账号)
@@ -1573,7 +1573,7 @@ namespace seltalor.Warehouse
                             return;
                         }
                         break;
-                    case (int)Mode.OPType.MODIFY:      //Edit，编辑打印预览前需要判断单据是否需要保存，如果单据没做变动，则没必要保存
+                    case Mode.OPType.MODIFY:      //Edit，编辑打印预览前需要判断单据是否需要保存，如果单据没做变动，则没必要保存
                         if (Var.gUser.StockCountEdit == 1       //修改权限
                             || Var.gUser.IsAdmin == 1)                      //系统管理员账号
                         {
@@ -1756,7 +1756,7 @@ namespace seltalor.Warehouse
                 {
                     return;
                 }
-                if (mintOPType == (int)Mode.OPType.MODIFY)
+                if (mintOPType == Mode.OPType.MODIFY)
                 {
                     for (int i = 0; i < mcolGoodsChose.Count; i++)
                     {
@@ -1833,7 +1833,7 @@ namespace seltalor.Warehouse
                 transaction = MysqlClass.Connection.BeginTransaction();
                 blnTransactionCreated = true;
 
-                if (mintOPType == (int)Mode.OPType.ADD)      //编辑界面不能更改单据编号
+                if (mintOPType == Mode.OPType.ADD)      //编辑界面不能更改单据编号
                 {
                     strVoucherNo = SysFunction.GetNewVoucherNo(31, true, false);
                 }
@@ -1841,7 +1841,7 @@ namespace seltalor.Warehouse
                 {
                     return false;
                 }
-                if (mintOPType == (int)Mode.OPType.ADD)
+                if (mintOPType == Mode.OPType.ADD)
                 {
                     strIDAfterAdded = MysqlClass.GetOneFieldValue("select row_id from stock_count where voucher_no=" + PblFunction.SngQuote(strVoucherNo) + " and created_by=" + Var.gUser.UserID.ToString() + " order by row_id desc");
                 }
@@ -1877,10 +1877,10 @@ namespace seltalor.Warehouse
                         Var.NeedRefreshGoods_Goods = true;
                         switch (mintOPType)
                         {
-                            case (int)Mode.OPType.ADD:       //Add
+                            case Mode.OPType.ADD:       //Add
                                 ClearData();
                                 break;
-                            case (int)Mode.OPType.MODIFY:      //Edit
+                            case Mode.OPType.MODIFY:      //Edit
                                 mcolGoodsRemove.Clear();
                                 LoadDetail(mstrID, false);
                                 mstrOldFlagForNeedSave = mstrNewFlagForNeedSave;

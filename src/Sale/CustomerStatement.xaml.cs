@@ -17,7 +17,13 @@ namespace seltalor.Sale
         private ObservableCollection<CustomerClass> mcolCustomers = new ObservableCollection<CustomerClass>();
 
         private int mintSN = 0;
-        private string mstrShownCustomerID, mstrShownCustomerName, mstrShownDateFrom, mstrShownDateTo;
+        /// <summary>
+        /// Customer and date range of the rows now in the list, used by export.
+        /// </summary>
+        private string mstrShownCustomerID;
+        private string mstrShownCustomerName;
+        private string mstrShownFromDate;
+        private string mstrShownToDate;
 
         public CustomerStatement()
         {
@@ -203,8 +209,8 @@ namespace seltalor.Sale
                     string strCustomerID = string.Empty;
                     string strCustomerName = this.mstrShownCustomerName;
                     strCustomerID = this.mstrShownCustomerID;
-                    string strDateFrom = this.mstrShownDateFrom;
-                    string strDateTo = this.mstrShownDateTo;
+                    string strDateFrom = this.mstrShownFromDate;
+                    string strDateTo = this.mstrShownToDate;
 
                     ExcelHelper.ExportCustomerStatement(this.mcolStatement, strCustomerID, strCustomerName, strDateFrom, strDateTo);
 
@@ -515,8 +521,8 @@ namespace seltalor.Sale
                 }
                 this.mstrShownCustomerID = strCustomerID;
                 this.mstrShownCustomerName = this.cboCustomer.Text;
-                this.mstrShownDateFrom = strDateFrom;
-                this.mstrShownDateTo = strDateTo;
+                this.mstrShownFromDate = strDateFrom;
+                this.mstrShownToDate = strDateTo;
                 strSQL = "select * ,DATE_FORMAT(voucher_date,'%Y-%m-%d') as voucher_date_new  " +
                          "from  money_io " +
                          "  where owner_id=" + Var.gstrOwnerID + " and customer_supplier_id=" + strCustomerID + " and is_valid=1  " +

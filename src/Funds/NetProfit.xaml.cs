@@ -373,15 +373,14 @@ namespace seltalor.Funds
                 addcls0.Desc = PblFunction.ReadTextFromLanguage(strID: "10614");
 
                 String strSSCost;
-                // The stock-count total uses the formatted dates directly, unlike the sales
-                // filter, which checks each picker for null. If a picker is empty, the value
-                // passed to SngQuote is null.
+                // Like the sales filter, the stock-count, expense and income filters skip the bound
+                // of an empty picker.
                 strSSCost = MysqlClass.GetOneFieldValue(strSql:
                     "select sum(total_amount) as sum_amount " +
                             " from stock_count " +
                             " where owner_id=" + Var.gstrOwnerID +
-                            " and DATE_FORMAT(voucher_date,'%Y-%m-%d')>=" + PblFunction.SngQuote(str: strDateFrom) +
-                            " and DATE_FORMAT(voucher_date,'%Y-%m-%d')<=" + PblFunction.SngQuote(str: strDateTo));
+                            (strDateFrom == null ? "" : " and DATE_FORMAT(voucher_date,'%Y-%m-%d')>=" + PblFunction.SngQuote(str: strDateFrom)) +
+                            (strDateTo == null ? "" : " and DATE_FORMAT(voucher_date,'%Y-%m-%d')<=" + PblFunction.SngQuote(str: strDateTo)));
                 // A null or empty result means no stock counts fall in the range, so the row shows
                 // zero and zero is added to net profit.
                 if (strSSCost != null)
@@ -412,8 +411,8 @@ namespace seltalor.Funds
                                                         " inner join expense_category on expense_category.category_id =money_io.income_expense_category_id " +
                                                         " where money_io.voucher_type_id=" + 24.ToString() +
                                                         " and money_io.owner_id=" + Var.gstrOwnerID +
-                                                        " and money_io.voucher_date>=" + PblFunction.SngQuote(str: strDateFrom) +
-                                                        " and money_io.voucher_date<=" + PblFunction.SngQuote(str: strDateTo) +
+                                                        (strDateFrom == null ? "" : " and money_io.voucher_date>=" + PblFunction.SngQuote(str: strDateFrom)) +
+                                                        (strDateTo == null ? "" : " and money_io.voucher_date<=" + PblFunction.SngQuote(str: strDateTo)) +
                                                         " group by money_io.income_expense_category_id " +
                                                         " order by expense_category.category_id"
                     , connection: MysqlClass.Connection).ExecuteReader();
@@ -461,8 +460,8 @@ namespace seltalor.Funds
                                                         " inner join income_category on income_category.category_id =money_io.income_expense_category_id " +
                                                         " where money_io.voucher_type_id=" + 25.ToString() +
                                                         " and money_io.owner_id=" + Var.gstrOwnerID +
-                                                        " and money_io.voucher_date>=" + PblFunction.SngQuote(str: strDateFrom) +
-                                                        " and money_io.voucher_date<=" + PblFunction.SngQuote(str: strDateTo) +
+                                                        (strDateFrom == null ? "" : " and money_io.voucher_date>=" + PblFunction.SngQuote(str: strDateFrom)) +
+                                                        (strDateTo == null ? "" : " and money_io.voucher_date<=" + PblFunction.SngQuote(str: strDateTo)) +
                                                         " group by money_io.income_expense_category_id " +
                                                         " order by income_category.category_id"
                     , connection: MysqlClass.Connection).ExecuteReader();

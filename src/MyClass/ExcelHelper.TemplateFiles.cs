@@ -36,7 +36,10 @@ namespace seltalor.MyClass
                                              Type.Missing, Type.Missing, Type.Missing, Excel.XlSearchDirection.xlNext,
                                              Type.Missing, Type.Missing, Type.Missing);
                 // Without blnReplaceAll only the first match is replaced. FindNext continues from
-                // the cell just changed.
+                // the cell just changed; it comes back to the first cell only when the new text
+                // still holds the old one, and then every match has been replaced once.
+                int intFirstRow = rg1 == null ? 0 : rg1.Row;
+                int intFirstColumn = rg1 == null ? 0 : rg1.Column;
                 while (rg1 != null)
                 {
                     // The cell text is replaced as a substring, so the rest of the cell's content
@@ -46,6 +49,7 @@ namespace seltalor.MyClass
                     rg1.Value2 = objOldValue;
                     rg1 = oSheet.Cells.FindNext(rg1); // 继续下一个查找. 
                     if (!blnReplaceAll) break;
+                    if (rg1 != null && rg1.Row == intFirstRow && rg1.Column == intFirstColumn) break;
                 }
             }
             catch (Exception error)
@@ -298,11 +302,13 @@ namespace seltalor.MyClass
 
                 ModifyTemplateBeforeDownload(intTemplateTypeID, oRange, oSheet);
 
-                // The edits are saved into the template file under Resources itself. The copy made
-                // below is taken from this saved file, so it carries the price level headers.
-                oBook.Save();
-                // The workbook must be closed before File.Copy, or Excel would still hold the
-                // template file open.
+                // The edits are saved into a copy in the temp folder, so the template under
+                // Resources stays as shipped. The file given to the user is copied from it, so it
+                // carries the price level headers.
+                string strTempPath = Path.Combine(Path.GetTempPath(), strFileName);
+                oBook.SaveCopyAs(strTempPath);
+                // The workbook is closed without saving, so the template file keeps what it
+                // held, and Excel no longer holds it open.
                 oBook.Close(false, objMiss, objMiss);
                 oSheet = null;
 
@@ -326,7 +332,7 @@ namespace seltalor.MyClass
 
                 // Overwrites any existing file at the chosen path, as the dialog has already let
                 // the user confirm the name.
-                File.Copy(path, strPath, true);
+                File.Copy(strTempPath, strPath, true);
                 oExcel.Visible = true;
                 oSheets = oExcel.Workbooks.Open(strPath,
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,

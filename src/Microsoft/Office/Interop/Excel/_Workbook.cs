@@ -30,6 +30,13 @@ namespace Microsoft.Office.Interop.Excel
         void Save();
 
         /// <summary>
+        /// Saves the workbook, with its changes, to another file; the open workbook keeps its own
+        /// file, which is left as it is.
+        /// </summary>
+        [DispId(175)]
+        void SaveCopyAs([Optional, In, MarshalAs(UnmanagedType.Struct)] object Filename);
+
+        /// <summary>
         /// SaveChanges false closes without saving; missing arguments leave the choice to the
         /// application, which may prompt unless alerts are off.
         /// </summary>

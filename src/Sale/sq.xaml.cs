@@ -787,9 +787,8 @@ namespace seltalor.Sale
                 decSubtotalAfterTax = decSubTotal;
                 if (this.chkIncludeTax.IsChecked == true)
                 {
-                    // The tax rate is rounded to a whole percent before use, so 13.5 is taken as
-                    // 14 here although the text box keeps 13.5.
-                    decDiscountRate = Math.Round(decimal.Parse(this.txtTaxRate.Text), 0);
+                    // The tax rate is used as typed, so 13.5 is taken as 13.5, as it is saved.
+                    decDiscountRate = decimal.Parse(this.txtTaxRate.Text);
                     // Example: subtotal 1000 at a 13 percent rate gives tax 130.00 and a total of
                     // 1130.00 before other fees.
                     decTaxFees = Math.Round(decSubTotal * (decDiscountRate / 100), Var.gSysParas.AmountDecimalPlaces);
@@ -2396,6 +2395,7 @@ namespace seltalor.Sale
             try
             {
                 this.spIncludeTax.Visibility = Visibility.Visible;
+                UpdateTotalQtyAmount();
             }
             catch (Exception er)
             {

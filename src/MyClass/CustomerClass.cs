@@ -724,7 +724,9 @@ namespace seltalor.MyClass
                                 strRet = reader["exclusive_price_big_unit"].ToString();
                             }
                         }
-                        else //没有设置独享价
+                        // No exclusive price row, or none for this unit, takes the level for goods
+                        // without one.
+                        if (strRet == null || strRet.Length <= 0) //没有设置独享价
                         {
                             if (reader != null)
                             {
